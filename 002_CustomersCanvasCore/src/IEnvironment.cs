@@ -1,0 +1,7 @@
+namespace CustomersCanvas.Core
+{
+    public interface IEnvironment
+    {
+        bool DebugBuild { get; }
+    }
+}

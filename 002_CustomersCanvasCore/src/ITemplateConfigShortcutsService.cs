@@ -1,0 +1,8 @@
+namespace CustomersCanvas.Core
+{
+	public interface ITemplateConfigShortcutsService
+	{
+		string Get();
+		byte[] GetBytes();
+	}
+}

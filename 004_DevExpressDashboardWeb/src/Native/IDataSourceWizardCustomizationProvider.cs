@@ -1,0 +1,5 @@
+namespace DevExpress.DashboardWeb.Native {
+	public interface IDataSourceWizardCustomizationProvider {
+		void SetSqlDataSourceWizardServiceCreator(ISqlDataSourceWizardServiceCreator creator);
+	}
+}

@@ -1,0 +1,3 @@
+namespace DevExpress.DashboardWeb.Native {
+	public delegate object JSONPropertyValueGetter();
+}

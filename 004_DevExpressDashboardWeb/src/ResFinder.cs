@@ -1,0 +1,6 @@
+namespace DevExpress.DashboardWeb {
+    using DevExpress.Utils.Localization;
+
+    public class ResFinder {
+    }
+}

@@ -1,0 +1,9 @@
+namespace SimplePolygraphy.Code.Authorization
+{
+    public enum UnsafeHttpMode
+    {
+        Default,
+        Enabled,
+        Disabled
+    }
+}

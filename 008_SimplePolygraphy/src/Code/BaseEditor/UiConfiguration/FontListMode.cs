@@ -1,0 +1,12 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+
+namespace SimplePolygraphy.Code.BaseEditor.UiConfiguration
+{
+    [JsonConverter(typeof(StringEnumConverter))]
+    public enum FontListMode
+    {
+        Simple,
+        Advanced
+    }
+}

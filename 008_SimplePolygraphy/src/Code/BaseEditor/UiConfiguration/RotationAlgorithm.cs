@@ -1,0 +1,13 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+
+namespace SimplePolygraphy.Code.BaseEditor.UiConfiguration
+{
+    [JsonConverter(typeof(StringEnumConverter))]
+    public enum RotationAlgorithm
+    {
+        Cpd,
+
+        Workspace,
+    }
+}

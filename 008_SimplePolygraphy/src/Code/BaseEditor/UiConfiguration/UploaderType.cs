@@ -1,0 +1,14 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+
+namespace SimplePolygraphy.Code.BaseEditor.UiConfiguration
+{
+    [JsonConverter(typeof(StringEnumConverter))]
+    public enum UploaderType
+    {
+        /// <summary>
+        /// Из галереи.
+        /// </summary>
+        Gallery
+    }
+}

@@ -1,0 +1,9 @@
+namespace SimplePolygraphy.Code.Controllers
+{
+    public enum FileOrderBy
+    {
+        Name,
+        Date,
+        Size
+    }
+}

@@ -1,0 +1,8 @@
+namespace SimplePolygraphy.Code.Controllers
+{
+    public enum FolderOrderBy
+    {
+        Name,
+        Date
+    }
+}

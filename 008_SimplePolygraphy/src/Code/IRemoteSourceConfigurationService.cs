@@ -1,0 +1,11 @@
+using CustomersCanvas.Core;
+
+namespace SimplePolygraphy.Code
+{
+    public interface IRemoteSourceConfigurationService
+    {
+        string Get();
+
+        RemoteSourceConfiguration GetRemoteSourceConfiguration();
+    }
+}

@@ -1,0 +1,7 @@
+namespace SimplePolygraphy.Code.IframeApiModel
+{
+    public interface IModelComponent
+    {
+        string Name { get; set; }
+    }
+}

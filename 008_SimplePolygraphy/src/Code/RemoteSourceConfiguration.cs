@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace SimplePolygraphy.Code
+{
+    public class RemoteSourceConfiguration
+    {
+        public Dictionary<string, AssetSourceParams> AssetSourceParams { get; set; }
+    }
+}

@@ -1,0 +1,106 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Web;
+using System.Web.Http;
+using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Configuration;
+using SimplePolygraphy.Code.Controllers;
+
+namespace SimplePolygraphy.Controllers
+{
+   [ApiKeyAuthorizationFilter(false)]
+   public class SourceImagesController : ApiController
+   {
+      private readonly string _sourceImagesDirPath;
+
+      public static readonly Dictionary<string, object> _lockDictyionary = new Dictionary<string, object>();
+
+      private HttpContextBase _currentHttpContextBase;
+      protected virtual HttpContextBase CurrentHttpContext => _currentHttpContextBase ?? (_currentHttpContextBase = new HttpContextWrapper(HttpContext.Current));
+
+      public SourceImagesController()
+      {
+         _sourceImagesDirPath = SimplePolygraphy.Code.SpConfiguration.Instance.SourceImagesFolderPath;
+      }
+
+      protected override void Initialize(System.Web.Http.Controllers.HttpControllerContext controllerContext)
+      {
+         base.Initialize(controllerContext);
+
+         if (!Directory.Exists(_sourceImagesDirPath))
+         {
+            Directory.CreateDirectory(_sourceImagesDirPath);
+         }
+      }
+
+      [HttpPost]
+      public HttpResponseMessage Upload(bool overwriteExistingFiles = false)
+      {
+         if (CurrentHttpContext.Request.Files.Count < 1)
+         {
+            return new HttpResponseMessage(HttpStatusCode.NoContent);
+         }
+
+         var sourceImages = new List<string>();
+         for (var i = 0; i < CurrentHttpContext.Request.Files.Count; i++)
+         {
+            var file = CurrentHttpContext.Request.Files[i];
+            if (file.ContentLength <= 0)
+            {
+               return new HttpResponseMessage(HttpStatusCode.NoContent);
+            }
+
+            var fileName = Path.GetFileName(file.FileName);
+            object lockObject;
+            lock (_lockDictyionary)
+            {
+               if (!_lockDictyionary.TryGetValue(fileName, out lockObject))
+               {
+                  lockObject = new object();
+                  _lockDictyionary.Add(fileName, lockObject);
+               }
+            }
+
+            lock (lockObject)
+            {
+               try
+               {
+                  sourceImages.Add(SaveImage(file, fileName, overwriteExistingFiles));
+               }
+               catch (Exception ex)
+               {
+                  var msg = $"Unable to save {fileName} file.";
+                  Logger.Warning(msg, ex);
+
+                  foreach(var sourceImage in sourceImages)
+                  {
+                     File.Delete(sourceImage);
+                  }
+                  throw ControllerHelper.CreateHttpResponseException(msg, HttpStatusCode.BadRequest);
+               }
+               finally
+               {
+                  lock (_lockDictyionary)
+                  {
+                     _lockDictyionary.Remove(fileName);
+                  }
+               }
+            }
+         }
+         return new HttpResponseMessage(HttpStatusCode.OK);
+      }
+
+      private string SaveImage(HttpPostedFileBase file, string fileName, bool overwriteExistingFiles)
+      {
+         var filePath = Path.Combine(_sourceImagesDirPath, fileName);
+         if (!overwriteExistingFiles && File.Exists(filePath))
+         {
+            throw new Exception("OverwriteExistingFiles is false, and file is exist!");
+         }
+         file.SaveAs(filePath);
+         return filePath;
+      }
+   }
+}

@@ -1,0 +1,23 @@
+using System;
+using Newtonsoft.Json;
+
+namespace StorageStatsLib.Converters
+{
+    public class NullOrEmptyStringToDoubleConverter : JsonConverter
+    {
+        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+        {
+            return string.IsNullOrEmpty(reader.Value?.ToString()) ? 0d : Convert.ToDouble(reader.Value);
+        }
+
+        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+        {
+            writer.WriteValue((double) value);
+        }
+
+        public override bool CanConvert(Type objectType)
+        {
+            return objectType == typeof (double);
+        }
+    }
+}
