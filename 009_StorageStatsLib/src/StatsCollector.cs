@@ -1,4 +1,3 @@
-using CommonLib.Extensions;
 using NLog;
 using StorageStatsLib.Api;
 using StorageStatsLib.Data;
