@@ -1,5 +1,4 @@
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
-using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Configuration;
 using CustomersCanvas.Core.ExtensionMethods;
 using CustomersCanvas.Core.Model;
 using System;

@@ -1,4 +1,4 @@
-using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Configuration;
+using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
 using System;
 
 namespace CustomersCanvas.Core

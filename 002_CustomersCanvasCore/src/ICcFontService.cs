@@ -1,8 +1,6 @@
 using System.Collections.Generic;
-using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Configuration;
+using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
 using CustomersCanvas.Core.Model;
-using Aurigma.GraphicsMill.AjaxControls.VectorObjects.FontService;
-using FileInfo = CustomersCanvas.Core.Data.FileInfo;
 
 namespace CustomersCanvas.Core
 {

@@ -10,7 +10,6 @@ using CustomersCanvas.Core.Services;
 using Aurigma.GraphicsMill;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
 using CustomersCanvas.Core.Exceptions;
-using CustomersCanvas.Core.TemplateSetService.Dto;
 using Autofac;
 using VectorStroke = Aurigma.GraphicsMill.AjaxControls.VectorObjects.BaseTextVObject.StrokeSettings;
 using VectorShadow = Aurigma.GraphicsMill.AjaxControls.VectorObjects.BaseTextVObject.ShadowSettings;
@@ -490,7 +489,7 @@ namespace CustomersCanvas.Core
 
                 if (_itemData.BarcodeData.BarcodeFormat == ZXing.BarcodeFormat.QR_CODE)
                 {
-                    if (_itemData.BarcodeData.BarcodeSubType == BarcodeSubType.NotSet)
+                    if (_itemData.BarcodeData.BarcodeSubType == BarcodeSubType.None)
                     {
                         _itemData.BarcodeData.BarcodeSubType = BarcodeSubType.Url;
                     }

@@ -4,7 +4,6 @@ using Aurigma.GraphicsMill;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
 using Aurigma.GraphicsMill.Codecs;
 using CustomersCanvas.Core.Convert;
-using CustomersCanvas.Core.Modules;
 
 namespace CustomersCanvas.Core
 {

@@ -1,7 +1,3 @@
-using Aurigma.GraphicsMill.AjaxControls.VectorObjects.ColorSpaces;
-using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Interaction;
-using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Interaction.Editors;
-using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Interaction.Tools;
 using CustomersCanvas.Core.Convert;
 using CustomersCanvas.Core.Model;
 using CustomersCanvas.Core.Serialization.Json;

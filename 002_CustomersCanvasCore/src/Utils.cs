@@ -45,6 +45,16 @@ namespace CustomersCanvas.Core
             _mergeSerializer = serializer;
         }
 
+        public static bool EqualsOfFloatNumbers(double first, double second)
+        {
+            return Aurigma.GraphicsMill.AjaxControls.VectorObjects.Math.Utils.EqualsOfFloatNumbers(first, second);
+        }
+
+        public static bool EqualsOfFloatNumbers(double first, double second, double tolerance)
+        {
+            return Aurigma.GraphicsMill.AjaxControls.VectorObjects.Math.Utils.EqualsOfFloatNumbers(first, second, tolerance);
+        }
+
         public static bool EqualsOfColor(Color color1, Color color2)
         {
             return color1.Equals(color2);

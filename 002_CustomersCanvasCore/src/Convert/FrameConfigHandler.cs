@@ -1,16 +1,10 @@
 using Autofac;
 using Aurigma.GraphicsMill;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
-using Aurigma.GraphicsMill.AjaxControls.VectorObjects.DataProviders;
-using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Placeholders;
-using Aurigma.GraphicsMill.AjaxControls.VectorObjects.VisitorsAndData;
 using Aurigma.GraphicsMill.Codecs;
 using Aurigma.GraphicsMill.Codecs.Idml;
-using Aurigma.GraphicsMill.Codecs.Photoshop;
 using Aurigma.GraphicsMill.Codecs.Psd;
 using Aurigma.GraphicsMill.Transforms;
-using CustomersCanvas.Code;
-using CustomersCanvas.Core.Helpers;
 using CustomersCanvas.Core.Model;
 using CustomersCanvas.Core.ProductModel;
 using CustomersCanvas.Core.ProductModel.Items;
@@ -21,11 +15,10 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.Caching;
 using System.Text.RegularExpressions;
 using ZXing;
 using Localization = Aurigma.GraphicsMill.AjaxControls.VectorObjects.Localization;
-using Logger = Aurigma.GraphicsMill.AjaxControls.VectorObjects.Configuration.Logger;
+using ResizeGripsPermissions = Aurigma.GraphicsMill.AjaxControls.VectorObjects.ResizeGripsPermissions;
 
 namespace CustomersCanvas.Core.Convert
 {
@@ -502,7 +495,7 @@ namespace CustomersCanvas.Core.Convert
                             return false;
 
                         default:
-                            Logger.Warning($"Unexpected marker value {value}");
+                            Configuration.Logger.Warning($"Unexpected marker value {value}");
                             return true;
                     }
                 }
@@ -512,7 +505,7 @@ namespace CustomersCanvas.Core.Convert
                 }
                 catch (Exception ex)
                 {
-                    Logger.Warning($"Unable to parse marker value {value}. Reason: {ex.Message}");
+                    Configuration.Logger.Warning($"Unable to parse marker value {value}. Reason: {ex.Message}");
                     return destType.IsValueType ? Activator.CreateInstance(destType) : null;
                 }
             }
@@ -562,7 +555,7 @@ namespace CustomersCanvas.Core.Convert
 
                     if (itemForThisMarker == null)
                     {
-                        Logger.Trace($"Marker is not suitable for this item type");
+                        Configuration.Logger.Trace($"Marker is not suitable for this item type");
                         return;
                     }
 
@@ -810,12 +803,12 @@ namespace CustomersCanvas.Core.Convert
                     }
                     else
                     {
-                        Logger.Warning($"Psd-only marker {marker.Name} in non-psd template!");
+                        Configuration.Logger.Warning($"Psd-only marker {marker.Name} in non-psd template!");
                     }
                 }
                 else
                 {
-                    Logger.Warning($"Unknown marker {marker.Name}!");
+                    Configuration.Logger.Warning($"Unknown marker {marker.Name}!");
                 }
             }
 

@@ -1,9 +1,8 @@
 using System.Collections.Generic;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
-using Aurigma.GraphicsMill.AjaxControls.VectorObjects.PsdParser;
+using static Aurigma.GraphicsMill.AjaxControls.VectorObjects.PsdParser;
 using CustomersCanvas.Core.ProductModel.Items;
 using ZXing;
-using ZXing.Web;
 
 namespace CustomersCanvas.Core.Convert
 {
@@ -56,6 +55,10 @@ namespace CustomersCanvas.Core.Convert
         TemplateConfig.ThemeBinding ThemeBinding { get; set; }
         bool IsVariable { get; set; }
         void ApplyTo(BaseItem baseItem);
+    }
+
+    public interface IIdmlFrameConfig : IFrameConfig
+    {
     }
 
     public interface IPsdFrameConfig : IFrameConfig

@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
-using Aurigma.GraphicsMill.AjaxControls.VectorObjects.PsdParser;
-using Aurigma.GraphicsMill.AjaxControls.VectorObjects.TextStyles.VisitorStyles;
+using static Aurigma.GraphicsMill.AjaxControls.VectorObjects.PsdParser;
 using CustomersCanvas.Core.Model;
 using CustomersCanvas.Core.ProductModel.Items;
 using ColorProfile = Aurigma.GraphicsMill.ColorProfile;
+using ResizeGripsPermissions = CustomersCanvas.Core.ProductModel.Items.ResizeGripsPermissions;
 
 namespace CustomersCanvas.Core.Convert
 {

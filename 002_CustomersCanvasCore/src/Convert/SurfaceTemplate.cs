@@ -14,6 +14,9 @@ using System.Linq;
 using System.Text;
 using System.Web.UI.WebControls;
 using MathUtils = Aurigma.GraphicsMill.AjaxControls.VectorObjects.Math.Utils;
+using PointF = System.Drawing.PointF;
+using Unit = System.Web.UI.WebControls.Unit;
+using Path = System.IO.Path;
 
 namespace CustomersCanvas.Core.Convert
 {

@@ -12,6 +12,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Web.UI.WebControls;
+using Path = System.IO.Path;
 
 namespace CustomersCanvas.Core.Convert
 {

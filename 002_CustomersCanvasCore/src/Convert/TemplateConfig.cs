@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Aurigma.GraphicsMill;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
-using Aurigma.GraphicsMill.AjaxControls.VectorObjects.PsdParser;
+using static Aurigma.GraphicsMill.AjaxControls.VectorObjects.PsdParser;
 using CustomersCanvas.Core.ProductModel.Items;
 using AutoMapper;
 using Newtonsoft.Json;

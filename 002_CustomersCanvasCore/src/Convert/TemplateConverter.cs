@@ -20,6 +20,9 @@ using System.Linq;
 using System.Threading.Tasks;
 using Bitmap = Aurigma.GraphicsMill.Bitmap;
 using Path = Aurigma.GraphicsMill.AjaxControls.VectorObjects.Math.Path;
+using PsdParser = CustomersCanvas.Core.Convert.Psd.PsdParser;
+using PointF = System.Drawing.PointF;
+using Point = System.Drawing.Point;
 
 namespace CustomersCanvas.Core.Convert
 {
@@ -468,7 +471,7 @@ namespace CustomersCanvas.Core.Convert
             Action<ImageItem, RectangleF> fitImage = (imgItem, phRect) =>
             {
                 var source = imgItem.Source;
-                if (source.Type == ImageSourceType.None)
+                if (source.Type == ImageItem.ImageSource.SourceType.None)
                 {
                     return;
                 }
@@ -565,7 +568,7 @@ namespace CustomersCanvas.Core.Convert
             if (modeParams.Flip?.Enabled == true)
             {
                 var flippedPhs = newPhs
-                    .Where((ph, index) => modeParams.Flip.Order == SurfaceTemplate.FlipOrder.Even
+                    .Where((ph, index) => modeParams.Flip.Order == SurfaceTemplate.BgFoldingModeParams.FlipOrder.Even
                         ? index % 2 != 0
                         : index % 2 == 0)
                     .Select(ph => (ImageItem) ph.Content);

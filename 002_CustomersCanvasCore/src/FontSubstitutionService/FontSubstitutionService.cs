@@ -5,7 +5,6 @@ using Aurigma.GraphicsMill;
 using Aurigma.GraphicsMill.AdvancedDrawing;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
 using CustomersCanvas.Core.ExtensionMethods;
-using CustomersCanvas.Core.FontUtils;
 using CustomersCanvas.Core.Model;
 using CustomersCanvas.Core.ProductModel.Items;
 

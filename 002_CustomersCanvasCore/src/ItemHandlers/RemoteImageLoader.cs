@@ -7,7 +7,6 @@ using System.Threading;
 using System.Threading.Tasks;
 
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
-using Aurigma.GraphicsMill.AjaxControls.VectorObjects.FileCache;
 
 using CustomersCanvas.Core.Convert;
 using CustomersCanvas.Core.ItemHandlers.Common;

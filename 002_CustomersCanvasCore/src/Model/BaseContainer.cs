@@ -3,16 +3,12 @@ using System.Drawing;
 using System.Linq;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
 using Aurigma.GraphicsMill.Codecs;
-using CustomersCanvas.Core.Helpers;
 using CustomersCanvas.Core.ProductModel;
 using CustomersCanvas.Core.ProductModel.Items;
-using CustomersCanvas.Core.ProductModel.Items.Text;
 using Newtonsoft.Json;
 using NLog;
 using Color = Aurigma.GraphicsMill.Color;
-using Range = CustomersCanvas.Core.ProductModel.Items.Text.Range;
-using static CustomersCanvas.Core.Helpers.JsonConvertHelper;
-using CustomersCanvas.Core.Convert.VectorObjects.Meta;
+using static CustomersCanvas.Core.Convert.VectorObjects.Meta;
 
 namespace CustomersCanvas.Core.Model
 {

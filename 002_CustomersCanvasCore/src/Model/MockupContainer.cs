@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Drawing;
-using CustomersCanvas.Core.Model.RendererConfigurations;
 using CustomersCanvas.Core.ProductModel.Items;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Math;
 using Newtonsoft.Json;

@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using System.Text;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
 using CustomersCanvas.Core.ProductModel.Items;
-using CustomersCanvas.Core.ProductModel.Items.Text;
 using Newtonsoft.Json;
 using System.Linq;
 using CustomersCanvas.Core.Serialization.Json;
-using static CustomersCanvas.Core.Helpers.JsonConvertHelper;
-using CustomersCanvas.Core.Convert.VectorObjects.Meta;
-using Range = CustomersCanvas.Core.ProductModel.Items.Text.Range;
+using static CustomersCanvas.Core.Convert.VectorObjects.Meta;
 using System.Collections;
 
 namespace CustomersCanvas.Core.Model

@@ -1,11 +1,10 @@
 using System;
-using System.Diagnostics.CodeAnalysis;
+using JetBrains.Annotations;
 using System.Drawing;
 using Aurigma.GraphicsMill;
 using CustomersCanvas.Core.Convert;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
-using CustomersCanvas.Utils;
 
 namespace CustomersCanvas.Core.Model
 {
@@ -212,8 +211,8 @@ namespace CustomersCanvas.Core.Model
         {
             var equalsOfName = string.Equals(Name, other.Name);
             var equalsOfMargin = Equals(Margin, other.Margin);
-            var equalsOfColor = CustomersCanvas.Utils.Utils.EqualsOfColor(Color, other.Color);
-            var equalsOfAltColor = CustomersCanvas.Utils.Utils.EqualsOfColor(AltColor, other.AltColor);
+            var equalsOfColor = Utils.EqualsOfColor(Color, other.Color);
+            var equalsOfAltColor = Utils.EqualsOfColor(AltColor, other.AltColor);
             var equalsOfStepPx = Aurigma.GraphicsMill.AjaxControls.VectorObjects.Math.Utils.EqualsOfFloatNumbers(StepPx, other.StepPx);
             var equalsOfWidthPx = Aurigma.GraphicsMill.AjaxControls.VectorObjects.Math.Utils.EqualsOfFloatNumbers(WidthPx, other.WidthPx);
             var equalsOfBorderRadius = String.Equals(BorderRadius, other.BorderRadius);

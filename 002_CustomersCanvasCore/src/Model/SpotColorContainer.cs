@@ -3,16 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
 using CustomersCanvas.Core.ProductModel.Items;
-using CustomersCanvas.Core.ProductModel.Items.Text;
 using Newtonsoft.Json;
-using CustomersCanvas.Core.Helpers;
 using CustomersCanvas.Core.ProductModel;
 using Newtonsoft.Json.Linq;
 using CustomersCanvas.Core.Serialization.Json;
-using static CustomersCanvas.Core.Helpers.JsonConvertHelper;
-using CustomersCanvas.Core.Convert.VectorObjects.Meta;
+using static CustomersCanvas.Core.Convert.VectorObjects.Meta;
 using Aurigma.GraphicsMill;
-using Range = CustomersCanvas.Core.ProductModel.Items.Text.Range;
 
 namespace CustomersCanvas.Core.Model
 {

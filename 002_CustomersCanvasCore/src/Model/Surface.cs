@@ -10,7 +10,7 @@ namespace CustomersCanvas.Core.Model
 
     using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
 
-    using CustomersCanvas.Core.Convert.VectorObjects.Meta;
+    using static CustomersCanvas.Core.Convert.VectorObjects.Meta;
     using CustomersCanvas.Core.ProductModel;
     using CustomersCanvas.Core.ProductModel.Items;
 

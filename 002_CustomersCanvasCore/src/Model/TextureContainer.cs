@@ -3,15 +3,11 @@ using System.Linq;
 using System.Text;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
 using CustomersCanvas.Core.ProductModel.Items;
-using CustomersCanvas.Core.ProductModel.Items.Text;
 using Newtonsoft.Json;
-using CustomersCanvas.Core.Helpers;
 using CustomersCanvas.Core.ProductModel;
 using Newtonsoft.Json.Linq;
 using CustomersCanvas.Core.Serialization.Json;
-using static CustomersCanvas.Core.Helpers.JsonConvertHelper;
-using CustomersCanvas.Core.Convert.VectorObjects.Meta;
-using Range = CustomersCanvas.Core.ProductModel.Items.Text.Range;
+using static CustomersCanvas.Core.Convert.VectorObjects.Meta;
 
 namespace CustomersCanvas.Core.Model
 {

@@ -1,7 +1,4 @@
-using CustomersCanvas.Core.Pdf.ImageUtility;
 using Aurigma.GraphicsMill;
-using CustomersCanvas.Core.Pdf.ImageUtility.ImageObjects;
-using CustomersCanvas.Core.Pdf.ImageUtility.ImageProcessing;
 
 namespace CustomersCanvas.Core.ProductModel
 {

@@ -10,11 +10,11 @@ using Aurigma.GraphicsMill.Codecs;
 using ZXing;
 using ZXing.Common;
 using ZXing.Rendering;
-using ZXing.Rendering.SvgRenderer;
 using Bitmap = Aurigma.GraphicsMill.Bitmap;
 using Graphics = Aurigma.GraphicsMill.AdvancedDrawing.Graphics;
 using SolidBrush = Aurigma.GraphicsMill.AdvancedDrawing.SolidBrush;
 using Utils = Aurigma.GraphicsMill.AjaxControls.VectorObjects.Math.Utils;
+using PointF = System.Drawing.PointF;
 
 namespace CustomersCanvas.Core.Services
 {

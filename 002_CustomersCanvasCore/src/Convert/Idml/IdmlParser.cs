@@ -7,8 +7,6 @@ using Autofac;
 using Aurigma.GraphicsMill;
 using Aurigma.GraphicsMill.AdvancedDrawing;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
-using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Configuration;
-using Aurigma.GraphicsMill.AjaxControls.VectorObjects.ExtensionMethods;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Math;
 using static Aurigma.GraphicsMill.AjaxControls.VectorObjects.PsdParser;
 using Aurigma.GraphicsMill.Codecs;
@@ -20,7 +18,6 @@ using CustomersCanvas.Core.ProductModel.Items;
 using GraphicsContainer = Aurigma.GraphicsMill.AdvancedDrawing.GraphicsContainer;
 using Path = Aurigma.GraphicsMill.AdvancedDrawing.Path;
 using PathPoint = Aurigma.GraphicsMill.AdvancedDrawing.PathPoint;
-using PImage = Aurigma.GraphicsMill.Image;
 using TextAlignment = Aurigma.GraphicsMill.AjaxControls.VectorObjects.TextAlignment;
 using DrawablePath = Aurigma.GraphicsMill.AjaxControls.VectorObjects.Math.Path;
 using SpreadItem = Aurigma.GraphicsMill.Codecs.Idml.SpreadItem;
@@ -417,12 +414,12 @@ namespace CustomersCanvas.Core.Convert.Idml
                         }
 
                         stream.Position = 0;
-                        fileName = FileCache.AddFile("pdf", stream, true);
+                        fileName = Configuration.FileCache.AddFile("pdf", stream, true);
                     }
                     catch (Exception e)
                     when (e is ObjectEmptyException || e is MediaUnsupportedException)
                     {
-                        Logger.Warning("IdmlParser: cannot receive GraphicsContainer for graphics frame.");
+                        Configuration.Logger.Warning("IdmlParser: cannot receive GraphicsContainer for graphics frame.");
                     }
                 }
 
@@ -513,7 +510,7 @@ namespace CustomersCanvas.Core.Convert.Idml
                 if (stream != null)
                 {
                     var extension = Common.GetImageExtension(stream);
-                    fileName = FileCache.AddFile(extension, stream, true);
+                    fileName = Configuration.FileCache.AddFile(extension, stream, true);
                 }
             }
 

@@ -22,6 +22,7 @@ namespace CustomersCanvas.Core.Convert.Psd
     using Path = Aurigma.GraphicsMill.AjaxControls.VectorObjects.Math.Path;
     using PointF = Aurigma.GraphicsMill.AjaxControls.VectorObjects.Math.PointF;
     using RectangleF = System.Drawing.RectangleF;
+    using ResizeGripsPermissions = CustomersCanvas.Core.ProductModel.Items.ResizeGripsPermissions;
 
     public class PsdParser
     {
@@ -248,7 +249,7 @@ namespace CustomersCanvas.Core.Convert.Psd
 
         private bool IsChannelContainersHasElements(PrintArea printArea)
         {
-            var channelContainers = printArea.Containers.Where(c => c.RenderingType != ContainerRenderingType.Normal).ToArray();
+            var channelContainers = printArea.Containers.Where(c => c.RenderingType != RenderingType.Normal).ToArray();
 
             if (!channelContainers.Any())
                 return false;

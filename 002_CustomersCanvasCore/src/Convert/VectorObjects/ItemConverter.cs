@@ -5,11 +5,12 @@ using Aurigma.GraphicsMill;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Math;
 using Aurigma.GraphicsMill.Codecs;
-using CustomersCanvas.Core.Meta;
+using static CustomersCanvas.Core.Convert.VectorObjects.Meta;
 using CustomersCanvas.Core.Model;
 using CustomersCanvas.Core.ProductModel.Items;
 using Path = Aurigma.GraphicsMill.AjaxControls.VectorObjects.Math.Path;
 using PointF = Aurigma.GraphicsMill.AjaxControls.VectorObjects.Math.PointF;
+using ResizeGripsPermissions = Aurigma.GraphicsMill.AjaxControls.VectorObjects.ResizeGripsPermissions;
 
 namespace CustomersCanvas.Core.Convert.VectorObjects
 {

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Linq;
 using System.Web.Script.Serialization;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
-using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Configuration;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Math;
 using Aurigma.GraphicsMill.Transforms;
 using CustomersCanvas.Core.Model;
@@ -16,6 +15,7 @@ using BarcodeFormat = ZXing.BarcodeFormat;
 using Point = Aurigma.GraphicsMill.AjaxControls.VectorObjects.Math.Point;
 using PointF = System.Drawing.PointF;
 using RectangleF = System.Drawing.RectangleF;
+using ResizeGripsPermissions = CustomersCanvas.Core.ProductModel.Items.ResizeGripsPermissions;
 
 
 namespace CustomersCanvas.Core.Convert.VectorObjects
@@ -718,7 +718,7 @@ namespace CustomersCanvas.Core.Convert.VectorObjects
                 var linePoints = line.ControlPoints;
                 if (linePoints.Length != 2)
                 {
-                    Logger.Error("ControlPoints length is incorrect");
+                    Configuration.Logger.Error("ControlPoints length is incorrect");
                     return;
                 }
 
@@ -795,7 +795,7 @@ namespace CustomersCanvas.Core.Convert.VectorObjects
                 var points = rectangle.ControlPoints;
                 if (points.Length != 2)
                 {
-                    Logger.Error("ControlPoints length is incorrect");
+                    Configuration.Logger.Error("ControlPoints length is incorrect");
                     return;
                 }
 

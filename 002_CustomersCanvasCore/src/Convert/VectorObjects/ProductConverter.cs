@@ -8,6 +8,7 @@ using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Math;
 using CustomersCanvas.Core.ProductModel;
 using CustomersCanvas.Core.ProductModel.Items;
 using CustomersCanvas.Core.Model;
+using PointF = System.Drawing.PointF;
 
 namespace CustomersCanvas.Core.Convert.VectorObjects
 {

@@ -1,6 +1,6 @@
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
 using CustomersCanvas.Core.ProductModel.Items;
-using CustomersCanvas.Core.Convert.Meta;
+using static CustomersCanvas.Core.Convert.VectorObjects.Meta;
 
 namespace CustomersCanvas.Core.Convert.VectorObjects
 {

@@ -13,6 +13,8 @@ using Color = Aurigma.GraphicsMill.Color;
 
 namespace CustomersCanvas.Core.ProductModel.Items
 {
+    using FontSettings = Aurigma.GraphicsMill.AjaxControls.VectorObjects.FontSettings;
+
     /// <summary>
     /// Shared state for text items: text, font, styling, placeholders and text permissions.
     /// Subclasses decide how a transform is folded into the text object.

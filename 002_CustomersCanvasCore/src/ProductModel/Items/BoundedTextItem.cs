@@ -8,7 +8,6 @@ using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Math;
 using CustomersCanvas.Core.Convert.VectorObjects;
 using CustomersCanvas.Core.Serialization.Json;
 using Newtonsoft.Json;
-using Font = Aurigma.GraphicsMill.Font;
 
 namespace CustomersCanvas.Core.ProductModel.Items
 {

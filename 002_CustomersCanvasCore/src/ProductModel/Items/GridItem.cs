@@ -2,6 +2,8 @@ using System.Drawing;
 using Aurigma.GraphicsMill;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Math;
 using CustomersCanvas.Core.Convert.VectorObjects;
+using PointF = System.Drawing.PointF;
+using Color = Aurigma.GraphicsMill.Color;
 
 namespace CustomersCanvas.Core.ProductModel.Items
 {

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using Aurigma.GraphicsMill;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
-using Aurigma.GraphicsMill.AjaxControls.VectorObjects.FileCache;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Math;
 using Aurigma.GraphicsMill.Transforms;
 using CustomersCanvas.Core.Convert.VectorObjects;
@@ -90,7 +89,7 @@ namespace CustomersCanvas.Core.ProductModel.Items
             /// PageIndex is stored before FileSource because the FileSource setter opens the file
             /// and reads the size of that page.
             /// </summary>
-            public ImageSource(FileInfo fileSource, int pageIndex)
+            public ImageSource(FileInfo fileSource, int pageIndex = 0)
             {
                 _pageIndex = pageIndex;
                 FileSource = fileSource; // Set Type = SourceType.File

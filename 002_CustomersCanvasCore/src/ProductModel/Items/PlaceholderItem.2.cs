@@ -1,8 +1,7 @@
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
-using Aurigma.GraphicsMill.AjaxControls.VectorObjects.PsdParser;
+using static Aurigma.GraphicsMill.AjaxControls.VectorObjects.PsdParser;
 using Newtonsoft.Json;
 using ZXing;
-using FileInfo = CustomersCanvas.Core.Data.FileInfo;
 
 namespace CustomersCanvas.Core.ProductModel.Items
 {

@@ -1,6 +1,7 @@
 using Aurigma.GraphicsMill;
 using System.Collections.Generic;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
+using CustomersCanvas.Core.Convert.VectorObjects;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System;

@@ -3,6 +3,7 @@ using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Math;
 using CustomersCanvas.Core.Convert.VectorObjects;
 using Newtonsoft.Json;
 using System.Drawing;
+using PointF = System.Drawing.PointF;
 
 namespace CustomersCanvas.Core.ProductModel.Items
 {

@@ -3,6 +3,7 @@ using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Math;
 using CustomersCanvas.Core.Convert.VectorObjects;
 using System.Collections.Generic;
 using System.Drawing;
+using PointF = System.Drawing.PointF;
 
 namespace CustomersCanvas.Core.ProductModel.Items
 {
@@ -53,7 +54,7 @@ namespace CustomersCanvas.Core.ProductModel.Items
         protected bool Equals(PolylineItem other)
         {
             if (!base.Equals(other)
-                || !Convert.VectorObjects.Utils.EqualsOfColor(this.Color, other.Color)
+                || !Utils.EqualsOfColor(this.Color, other.Color)
                 || !this.Width.Equals(other.Width)
                 || this.SourcePoints.Count != other.SourcePoints.Count)
             {

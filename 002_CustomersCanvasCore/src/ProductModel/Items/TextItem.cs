@@ -4,13 +4,11 @@ using Aurigma.GraphicsMill.AdvancedDrawing;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Effects;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Math;
-using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Transformations;
 using CustomersCanvas.Core.Data;
 using Newtonsoft.Json;
 
 using System.Drawing;
 using System.Linq.Expressions;
-using ImageUtils;
 
 namespace CustomersCanvas.Core.ProductModel.Items
 {

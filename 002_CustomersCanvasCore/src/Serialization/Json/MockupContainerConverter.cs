@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Aurigma.GraphicsMill;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
-using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Configuration;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Math;
 using Newtonsoft.Json;
 using CustomersCanvas.Core.Model;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using CustomersCanvas.Core.ProductModel.Items;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Configuration;
+using static Aurigma.GraphicsMill.AjaxControls.VectorObjects.Configuration;
 
 namespace CustomersCanvas.Core.Serialization.Json
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
-using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Configuration;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Serialization.JsonSerializer;
 using Autofac;
 using CustomersCanvas.Core.ProductModel.Items;

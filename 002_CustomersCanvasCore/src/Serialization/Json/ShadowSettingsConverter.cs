@@ -4,7 +4,6 @@ using Aurigma.GraphicsMill;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
 using Newtonsoft.Json;
 using Autofac;
-using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Configuration;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Serialization.JsonSerializer;
 using CustomersCanvas.Core.ProductModel.Items;
 using Newtonsoft.Json.Linq;

@@ -1,0 +1,84 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
+using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Serialization;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
+
+namespace CustomersCanvas.Core.Serialization.Json
+{
+    /// <summary>
+    /// Reads and writes a product in camelCase JSON with the converters of its parts: items by "$type",
+    /// the upgrades of older versions, and image and path data kept in the serialization storage.
+    /// </summary>
+    public class ProductJsonConverter : JsonConverter
+    {
+        public delegate ProductJsonConverter Factory(ISerializableStorage serializationStorage);
+
+        private readonly ISerializableStorage _serializationStorage;
+
+        public ProductJsonConverter(ISerializableStorage serializationStorage = null)
+        {
+            _serializationStorage = serializationStorage;
+        }
+
+        /// <summary>
+        /// Upgrade converters come first, so that they read before the converters of the same types; a
+        /// converter that cannot write is left out when writing.
+        /// </summary>
+        protected virtual IEnumerable<JsonConverter> CreateConverters()
+        {
+            var runTimeStorage = Configuration.FileCache;
+            return new JsonConverter[]
+            {
+                new PlaceholderItemUpgradeConverter(),
+                new PlainTextItemUpgradeConverter(),
+                new PathBoundedTextItemUpgradeConverter(),
+                new ShapeItemUpgradeConverter(),
+                new SurfaceConverter(),
+                new PlaceholderItemConverter(),
+                new ShapeItemConverter(runTimeStorage, _serializationStorage),
+                new ItemConverter(),
+                new ImageSourceConverter(runTimeStorage, _serializationStorage),
+                new MockupContainerConverter(),
+                new PathConverter(),
+                new PointConverter(),
+                new PointFConverter(),
+                new MatrixConverter(),
+                new Product.MarginConverter()
+            };
+        }
+
+        private JsonSerializer CreateSerializer(JsonSerializer outer, bool writing)
+        {
+            var serializer = new JsonSerializer
+            {
+                ContractResolver = new CamelCasePropertyNamesContractResolver(),
+                ReferenceLoopHandling = ReferenceLoopHandling.Ignore
+            };
+            foreach (var converter in CreateConverters().Concat(outer.Converters.Where(x => x != this)))
+            {
+                if (writing ? converter.CanWrite : converter.CanRead)
+                    serializer.Converters.Add(converter);
+            }
+
+            return serializer;
+        }
+
+        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+        {
+            CreateSerializer(serializer, true).Serialize(writer, value);
+        }
+
+        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+        {
+            return CreateSerializer(serializer, false).Deserialize(reader, objectType);
+        }
+
+        public override bool CanConvert(Type objectType)
+        {
+            return typeof(Model.Product).IsAssignableFrom(objectType);
+        }
+    }
+}

@@ -1,0 +1,33 @@
+using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
+using Autofac;
+using CustomersCanvas.Core;
+using CustomersCanvas.Core.Serialization.Json;
+using Xunit;
+using ColorConverter = Aurigma.GraphicsMill.AjaxControls.VectorObjects.Serialization.JsonSerializer.ColorConverter;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace CustomersCanvas.Core.Tests
+{
+    /// <summary>
+    /// The container as the web program (008 Global.asax.cs) registers the core's classes.
+    /// </summary>
+    public static class Program
+    {
+        private static readonly IContainer _container = Build();
+
+        public static IContainer Container => _container;
+
+        private static IContainer Build()
+        {
+            var builder = new ContainerBuilder();
+            builder.RegisterType<ProductJsonConverter>().AsSelf();
+            builder.RegisterType<StateSerializer>().AsSelf();
+            builder.RegisterType<ColorManagement>().AsSelf().SingleInstance();
+            builder.Register(ctx => new ColorConverter(ctx.Resolve<ColorManagement>(), null, null)).AsSelf().SingleInstance();
+            var container = builder.Build();
+            Injector.CurrentFactory = () => container;
+            return container;
+        }
+    }
+}
