@@ -5,6 +5,7 @@ using Autofac;
 using CustomersCanvas.Core.Model;
 using CustomersCanvas.Core.ProductModel.Items;
 using CustomersCanvas.Core.Serialization.Json;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace CustomersCanvas.Core.Tests
@@ -25,6 +26,39 @@ namespace CustomersCanvas.Core.Tests
             Assert.Equal("Hello", readText.Text);
             Assert.Equal(new RgbColor(200, 10, 10), readText.Color);
             Assert.Equal(json, serializer.Serialize(read));
+        }
+
+        [Fact]
+        public void ShapeOfAnOlderVersionIsUpgradedWhenRead()
+        {
+            var serializer = Program.Container.Resolve<StateSerializer>();
+            var json = JObject.Parse(serializer.Serialize(Make()));
+            var shape = (JObject) json.SelectToken("Product.surfaces[0].printAreas[0].containers[0].items[0]");
+            shape["version"] = "3.1.4";
+            shape["rectanglePermissions"] = shape["shapePermissions"];
+            shape["rectanglePermissions"]["allowChangeFillColor"] = false;
+            shape.Remove("shapePermissions");
+            shape["fillColor"] = "rgb(10,20,30)";
+
+            var read = serializer.Deserialize<State>(json.ToString());
+
+            var readShape = (RectangleItem) read.Product.Surfaces[0].PrintAreas[0].Containers[0].Items[0];
+            Assert.False(readShape.ShapePermissions.AllowChangeFillColor);
+            Assert.Equal(new RgbColor(10, 20, 30), readShape.FillColor);
+        }
+
+        [Fact]
+        public void ShapeOfTheCurrentVersionIsNotUpgraded()
+        {
+            var serializer = Program.Container.Resolve<StateSerializer>();
+            var json = JObject.Parse(serializer.Serialize(Make()));
+            var shape = (JObject) json.SelectToken("Product.surfaces[0].printAreas[0].containers[0].items[0]");
+            shape["rectanglePermissions"] = JObject.FromObject(new { allowChangeFillColor = false });
+
+            var read = serializer.Deserialize<State>(json.ToString());
+
+            var readShape = (RectangleItem) read.Product.Surfaces[0].PrintAreas[0].Containers[0].Items[0];
+            Assert.True(readShape.ShapePermissions.AllowChangeFillColor);
         }
 
         public static State Make()
