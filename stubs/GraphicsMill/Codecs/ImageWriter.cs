@@ -152,6 +152,50 @@ namespace Aurigma.GraphicsMill.Codecs
         public PngWriter(string fileName) : base(fileName, ImageFormat.Png) { }
 
         public PngWriter(Stream stream) : base(stream, ImageFormat.Png) { }
+
+        /// <summary>Adds the resolution (a pHYs chunk after IHDR) when the encoder leaves it out.</summary>
+        internal override void Save(Gdi.Bitmap pixels)
+        {
+            using (var encoded = new MemoryStream())
+            {
+                pixels.Save(encoded, ImageFormat.Png);
+                var png = encoded.ToArray();
+                const int afterHeader = 8 + 8 + 13 + 4;
+                if (System.Text.Encoding.ASCII.GetString(png).Contains("pHYs"))
+                {
+                    Stream.Write(png, 0, png.Length);
+                    return;
+                }
+                var chunk = new byte[4 + 4 + 9 + 4];
+                chunk[3] = 9;
+                System.Text.Encoding.ASCII.GetBytes("pHYs", 0, 4, chunk, 4);
+                PutUInt32(chunk, 8, (uint)Math.Round(pixels.HorizontalResolution / 0.0254));
+                PutUInt32(chunk, 12, (uint)Math.Round(pixels.VerticalResolution / 0.0254));
+                chunk[16] = 1;
+                PutUInt32(chunk, 17, Crc32(chunk, 4, 13));
+                Stream.Write(png, 0, afterHeader);
+                Stream.Write(chunk, 0, chunk.Length);
+                Stream.Write(png, afterHeader, png.Length - afterHeader);
+            }
+        }
+
+        private static void PutUInt32(byte[] buffer, int offset, uint value)
+        {
+            for (var i = 0; i < 4; i++)
+                buffer[offset + i] = (byte)(value >> (24 - 8 * i));
+        }
+
+        private static uint Crc32(byte[] data, int offset, int count)
+        {
+            var crc = 0xFFFFFFFFu;
+            for (var i = offset; i < offset + count; i++)
+            {
+                crc ^= data[i];
+                for (var bit = 0; bit < 8; bit++)
+                    crc = (crc & 1) != 0 ? 0xEDB88320u ^ (crc >> 1) : crc >> 1;
+            }
+            return ~crc;
+        }
     }
 
     public class JpegWriter : GdiImageWriter, IMetadataWriter
@@ -179,6 +223,15 @@ namespace Aurigma.GraphicsMill.Codecs
                 parameters.Param[0] = new EncoderParameter(Encoder.Quality, (long)Math.Max(0, Math.Min(100, Quality)));
                 pixels.Save(encoded, Codec(ImageFormat.Jpeg), parameters);
                 var jpeg = encoded.ToArray();
+                // The resolution goes into the JFIF header (units: dots per inch).
+                if (jpeg.Length > 18 && jpeg[2] == 0xFF && jpeg[3] == 0xE0 && System.Text.Encoding.ASCII.GetString(jpeg, 6, 4) == "JFIF")
+                {
+                    var dpiX = (int)Math.Round(pixels.HorizontalResolution);
+                    var dpiY = (int)Math.Round(pixels.VerticalResolution);
+                    jpeg[13] = 1;
+                    jpeg[14] = (byte)(dpiX >> 8); jpeg[15] = (byte)dpiX;
+                    jpeg[16] = (byte)(dpiY >> 8); jpeg[17] = (byte)dpiY;
+                }
                 if (app1 == null)
                 {
                     Stream.Write(jpeg, 0, jpeg.Length);
