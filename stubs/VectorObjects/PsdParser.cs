@@ -122,7 +122,8 @@ namespace Aurigma.GraphicsMill.AjaxControls.VectorObjects
             var toPoints = 72f / (frame.DpiX > 0 ? frame.DpiX : 72);
             var transform = GetTransformFromPsdMatrix(frame.Transform);
             var scale = (float)System.Math.Abs(transform.ScaleY);
-            var fontSize = frame.FontSize * (scale > 0 ? scale : 1);
+            // the type engine's sizes are in pixels
+            var fontSize = frame.FontSize * (scale > 0 ? scale : 1) * toPoints;
             var isRichText = richTextMode == BooleanAndAuto.True || (richTextMode == BooleanAndAuto.Auto && frame.IsParagraphText);
             var text = isRichText
                 ? string.Concat(frame.Text.Split('\n').Select(line => "<p>" + Common.XmlEscape(line) + "</p>"))
@@ -157,7 +158,7 @@ namespace Aurigma.GraphicsMill.AjaxControls.VectorObjects
             result.Font.AllCaps = frame.AllCaps;
             result.Underline = frame.Underline;
             result.Tracking = frame.Tracking;
-            result.Leading = frame.Leading.HasValue ? frame.Leading.Value * (scale > 0 ? scale : 1) : 0;
+            result.Leading = frame.Leading.HasValue ? frame.Leading.Value * (scale > 0 ? scale : 1) * toPoints : 0;
             result.HorizontalScale = frame.HorizontalScale / 100f;
             result.VerticalScale = frame.VerticalScale / 100f;
             result.Alignment = ToTextAlignment(frame.Justification);

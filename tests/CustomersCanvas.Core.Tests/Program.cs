@@ -25,6 +25,13 @@ namespace CustomersCanvas.Core.Tests
             builder.RegisterType<StateSerializer>().AsSelf();
             builder.RegisterType<ColorManagement>().AsSelf().SingleInstance();
             builder.Register(ctx => new ColorConverter(ctx.Resolve<ColorManagement>(), null, null)).AsSelf().SingleInstance();
+            // template conversion (008 registers SpConfiguration and TemplateConfigShortcutsService)
+            builder.RegisterInstance(new TemplateTestConfiguration()).As<ICcConfiguration>();
+            builder.RegisterType<TestShortcutsService>().As<ITemplateConfigShortcutsService>().SingleInstance();
+            builder.RegisterType<CcFontService>().As<ICcFontService>().SingleInstance();
+            builder.RegisterType<FontSubstitutionService.FontSubstitutionService>().As<FontSubstitutionService.IFontSubstitutionService>();
+            builder.RegisterType<Convert.FrameConfigHandler>().AsSelf();
+            builder.RegisterType<Convert.TemplateConverter>().AsSelf();
             var container = builder.Build();
             Injector.CurrentFactory = () => container;
             return container;

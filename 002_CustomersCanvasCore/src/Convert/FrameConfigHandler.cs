@@ -32,7 +32,7 @@ namespace CustomersCanvas.Core.Convert
         }
 
         internal static readonly Regex _markersRegex = new Regex(
-            string.Format("<(\\w+)_([^{0}]+)>|<(\\w+)>", new string(Path.GetInvalidPathChars())), 
+            string.Format("<(\\w+)_([^<>{0}]+)>|<(\\w+)>", new string(Path.GetInvalidPathChars())), 
             RegexOptions.Compiled | RegexOptions.Singleline | RegexOptions.CultureInvariant | RegexOptions.IgnoreCase);
         
         public IPsdFrameConfig GetConfig(Frame frame, TemplateConfig templateConfig)

@@ -243,7 +243,7 @@ namespace Aurigma.GraphicsMill.Codecs.Psd
         /// <summary>PostScript name of the first run's font.</summary>
         public string FontName { get; }
 
-        /// <summary>Font size in points before <see cref="Transform"/>.</summary>
+        /// <summary>Font size in the type engine's units (pixels; points at 72 dpi) before <see cref="Transform"/>.</summary>
         public float FontSize { get; }
 
         public Color Color { get; }
@@ -255,7 +255,7 @@ namespace Aurigma.GraphicsMill.Codecs.Psd
         /// <summary>Tracking in thousandths of an em.</summary>
         public float Tracking { get; }
 
-        /// <summary>Leading in points; null for auto leading.</summary>
+        /// <summary>Leading in the units of <see cref="FontSize"/>; null for auto leading.</summary>
         public float? Leading { get; }
 
         /// <summary>Horizontal and vertical scale in percent.</summary>
