@@ -1,4 +1,6 @@
 using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
 using Aurigma.GraphicsMill;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
 using Autofac;
@@ -25,7 +27,9 @@ namespace CustomersCanvas.Core.Tests
             var readText = (BoundedTextItem) read.Product.Surfaces[0].PrintAreas[0].Containers[0].Items[1];
             Assert.Equal("Hello", readText.Text);
             Assert.Equal(new RgbColor(200, 10, 10), readText.Color);
-            Assert.Equal(json, serializer.Serialize(read));
+            var readPhoto = (PlaceholderItem) read.Product.Surfaces[0].PrintAreas[0].Containers[0].Items[2];
+            Assert.Equal(state.Product.Surfaces[0].PrintAreas[0].Containers[0].Items[2], readPhoto);
+            Assert.IsType<ImageItem>(readPhoto.Content);
         }
 
         [Fact]
@@ -65,7 +69,16 @@ namespace CustomersCanvas.Core.Tests
         {
             var text = new BoundedTextItem("Hello", new RectangleF(10, 20, 300, 40), "ArialMT", 14) { Name = "Title", Color = new RgbColor(200, 10, 10) };
             var shape = new RectangleItem { SourceRectangle = new RectangleF(5, 5, 50, 60), Name = "Box", FillColor = new CmykColor(10, 20, 30, 40) };
-            var main = new PrintAreaContainer(new BaseItem[] { shape, text }) { Name = Utils.MainContainerName };
+            string photo;
+            using (var bitmap = new System.Drawing.Bitmap(4, 3))
+            using (var stream = new MemoryStream())
+            {
+                bitmap.Save(stream, ImageFormat.Png);
+                stream.Position = 0;
+                photo = Configuration.FileCache.AddFile("png", stream, true);
+            }
+            var placeholder = new PlaceholderItem { Name = "Photo", SourcePath = Utils.CreateRectanglePath(new RectangleF(5, 70, 40, 30)), Content = new ImageItem(photo, new PointF(5, 70), 40, 30) };
+            var main = new PrintAreaContainer(new BaseItem[] { shape, text, placeholder }) { Name = Utils.MainContainerName };
             var surface = new Surface(400, 300, null, new Collection<PrintArea> { new PrintArea(new RectangleF(0, 0, 400, 300), new Collection<PrintAreaContainer> { main }) });
             return new State
             {

@@ -47,9 +47,12 @@ namespace CustomersCanvas.Core.Serialization.Json
             }
         }
 
+        /// <summary>
+        /// Placeholders and shapes have converters of their own, which write "$type" themselves.
+        /// </summary>
         public override bool CanConvert(Type objectType)
         {
-            return typeof(BaseItem).IsAssignableFrom(objectType);
+            return typeof(BaseItem).IsAssignableFrom(objectType) && objectType != typeof(PlaceholderItem) && objectType != typeof(ShapeItem);
         }
     }
 }
