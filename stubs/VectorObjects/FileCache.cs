@@ -12,6 +12,9 @@ namespace Aurigma.GraphicsMill.AjaxControls.VectorObjects
         private readonly ConcurrentDictionary<string, SourceImageParams> _imageParams =
             new ConcurrentDictionary<string, SourceImageParams>(StringComparer.Ordinal);
 
+        // Two writers of one id may finish together: the delete and the move are done by one at a time.
+        private readonly object _replaceLock = new object();
+
         public FileCache(string folder)
         {
             if (string.IsNullOrEmpty(folder))
@@ -76,9 +79,12 @@ namespace Aurigma.GraphicsMill.AjaxControls.VectorObjects
             {
                 using (var target = new FileStream(temporary, FileMode.CreateNew, FileAccess.Write))
                     writer(target);
-                if (File.Exists(path))
-                    File.Delete(path);
-                File.Move(temporary, path);
+                lock (_replaceLock)
+                {
+                    if (File.Exists(path))
+                        File.Delete(path);
+                    File.Move(temporary, path);
+                }
             }
             finally
             {

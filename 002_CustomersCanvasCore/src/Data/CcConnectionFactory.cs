@@ -1,5 +1,7 @@
 using System.Data.Common;
+using System.Data.Entity;
 using System.Data.Entity.Infrastructure;
+using System.Data.Entity.Infrastructure.DependencyResolution;
 using System.Configuration;
 using System.Data.SQLite;
 
@@ -22,7 +24,7 @@ namespace CustomersCanvas.Core.Data
                     providerName = ConfigurationManager.ConnectionStrings["ccConnection"].ProviderName;
                 }
 
-                    var factory = DbProviderFactories.GetFactory(providerName);
+                    var factory = DbConfiguration.DependencyResolver.GetService<DbProviderFactory>(providerName);
                     var conn = factory.CreateConnection();
                     conn.ConnectionString = connectionString;
                     return conn;

@@ -13,6 +13,9 @@ namespace CustomersCanvas.Core.Data
             SetProviderServices("System.Data.SQLite", SQLiteProviderFactory.Instance.GetService(typeof(System.Data.Entity.Core.Common.DbProviderServices)) as System.Data.Entity.Core.Common.DbProviderServices);
             AddSqlLiteProviderFactoryEF6();
             AddSqlLiteProviderFactory();
+            // Mono hands out a new system.data DataSet on each read, so the rows above get lost there; EF's own registry keeps them.
+            SetProviderFactory("System.Data.SQLite.EF6", SQLiteProviderFactory.Instance);
+            SetProviderFactory("System.Data.SQLite", SQLiteFactory.Instance);
             SetDefaultConnectionFactory(new CcConnectionFactory());
             SetDatabaseInitializer<CcDbContext>(null);
         }
