@@ -1,6 +1,7 @@
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
 using Autofac;
 using CustomersCanvas.Core;
+using CustomersCanvas.Core.ItemHandlers;
 using CustomersCanvas.Core.Serialization.Json;
 using Xunit;
 using ColorConverter = Aurigma.GraphicsMill.AjaxControls.VectorObjects.Serialization.JsonSerializer.ColorConverter;
@@ -32,6 +33,8 @@ namespace CustomersCanvas.Core.Tests
             builder.RegisterType<FontSubstitutionService.FontSubstitutionService>().As<FontSubstitutionService.IFontSubstitutionService>();
             builder.RegisterType<Convert.FrameConfigHandler>().AsSelf();
             builder.RegisterType<Convert.TemplateConverter>().AsSelf();
+            builder.RegisterType<TokenService>().As<ITokenService>().SingleInstance();
+            builder.RegisterType<RemoteImageLoader>().AsSelf();
             var container = builder.Build();
             Injector.CurrentFactory = () => container;
             return container;
