@@ -2,6 +2,7 @@ using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
 using Autofac;
 using CustomersCanvas.Core;
 using CustomersCanvas.Core.Serialization.Json;
+using CustomersCanvas.Core.Services;
 using Xunit;
 using ColorConverter = Aurigma.GraphicsMill.AjaxControls.VectorObjects.Serialization.JsonSerializer.ColorConverter;
 
@@ -25,6 +26,8 @@ namespace CustomersCanvas.Core.Tests
             builder.RegisterType<StateSerializer>().AsSelf();
             builder.RegisterType<ColorManagement>().AsSelf().SingleInstance();
             builder.Register(ctx => new ColorConverter(ctx.Resolve<ColorManagement>(), null, null)).AsSelf().SingleInstance();
+            // Item data and barcodes (ItemDataHandler and the validators resolve BarcodeService)
+            builder.RegisterType<BarcodeService>().AsSelf();
             var container = builder.Build();
             Injector.CurrentFactory = () => container;
             return container;

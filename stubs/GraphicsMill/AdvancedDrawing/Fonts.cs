@@ -102,8 +102,22 @@ namespace Aurigma.GraphicsMill.AdvancedDrawing
             var subfamily = (names.Subfamily ?? "").ToLowerInvariant();
             if (subfamily.Contains("bold")) style |= FontStyle.Bold;
             if (subfamily.Contains("italic") || subfamily.Contains("oblique")) style |= FontStyle.Italic;
-            _fonts[names.PostScriptName] = new FontEntry(names.PostScriptName, collection.Families[0], style, collection);
+            _fonts[names.PostScriptName] = new FontEntry(names.PostScriptName, InstalledOr(collection.Families[0]), style, collection);
             return names.PostScriptName;
+        }
+
+        /// <summary>The installed family of the same name where there is one: Mono's System.Drawing finds no metrics or glyphs in a private collection's family.</summary>
+        private static FontFamily InstalledOr(FontFamily family)
+        {
+            try
+            {
+                var installed = new FontFamily(family.Name);
+                return installed.Name == family.Name ? installed : family;
+            }
+            catch (ArgumentException)
+            {
+                return family;
+            }
         }
 
         private static FontRegistry LoadInstalled()
