@@ -85,6 +85,9 @@ namespace CustomersCanvas.Core.Tests
             title.ThemeBinding = new ThemeBinding { Text = "main", Styles = new[] { "heading" } };
             var box = Item<RectangleItem>(product, "Box");
             box.ThemeBinding = new ThemeBinding { Fill = "accent", Border = "main" };
+            var photo = Item<PlaceholderItem>(product, "Photo");
+            photo.Content = new ImageItem(new PointF(0, 100), 200, 100);
+            photo.ThemeBinding = new ThemeBinding { Img = "accent", Border = "main" };
 
             var theme = JsonConvert.DeserializeObject<ProductThemeConfig>(@"{
                 ""main"": ""#112233"",
@@ -100,6 +103,8 @@ namespace CustomersCanvas.Core.Tests
             Assert.Equal(20f, title.Tracking);
             Assert.Equal(new RgbColor(250, 200, 0), box.FillColor);
             Assert.Equal(new RgbColor(0x11, 0x22, 0x33), box.BorderColor);
+            Assert.Equal(new RgbColor(250, 200, 0), ((ImageItem) photo.Content).OverlayColor);
+            Assert.Equal(new RgbColor(0x11, 0x22, 0x33), photo.BorderColor);
         }
 
         [Fact]
