@@ -3,6 +3,7 @@ using Autofac;
 using CustomersCanvas.Core;
 using CustomersCanvas.Core.ItemHandlers;
 using CustomersCanvas.Core.Serialization.Json;
+using CustomersCanvas.Core.Services;
 using Xunit;
 using ColorConverter = Aurigma.GraphicsMill.AjaxControls.VectorObjects.Serialization.JsonSerializer.ColorConverter;
 
@@ -35,6 +36,8 @@ namespace CustomersCanvas.Core.Tests
             builder.RegisterType<Convert.TemplateConverter>().AsSelf();
             builder.RegisterType<TokenService>().As<ITokenService>().SingleInstance();
             builder.RegisterType<RemoteImageLoader>().AsSelf();
+            // Item data and barcodes (ItemDataHandler and the validators resolve BarcodeService)
+            builder.RegisterType<BarcodeService>().AsSelf();
             var container = builder.Build();
             Injector.CurrentFactory = () => container;
             return container;
