@@ -7,6 +7,7 @@ using Autofac;
 using CustomersCanvas.Core.Model;
 using CustomersCanvas.Core.ProductModel.Items;
 using CustomersCanvas.Core.Serialization.Json;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -30,6 +31,17 @@ namespace CustomersCanvas.Core.Tests
             var readPhoto = (PlaceholderItem) read.Product.Surfaces[0].PrintAreas[0].Containers[0].Items[2];
             Assert.Equal(state.Product.Surfaces[0].PrintAreas[0].Containers[0].Items[2], readPhoto);
             Assert.IsType<ImageItem>(readPhoto.Content);
+        }
+
+        [Fact]
+        public void ProductRoundTripsThroughTheProductConverterAlone()
+        {
+            var converter = Program.Container.Resolve<ProductJsonConverter.Factory>()(null);
+            var product = Make().Product;
+
+            var read = JsonConvert.DeserializeObject<Product>(JsonConvert.SerializeObject(product, converter), converter);
+
+            Assert.Equal(product, read);
         }
 
         [Fact]

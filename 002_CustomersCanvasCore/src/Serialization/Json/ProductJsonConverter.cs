@@ -3,14 +3,17 @@ using System.Collections.Generic;
 using System.Linq;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Serialization;
+using Autofac;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
+using ColorConverter = Aurigma.GraphicsMill.AjaxControls.VectorObjects.Serialization.JsonSerializer.ColorConverter;
 
 namespace CustomersCanvas.Core.Serialization.Json
 {
     /// <summary>
     /// Reads and writes a product in camelCase JSON with the converters of its parts: items by "$type",
-    /// the upgrades of older versions, and image and path data kept in the serialization storage.
+    /// the upgrades of older versions, image and path data kept in the serialization storage, and the
+    /// program's colour converter when the caller hands none in.
     /// </summary>
     public class ProductJsonConverter : JsonConverter
     {
@@ -57,7 +60,11 @@ namespace CustomersCanvas.Core.Serialization.Json
                 ContractResolver = new CamelCasePropertyNamesContractResolver(),
                 ReferenceLoopHandling = ReferenceLoopHandling.Ignore
             };
-            foreach (var converter in CreateConverters().Concat(outer.Converters.Where(x => x != this)))
+            var converters = CreateConverters().Concat(outer.Converters.Where(x => x != this)).ToList();
+            if (!converters.OfType<ColorConverter>().Any())
+                converters.Add(Injector.Instance.Resolve<ColorConverter>());
+
+            foreach (var converter in converters)
             {
                 if (writing ? converter.CanWrite : converter.CanRead)
                     serializer.Converters.Add(converter);
