@@ -4,7 +4,6 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
-using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Effects;
 using CustomersCanvas.Core.Model;
 using CustomersCanvas.Core.ProductModel.Items;
 using Xunit;
@@ -26,13 +25,13 @@ namespace CustomersCanvas.Core.Tests
         public void Dispose()
         {
             _copied.ForEach(File.Delete);
-            new CcFontService(new FontConfiguration()).UpdateLocalFonts();
+            new CcFontService(new TestConfiguration { SubstitutionFontPostScriptName = "DejaVuSans" }).UpdateLocalFonts();
         }
 
         [Fact]
         public void FontsOfTheFolderAreListedByPostScriptNameAndARescanFindsANewFile()
         {
-            var service = new CcFontService(new FontConfiguration());
+            var service = new CcFontService(new TestConfiguration { SubstitutionFontPostScriptName = "DejaVuSans" });
             var product = Product(new PlainTextItem("Hi", new PointF(10, 10), "DejaVuSansMono", 12) { Name = "Title" });
             CopyFont("DejaVuSansMono.ttf");
             service.UpdateLocalFonts();
@@ -61,13 +60,13 @@ namespace CustomersCanvas.Core.Tests
         {
             var product = Product(new PlainTextItem("Hi", new PointF(10, 10), "DejaVuSans", 12) { Name = "Title" });
 
-            var byPsName = new CcFontService(new FontConfiguration()).CreateProductAvailableFonts(product, new[] { "DejaVuSerif-Bold", "NoSuchFont" }, "DejaVuSans");
+            var byPsName = new CcFontService(new TestConfiguration { SubstitutionFontPostScriptName = "DejaVuSans" }).CreateProductAvailableFonts(product, new[] { "DejaVuSerif-Bold", "NoSuchFont" }, "DejaVuSans");
             Assert.Equal(new[] { "DejaVuSerif-Bold" }, byPsName["DejaVu Serif"].Select(f => f.PostScriptName));
             Assert.Equal(new[] { "DejaVuSans" }, byPsName["DejaVu Sans"].Select(f => f.PostScriptName));
             Assert.True(byPsName["DejaVu Sans"].Single().Default);
             Assert.Equal(2, byPsName.Count);
 
-            var byFamily = new CcFontService(new FontConfiguration { LoadFontListAsPostScriptNames = false }).CreateProductAvailableFonts(product, new[] { "DejaVu Serif" }, "DejaVuSans");
+            var byFamily = new CcFontService(new TestConfiguration { LoadFontListAsPostScriptNames = false, SubstitutionFontPostScriptName = "DejaVuSans" }).CreateProductAvailableFonts(product, new[] { "DejaVu Serif" }, "DejaVuSans");
             Assert.Contains("DejaVuSerif-Bold", byFamily["DejaVu Serif"].Select(f => f.PostScriptName));
             Assert.Contains("DejaVuSerif", byFamily["DejaVu Serif"].Select(f => f.PostScriptName));
             Assert.Contains("DejaVuSans-Bold", byFamily["DejaVu Sans"].Select(f => f.PostScriptName));
@@ -83,7 +82,7 @@ namespace CustomersCanvas.Core.Tests
             byStyle.Font.Style = "Bold";
             var rich = new PlainTextItem("<p><span style=\"font-name:GoneFont;font-size:12\">d</span></p>", new PointF(0, 60), "DejaVuSans", 12) { Name = "Rich", IsRichText = true };
             var product = Product(missing, present, byStyle, rich);
-            var configuration = new FontConfiguration { FontSubstitutionEnabled = true, SubstitutionFontPostScriptName = "DejaVuSans" };
+            var configuration = new TestConfiguration { FontSubstitutionEnabled = true, SubstitutionFontPostScriptName = "DejaVuSans" };
             var service = new FontSubstitution(new CcFontService(configuration), configuration);
 
             var reported = service.SubstituteFonts(product);
@@ -101,7 +100,7 @@ namespace CustomersCanvas.Core.Tests
         public void WithSubstitutionOffAMissingFontIsReportedAndKept()
         {
             var missing = new PlainTextItem("a", new PointF(0, 0), "NoSuchFont-Regular", 12) { Name = "Missing" };
-            var configuration = new FontConfiguration { FontSubstitutionEnabled = false, SubstitutionFontPostScriptName = "DejaVuSans" };
+            var configuration = new TestConfiguration { FontSubstitutionEnabled = false, SubstitutionFontPostScriptName = "DejaVuSans" };
             var service = new FontSubstitution(new CcFontService(configuration), configuration);
 
             Assert.False(service.AllFontsAvalible(missing));
@@ -122,27 +121,6 @@ namespace CustomersCanvas.Core.Tests
             var main = new PrintAreaContainer(items) { Name = Utils.MainContainerName };
             var surface = new Surface(400, 300, null, new Collection<PrintArea> { new PrintArea(new RectangleF(0, 0, 400, 300), new Collection<PrintAreaContainer> { main }) });
             return new Product(null, "Card", new Collection<Surface> { surface });
-        }
-
-        /// <summary>The font settings 008 gives through SpConfiguration.</summary>
-        private class FontConfiguration : ICcConfiguration
-        {
-            public string SubstitutionFontPostScriptName { get; set; } = "DejaVuSans";
-            public bool FontSubstitutionEnabled { get; set; }
-            public bool LoadFontListAsPostScriptNames { get; set; } = true;
-            public bool ParagraphTextEnabled => true;
-            public bool RasterizeVectorInSmartFrame => false;
-            public string DesignImagesPath => null;
-            public bool DefaultPlaceholderCoverModeEnabled => false;
-            public double? LogLifetimeToArchiving => null;
-            public double? LogLifetimeToRemoving => null;
-            public double? LogCleanUpInterval => null;
-            public bool SecureModeEnabled => false;
-            public bool? DebugScriptModeEnabled => null;
-            public bool UnsafeHttpWebApiEnabled => false;
-            public SepiaAlgorithm SepiaAlgorithm => default(SepiaAlgorithm);
-            public string PublicGalleryFolderPath => null;
-            public HintingMode Hinting => default(HintingMode);
         }
     }
 }

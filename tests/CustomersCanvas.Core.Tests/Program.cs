@@ -28,7 +28,7 @@ namespace CustomersCanvas.Core.Tests
             builder.RegisterType<ColorManagement>().AsSelf().SingleInstance();
             builder.Register(ctx => new ColorConverter(ctx.Resolve<ColorManagement>(), null, null)).AsSelf().SingleInstance();
             // template conversion (008 registers SpConfiguration and TemplateConfigShortcutsService)
-            builder.RegisterInstance(new TemplateTestConfiguration()).As<ICcConfiguration>();
+            builder.RegisterInstance(new TestConfiguration()).As<ICcConfiguration>();
             builder.RegisterType<TestShortcutsService>().As<ITemplateConfigShortcutsService>().SingleInstance();
             builder.RegisterType<CcFontService>().As<ICcFontService>().SingleInstance();
             builder.RegisterType<FontSubstitutionService.FontSubstitutionService>().As<FontSubstitutionService.IFontSubstitutionService>();

@@ -3,11 +3,11 @@ using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Effects;
 
 namespace CustomersCanvas.Core.Tests
 {
-    /// <summary>The settings the template converter reads (008 gives them through SpConfiguration).</summary>
-    public class TemplateTestConfiguration : ICcConfiguration
+    /// <summary>The settings the template converter and the font services read (008 gives them through SpConfiguration).</summary>
+    public class TestConfiguration : ICcConfiguration
     {
-        public string SubstitutionFontPostScriptName => "ArialMT";
-        public bool FontSubstitutionEnabled => false;
+        public string SubstitutionFontPostScriptName { get; set; } = "ArialMT";
+        public bool FontSubstitutionEnabled { get; set; }
         public bool ParagraphTextEnabled => true;
         public bool RasterizeVectorInSmartFrame => false;
         public string DesignImagesPath { get; set; } = System.IO.Path.GetTempPath();
@@ -19,7 +19,7 @@ namespace CustomersCanvas.Core.Tests
         public bool? DebugScriptModeEnabled => null;
         public bool UnsafeHttpWebApiEnabled => false;
         public SepiaAlgorithm SepiaAlgorithm => default(SepiaAlgorithm);
-        public bool LoadFontListAsPostScriptNames => true;
+        public bool LoadFontListAsPostScriptNames { get; set; } = true;
         public string PublicGalleryFolderPath => null;
         public HintingMode Hinting => default(HintingMode);
     }
