@@ -1,22 +1,46 @@
+using System;
 using NLog;
 
 namespace CustomersCanvas.Core.ExtensionMethods
 {
+    /// <summary>
+    /// Log calls that may name the calling method; the name goes in front of the message as "[caller] ".
+    /// </summary>
     public static class LoggerExtensionMethods
     {
-        public static void DebugExt(this Logger logger, string message)
+        public static void TraceExt(this Logger logger, string message, string caller = null)
         {
-            logger.Debug(message);
+            logger.Trace(WithCaller(message, caller));
         }
 
-        public static void InfoExt(this Logger logger, string message)
+        public static void DebugExt(this Logger logger, string message, string caller = null)
         {
-            logger.Info(message);
+            logger.Debug(WithCaller(message, caller));
         }
 
-        public static void WarnExt(this Logger logger, string message)
+        public static void InfoExt(this Logger logger, string message, string caller = null)
         {
-            logger.Warn(message);
+            logger.Info(WithCaller(message, caller));
+        }
+
+        public static void WarnExt(this Logger logger, string message, string caller = null)
+        {
+            logger.Warn(WithCaller(message, caller));
+        }
+
+        public static void ErrorExt(this Logger logger, string message, string caller = null)
+        {
+            logger.Error(WithCaller(message, caller));
+        }
+
+        public static void ErrorExt(this Logger logger, Exception exception, string message, string caller = null)
+        {
+            logger.Error(exception, WithCaller(message, caller));
+        }
+
+        private static string WithCaller(string message, string caller)
+        {
+            return string.IsNullOrEmpty(caller) ? message : $"[{caller}] {message}";
         }
     }
 }

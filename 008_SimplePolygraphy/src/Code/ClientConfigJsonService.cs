@@ -4,7 +4,6 @@ using SimplePolygraphy.Code.BaseEditor.UiConfiguration;
 using CustomersCanvas.Core;
 using CustomersCanvas.Core.Model;
 using CustomersCanvas.Core.Serialization.Json;
-using CustomersCanvas.Core.Utilities;
 
 namespace SimplePolygraphy.Code
 {

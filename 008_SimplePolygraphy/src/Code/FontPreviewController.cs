@@ -1,5 +1,4 @@
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
-using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Configuration;
 using System;
 using System.Net;
 using System.Net.Http;
@@ -9,6 +8,9 @@ using SimplePolygraphy.Code.Controllers;
 
 namespace SimplePolygraphy.Code
 {
+    // Inside the namespace, so that FileCache and Logger name the library's static accessors, not its types.
+    using static Aurigma.GraphicsMill.AjaxControls.VectorObjects.Configuration;
+
     [ApiKeyAuthorizationFilter(false)]
     public class FontPreviewController : ApiController
     {
@@ -26,7 +28,7 @@ namespace SimplePolygraphy.Code
             try
             {
                 var stream = FontPreviewService.GetFontPreview(fontPsName, fontSize, previewText, scale);
-                return stream.StreamToResponse(FontPreviewService.FontPreviewMimeType);
+                return ControllerHelper.StreamToResponse(stream, FontPreviewService.FontPreviewMimeType);
             }
             catch (Exception x)
             {
@@ -34,8 +36,8 @@ namespace SimplePolygraphy.Code
                     "postscript name: {0}, font size: {1}, text: {2}, scale: {3}, exception {4}: {5}.",
                     fontPsName, fontSize, previewText, scale, x.GetType(), x.Message);
                 Logger.Error(message, x);
-                return string.Format("Sorry, {0} error occurred on load font: {1}.", x.GetType(), fontPsName)
-                    .ErrorMessageToResponse(HttpStatusCode.InternalServerError);
+                return ControllerHelper.ErrorMessageToResponse(
+                    string.Format("Sorry, {0} error occurred on load font: {1}.", x.GetType(), fontPsName), HttpStatusCode.InternalServerError);
             }
         }
 

@@ -1,11 +1,13 @@
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
-using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Configuration;
 using System.Collections.Concurrent;
 using System.Drawing;
 using System.IO;
 
 namespace SimplePolygraphy.Code
 {
+    // Inside the namespace, so that FileCache and Logger name the library's static accessors, not its types.
+    using static Aurigma.GraphicsMill.AjaxControls.VectorObjects.Configuration;
+
     public static class FontPreviewService
     {
         public const string FontPreviewMimeType = "image/png";

@@ -5,6 +5,7 @@ using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
 using Aurigma.GraphicsMill.Codecs;
 using CustomersCanvas.Core;
 using CustomersCanvas.Core.Model;
+using PrintAreaContainerRenderingType = Aurigma.GraphicsMill.AjaxControls.VectorObjects.RenderingType;
 
 namespace SimplePolygraphy.Code
 {

@@ -22,7 +22,8 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Serialization;
 using SimplePolygraphy.Code.BaseEditor;
-using ColorConverter = CustomersCanvas.Core.Serialization.Json.ColorConverter;
+using ColorConverter = Aurigma.GraphicsMill.AjaxControls.VectorObjects.Serialization.JsonSerializer.ColorConverter;
+using UiConfiguration = SimplePolygraphy.Code.BaseEditor.UiConfiguration;
 
 
 namespace SimplePolygraphy.Code

@@ -10,7 +10,6 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
-using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Configuration;
 using NLog;
 using SimplePolygraphy.Code.Controllers;
 using SimplePolygraphy.Code.Serialization.LongTimeStorage;
@@ -19,6 +18,9 @@ using SimplePolygraphy.Code.Serialization;
 
 namespace SimplePolygraphy.Code
 {
+    // Inside the namespace, so that FileCache and Logger name the library's static accessors, not its types.
+    using static Aurigma.GraphicsMill.AjaxControls.VectorObjects.Configuration;
+
     public class StatesService : IStatesService, IRollbackStateStorage
     {
         private static readonly TaskFactory _loadStateTaskFactory = new TaskFactory(

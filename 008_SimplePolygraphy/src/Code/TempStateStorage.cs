@@ -10,6 +10,7 @@ using Newtonsoft.Json;
 using NLog;
 using SimplePolygraphy.Code.Controllers;
 using SimplePolygraphy.Code.Serialization.LongTimeStorage;
+using SimplePolygraphy.Code.Serialization;
 
 namespace SimplePolygraphy.Code
 {

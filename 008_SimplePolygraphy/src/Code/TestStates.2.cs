@@ -8,7 +8,7 @@ namespace SimplePolygraphy.Code
     using Aurigma.GraphicsMill.Transforms;
     using CustomersCanvas.Core.Model;
     using CustomersCanvas.Core.ProductModel.Items;
-    using CustomersCanvas.Core.RenderingConfig;
+    using static CustomersCanvas.Core.RenderingConfig;
     using SimplePolygraphy.Code.Serialization.LongTimeStorage;
     using System;
     using System.Collections.Generic;
@@ -16,6 +16,7 @@ namespace SimplePolygraphy.Code
     using System.Linq;
     using ZXing;
     using Path = Aurigma.GraphicsMill.AjaxControls.VectorObjects.Math.Path;
+    using PointF = System.Drawing.PointF;
 
     public static partial class TestStates
     {

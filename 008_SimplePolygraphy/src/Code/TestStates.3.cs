@@ -46,11 +46,11 @@ namespace SimplePolygraphy.Code
             var printArea = new PrintArea(RectangleF.FromLTRB(50, 50, 623f, 623f));
             surface.PrintAreas.Add(printArea);
 
-            printArea.Containers.Add(new PrintAreaContainer(new BoundedTextItem
+            printArea.Containers.Add(new PrintAreaContainer(new BaseItem[] { new BoundedTextItem
                                                                 { TextRectangle = new RectangleF(0, 0,printArea.Bounds.Width, printArea.Bounds.Height),
                                                                     Text = "Lorem ipsum dolor sit amet, consectetur adipisicing elit, sed do eiusmod tempor incididunt ut labore et dolore magna aliqua",
                                                                     Font = { PostScriptName = "ArialMT", Size = 45}
-                                                                }));
+                                                                } }));
             return new SpState { Product = product };
         }
 
@@ -130,12 +130,12 @@ namespace SimplePolygraphy.Code
             surface.PrintAreas.Add(printArea);
 
             // Add some test text
-            printArea.Containers.Add(new PrintAreaContainer(new BoundedTextItem
+            printArea.Containers.Add(new PrintAreaContainer(new BaseItem[] { new BoundedTextItem
             {
                 TextRectangle = new RectangleF(0, 0, printArea.Bounds.Width, printArea.Bounds.Height),
                 Text = "Lorem ipsum dolor sit amet, consectetur adipisicing elit, sed do eiusmod tempor incididunt ut labore et dolore magna aliqua",
                 Font = { PostScriptName = "ArialMT", Size = 45 }
-            }));
+            } }));
 
             return new SpState { Product = product };
         }

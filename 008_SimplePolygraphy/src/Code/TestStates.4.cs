@@ -6,18 +6,21 @@ using System.Linq;
 using System.Web.UI.WebControls;
 using Aurigma.GraphicsMill;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
-using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Configuration;
 using CustomersCanvas.Core;
-using CustomersCanvas.Core.Convert.SurfaceTemplate;
+using static CustomersCanvas.Core.Convert.SurfaceTemplate;
 using CustomersCanvas.Core.Model;
 using CustomersCanvas.Core.ProductModel;
 using CustomersCanvas.Core.ProductModel.Items;
 using Path = System.IO.Path;
 using Color = Aurigma.GraphicsMill.Color;
 using Pen = CustomersCanvas.Core.Convert.SurfaceTemplate.Pen;
+using Unit = System.Web.UI.WebControls.Unit;
 
 namespace SimplePolygraphy.Code
 {
+    // Inside the namespace, so that FileCache and Logger name the library's static accessors, not its types.
+    using static Aurigma.GraphicsMill.AjaxControls.VectorObjects.Configuration;
+
     public static partial class TestStates
     {
         public static Product GetRenderingProduct()

@@ -1,22 +1,14 @@
 using System.Drawing;
 using System.IO;
 using CustomersCanvas.Core.ProductModel;
-using CustomersCanvas.Core.ProductModel.Attachments;
 using CustomersCanvas.Core.ProductModel.Items;
-using CustomersCanvas.Core.ProductModel.TextStyles;
-using CustomersCanvas.Core.ProductModel.TextStyles.Fonts;
-using CustomersCanvas.Core.ProductModel.TextStyles.Paragraphs;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Math;
 using System.Collections.Generic;
-using CustomersCanvas.Core.Model.Constraints.Items.PlaceholderConstraints;
-using CustomersCanvas.Core.ProductModel.Constraints;
-using CustomersCanvas.Core.ProductModel.Constraints.Items.PlaceholderConstraints;
-using CustomersCanvas.Core.ProductModel.Pages;
-using CustomersCanvas.Core.ProductModel.VariableFonts;
 using Aurigma.GraphicsMill;
 using Path = Aurigma.GraphicsMill.AjaxControls.VectorObjects.Math.Path;
 using PointF = System.Drawing.PointF;
 using RectangleF = System.Drawing.RectangleF;
+using Point = System.Drawing.Point;
 
 namespace SimplePolygraphy.Code {
 	public static partial class TestStates {

@@ -2,7 +2,6 @@ using System.Drawing;
 using System.IO;
 using Aurigma.GraphicsMill;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
-using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Configuration;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Math;
 using CustomersCanvas.Core;
 using CustomersCanvas.Core.ProductModel;
@@ -10,9 +9,14 @@ using CustomersCanvas.Core.ProductModel.Items;
 using ImageItem = CustomersCanvas.Core.ProductModel.Items.ImageItem;
 using Item = CustomersCanvas.Core.ProductModel.Items.Item;
 using Path = Aurigma.GraphicsMill.AjaxControls.VectorObjects.Math.Path;
+using PointF = System.Drawing.PointF;
+using Utils = CustomersCanvas.Core.Utils;
 
 namespace SimplePolygraphy.Code
 {
+    // Inside the namespace, so that FileCache and Logger name the library's static accessors, not its types.
+    using static Aurigma.GraphicsMill.AjaxControls.VectorObjects.Configuration;
+
     public static partial class TestStates
     {
         public static Serialization.LongTimeStorage.SpState GetWarningProduct(int hiResDpi)

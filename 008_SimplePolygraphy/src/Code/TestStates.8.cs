@@ -1,6 +1,6 @@
 using Aurigma.GraphicsMill;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
-using Aurigma.GraphicsMill.AjaxControls.VectorObjects.FileCache;
+using static Aurigma.GraphicsMill.AjaxControls.VectorObjects.FileCache;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Math;
 using CustomersCanvas.Core;
 using CustomersCanvas.Core.Model;
@@ -9,13 +9,14 @@ using SimplePolygraphy.Code.Serialization.LongTimeStorage;
 using System;
 using System.Drawing;
 using System.IO;
+using PointF = System.Drawing.PointF;
+using Utils = CustomersCanvas.Core.Utils;
+using Path = System.IO.Path;
 
 namespace SimplePolygraphy.Code
 {
-    public static class TestStates
+    public static partial class TestStates
     {
-        public static string TestResourcesPath;
-
         public static Product GetUserImagesProduct()
         {
             int surWidth = 800;

@@ -6,6 +6,8 @@ using CustomersCanvas.Core.ProductModel.Items;
 using SimplePolygraphy.Code.Serialization.LongTimeStorage;
 using System;
 using System.Drawing;
+using PointF = System.Drawing.PointF;
+using Utils = CustomersCanvas.Core.Utils;
 
 namespace SimplePolygraphy.Code
 {

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using Autofac;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
-using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Configuration;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Math;
 using CustomersCanvas.Core;
 using CustomersCanvas.Core.Convert;
@@ -12,9 +11,15 @@ using CustomersCanvas.Core.ProductModel;
 using CustomersCanvas.Core.ProductModel.Items;
 using SimplePolygraphy.Code.Serialization.LongTimeStorage;
 using Path = System.IO.Path;
+using PointF = System.Drawing.PointF;
+using Utils = CustomersCanvas.Core.Utils;
+using System;
 
 namespace SimplePolygraphy.Code
 {
+  // Inside the namespace, so that FileCache and Logger name the library's static accessors, not its types.
+  using static Aurigma.GraphicsMill.AjaxControls.VectorObjects.Configuration;
+
   // Available from test projects 
   public static partial class TestStates
   {

@@ -7,7 +7,6 @@ using System.Net.Http;
 using System.Web.Http;
 using Aurigma.GraphicsMill;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
-using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Configuration;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Effects;
 using Aurigma.GraphicsMill.Codecs;
 using Autofac;
@@ -17,6 +16,9 @@ using Newtonsoft.Json;
 
 namespace SimplePolygraphy.Controllers
 {
+    // Inside the namespace, so that FileCache and Logger name the library's static accessors, not its types.
+    using static Aurigma.GraphicsMill.AjaxControls.VectorObjects.Configuration;
+
     [ApiKeyAuthorizationFilter(false)]
     public class ImageEditorController : ApiController
     {

@@ -5,11 +5,13 @@ using System.Net;
 using System.Net.Http;
 using System.Web;
 using System.Web.Http;
-using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Configuration;
 using SimplePolygraphy.Code.Controllers;
 
 namespace SimplePolygraphy.Controllers
 {
+   // Inside the namespace, so that FileCache and Logger name the library's static accessors, not its types.
+   using static Aurigma.GraphicsMill.AjaxControls.VectorObjects.Configuration;
+
    [ApiKeyAuthorizationFilter(false)]
    public class SourceImagesController : ApiController
    {

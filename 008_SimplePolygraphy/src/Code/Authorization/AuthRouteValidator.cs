@@ -30,7 +30,7 @@ namespace SimplePolygraphy.Code.Authorization
                 return null;
             }
 
-            foreach (var route in _authConfig.Routes)
+            foreach (AuthRouteConfig route in _authConfig.Routes)
             {
                 if (IsUriMatchToPath(route) && IsContainsMethod(route))
                 {

@@ -9,6 +9,7 @@ using System.Linq;
 using System.Web.Http;
 using Aurigma.GraphicsMill.Licensing;
 using SimplePolygraphy.Code.Authorization;
+using License = CustomersCanvas.Licensing.License;
 
 namespace SimplePolygraphy.Code.Controllers
 {

@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using System.Web;
 using System.Web.Http;
 using System.Web.Script.Serialization;
-using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Configuration;
 using CustomersCanvas.Core;
 using CustomersCanvas.Core.Convert;
 using CustomersCanvas.Core.Model;
@@ -18,6 +17,9 @@ using HttpStatusCode = System.Net.HttpStatusCode;
 
 namespace SimplePolygraphy.Code.Controllers
 {
+    // Inside the namespace, so that FileCache and Logger name the library's static accessors, not its types.
+    using static Aurigma.GraphicsMill.AjaxControls.VectorObjects.Configuration;
+
     public class ControllerHelper
     {
         public class CcHttpResponseException : HttpResponseException

@@ -10,14 +10,14 @@ using CustomersCanvas.Core;
 using CustomersCanvas.Core.Data;
 using Newtonsoft.Json;
 using PsdEditorDemo;
-using PsdEditorDemo.CustomersCanvas.Core;
+using ProductModel = CustomersCanvas.Core.ProductModel;
 using SimplePolygraphy.Code.Model;
 using SimplePolygraphy.Code.Serialization;
 
 namespace SimplePolygraphy.Code.Controllers
 {
     [RoutePrefix("api/HiRes")]
-    [ApiKeyAuthorizationFilter(moveToken: false)]
+    [ApiKeyAuthorizationFilter(false)]
     public class HiResController : ApiController
     {
         private readonly RenderingController _renderingController;
@@ -123,7 +123,7 @@ namespace SimplePolygraphy.Code.Controllers
                 var responseMessage = ControllerHelper.ObjectToJsonResponse(response);
                 if (request.ClientData != null)
                 {
-                    responseMessage.Headers.Add("X-ClientData", new Aurigma.GraphicsMill.AjaxControls.VectorObjects.Serialization.JsonSerializer().Serialize(request.ClientData));
+                    responseMessage.Headers.Add("X-ClientData", Newtonsoft.Json.JsonConvert.SerializeObject(request.ClientData, new Aurigma.GraphicsMill.AjaxControls.VectorObjects.Serialization.JsonSerializer.ColorConverter(null)));
                 }
 
                 return responseMessage;

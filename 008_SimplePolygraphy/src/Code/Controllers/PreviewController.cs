@@ -19,6 +19,7 @@ using System.Web;
 using System.Web.Http;
 using System.Web.SessionState;
 using ItemsData = CustomersCanvas.Core.ProductModel.ItemsData;
+using SimplePolygraphy.Code.Serialization;
 
 namespace SimplePolygraphy.Code.Controllers
 {
@@ -103,7 +104,7 @@ namespace SimplePolygraphy.Code.Controllers
 
                 var result = ControllerHelper.ObjectToJsonResponse(previewUrls);
                 if (request.ClientData != null)
-                    result.Headers.Add("X-ClientData", new JsonSerializer((ColorManagement)null).Serialize(request.ClientData));
+                    result.Headers.Add("X-ClientData", Newtonsoft.Json.JsonConvert.SerializeObject(request.ClientData, new Aurigma.GraphicsMill.AjaxControls.VectorObjects.Serialization.JsonSerializer.ColorConverter(null)));
                 return result;
             }
             catch (Exception ex)
@@ -249,7 +250,7 @@ namespace SimplePolygraphy.Code.Controllers
                 }
                 catch (Exception ex)
                 {
-                    Configuration.Logger.Error($"Exception while downloading external image '{url}'", ex);
+                    Aurigma.GraphicsMill.AjaxControls.VectorObjects.Configuration.Logger.Error($"Exception while downloading external image '{url}'", ex);
                 }
             })).ToArray());
         }

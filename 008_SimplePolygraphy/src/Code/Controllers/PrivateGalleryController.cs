@@ -9,7 +9,6 @@ using System.Threading;
 using System.Web;
 using System.Web.Http;
 using System.Web.Http.Cors;
-using Aurigma.GraphicsMill.AjaxControls.VectorObjects.FileStorage;
 using Newtonsoft.Json;
 using CustomersCanvas.Core;
 using CustomersCanvas.Core.Exceptions;

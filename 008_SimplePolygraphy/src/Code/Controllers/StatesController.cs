@@ -9,6 +9,7 @@ using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
 using CustomersCanvas.Core.Model;
 using NLog;
 using SimplePolygraphy.Code.StateManagment;
+using CustomersCanvas.Core.ExtensionMethods;
 
 
 
@@ -93,7 +94,7 @@ namespace SimplePolygraphy.Code.Controllers
             return ControllerHelper.StreamToResponse(
                 File.OpenRead(path), 
                 MimeMapping.GetMimeMapping(stateId), 
-                fileName, onCompleted: () =>
+                fileName, onResponseDispose: () =>
                 {
                   exitReadLockEvent.Set();
                 });

@@ -3,12 +3,14 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
-using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Configuration;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Serialization;
 using CustomersCanvas.Core.Validators;
 
 namespace SimplePolygraphy.Code.Controllers
 {
+    // Inside the namespace, so that FileCache and Logger name the library's static accessors, not its types.
+    using static Aurigma.GraphicsMill.AjaxControls.VectorObjects.Configuration;
+
     /// <summary>
     /// Turns an exception into a JSON array of errors, each with Message and ErrorLevel, checked in
     /// the order: wrapped HTTP response, unexpected error, validation failure.
@@ -47,7 +49,7 @@ namespace SimplePolygraphy.Code.Controllers
                 {
                     // Client data goes back in a header, serialised with the Graphics Mill
                     // serializer without colour management.
-                    httpResponse.Headers.Add("X-ClientData", new JsonSerializer((ColorManagement)null).Serialize(clientData));
+                    httpResponse.Headers.Add("X-ClientData", Newtonsoft.Json.JsonConvert.SerializeObject(clientData, new Aurigma.GraphicsMill.AjaxControls.VectorObjects.Serialization.JsonSerializer.ColorConverter(null)));
                 }
 
                 return httpResponse;
@@ -72,7 +74,7 @@ namespace SimplePolygraphy.Code.Controllers
                 var httpResponse = ControllerHelper.ToJsonResponse(errors, HttpStatusCode.InternalServerError);
                 if (clientData != null)
                 {
-                    httpResponse.Headers.Add("X-ClientData", new JsonSerializer((ColorManagement)null).Serialize(clientData));
+                    httpResponse.Headers.Add("X-ClientData", Newtonsoft.Json.JsonConvert.SerializeObject(clientData, new Aurigma.GraphicsMill.AjaxControls.VectorObjects.Serialization.JsonSerializer.ColorConverter(null)));
                 }
 
                 return httpResponse;
@@ -126,7 +128,7 @@ namespace SimplePolygraphy.Code.Controllers
             var response2 = ControllerHelper.ToJsonResponse(errorList, statusCode);
             if (clientData != null)
             {
-                response2.Headers.Add("X-ClientData", new JsonSerializer((ColorManagement)null).Serialize(clientData));
+                response2.Headers.Add("X-ClientData", Newtonsoft.Json.JsonConvert.SerializeObject(clientData, new Aurigma.GraphicsMill.AjaxControls.VectorObjects.Serialization.JsonSerializer.ColorConverter(null)));
             }
 
             return response2;

@@ -6,15 +6,18 @@ using System.Net;
 using System.Threading.Tasks;
 using Aurigma.GraphicsMill;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
-using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Configuration;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Math;
 using Aurigma.GraphicsMill.Codecs;
 using CustomersCanvas.Core.ProductModel.Items;
 using NLog;
 using SimplePolygraphy.Controllers;
+using Path = System.IO.Path;
 
 namespace SimplePolygraphy.Code.ImagePicker
 {
+    // Inside the namespace, so that FileCache and Logger name the library's static accessors, not its types.
+    using static Aurigma.GraphicsMill.AjaxControls.VectorObjects.Configuration;
+
     public class Cache: IMetaDataCache
     {
         private static readonly Logger _logger = LogManager.GetCurrentClassLogger();

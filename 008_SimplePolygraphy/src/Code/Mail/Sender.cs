@@ -1,11 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Net.Sockets;
+using System.Net;
+using System.Net.Mail;
+using System.Net.Mime;
+using System.Text;
 using System.Web.Hosting;
 using System.Xml.Serialization;
-using HigLabo.Net.Mail;
-using HigLabo.Net.Smtp;
 using System.IO;
 
 namespace SimplePolygraphy.Code.Mail {
@@ -28,22 +29,17 @@ namespace SimplePolygraphy.Code.Mail {
 				config.TemplateFileName = Path.Combine(HostingEnvironment.MapPath("~/Configuration/email"), config.TemplateFileName);
 			}
 
-			using (var client = new SmtpClient {
-				ServerName = config.SmtpServerName,
-				Port = config.Port,
-				Ssl = config.SslEnabled,
-				UserName = config.Login,
-				Password = config.Password
+			using (var client = new SmtpClient(config.SmtpServerName, config.Port) {
+				EnableSsl = config.SslEnabled
 			}) {
+				// System.Net.Mail picks the SMTP authentication mechanism itself: Login and Auto both send the credentials.
 				switch(config.AuthMethod) {
 					case Configuration.AuthMode.None:
-						client.AuthenticateMode = SmtpAuthenticateMode.None;
+						client.UseDefaultCredentials = false;
 						break;
 					case Configuration.AuthMode.Login:
-						client.AuthenticateMode = SmtpAuthenticateMode.Login;
-						break;
 					case Configuration.AuthMode.Auto:
-						client.AuthenticateMode = SmtpAuthenticateMode.Auto;
+						client.Credentials = new NetworkCredential(config.Login, config.Password);
 						break;
 				}
 
@@ -64,22 +60,24 @@ namespace SimplePolygraphy.Code.Mail {
 					.Replace("[TIMESTAMP]", DateTime.Now.ToString("d MMM yyyy HH:m:s tt zzz", CultureInfo.InvariantCulture))
 					.Replace("[MESSAGE]", message);
 
-				var msg = new SmtpMessage {
-					ContentTransferEncoding = TransferEncoding.Base64,
-					HeaderTransferEncoding = TransferEncoding.Base64,
+				using (var msg = new MailMessage {
+					BodyTransferEncoding = TransferEncoding.Base64,
+					HeadersEncoding = Encoding.UTF8,
+					SubjectEncoding = Encoding.UTF8,
+					BodyEncoding = Encoding.UTF8,
 					Subject = subject,
-					BodyText = message,
+					Body = message,
 					From = new MailAddress(config.From)
-				};
+				}) {
+					foreach (string email in emails) {
+						msg.To.Add(new MailAddress(email));
+					}
 
-				foreach (string email in emails) {
-					msg.To.Add(new MailAddress(email));
-				}
-
-				var res = client.SendMail(msg);
-
-				if (!res.SendSuccessful) {
-					throw new MailException($"Send mail failed on {res.State}");
+					try {
+						client.Send(msg);
+					} catch (SmtpException ex) {
+						throw new MailException($"Send mail failed on {ex.StatusCode}: {ex.Message}", ex);
+					}
 				}
 			}
 		}

@@ -18,8 +18,6 @@ using AutoMapper;
 using CustomersCanvas.Core.Serialization.Json;
 using Newtonsoft.Json.Serialization;
 using FlipType = Aurigma.GraphicsMill.Transforms.FlipType;
-using HorizontalAlignment = Aurigma.GraphicsMill.Transforms.HorizontalAlignment;
-using VerticalAlignment = Aurigma.GraphicsMill.Transforms.VerticalAlignment;
 
 namespace SimplePolygraphy.Code.Serialization
 {

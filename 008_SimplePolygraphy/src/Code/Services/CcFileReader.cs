@@ -11,6 +11,7 @@ using CustomersCanvas.Core.Model;
 using Utils = Aurigma.GraphicsMill.AjaxControls.VectorObjects.Math.Utils;
 using Bitmap = Aurigma.GraphicsMill.Bitmap;
 using PointF = Aurigma.GraphicsMill.AjaxControls.VectorObjects.Math.PointF;
+using Path = System.IO.Path;
 
 namespace SimplePolygraphy.Code.Services
 {

@@ -1,6 +1,4 @@
 using CustomersCanvas.Core;
-using CustomersCanvas.Core.AssetSource;
-using CustomersCanvas.Core.ImageProcessing;
 using CustomersCanvas.Core.ProductModel.Items;
 using SimplePolygraphy.Code.Model;
 using System.Drawing;

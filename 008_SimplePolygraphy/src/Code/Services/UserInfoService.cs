@@ -131,14 +131,13 @@ namespace SimplePolygraphy.Code.Services
                         }
 
                         var metadata = _barcodeService.GetBarcodeMetadata(
-                            barcodeInfo: barcodeData,
+                            barcodeData: barcodeData,
                             dpi: dpi ?? 300,
-                            barcodeSize: printAreaSize != null
+                            size: printAreaSize != null
                                 ? (int)(Math.Max(printAreaSize.Value.Width, printAreaSize.Value.Height) / 2)
                                 : 300,
-                            fontName: "Sample",
-                            fontPsName: "ArialMT",
-                            exceptionMessage: ""
+                            stubText: "Sample",
+                            stubPostScriptName: "ArialMT"
                         );
 
                         result.Add(pair.Key, new

@@ -3,7 +3,6 @@ using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
 using Aurigma.GraphicsMill.Codecs;
 using CustomersCanvas.Core;
 using CustomersCanvas.Core.Serialization.Json;
-using CustomersCanvas.Core.StarvedBusinessLogic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using NLog;

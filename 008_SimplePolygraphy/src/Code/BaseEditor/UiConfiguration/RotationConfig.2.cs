@@ -2,7 +2,7 @@ using Newtonsoft.Json;
 
 namespace SimplePolygraphy.Code.BaseEditor.UiConfiguration
 {
-	public class RotationConfig
+	public partial class RotationConfig
 	{
 		[JsonProperty("stepAngle")]
 		public float? StepAngle;

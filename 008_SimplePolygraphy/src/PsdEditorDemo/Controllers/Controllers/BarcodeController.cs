@@ -1,4 +1,3 @@
-using CustomersCanvas.Core.Services.BarcodeCreation;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using SimplePolygraphy.Code.Controllers;

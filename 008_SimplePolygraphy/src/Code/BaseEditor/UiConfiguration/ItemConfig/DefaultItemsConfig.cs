@@ -4,6 +4,7 @@ using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
 using Aurigma.GraphicsMill.Transforms;
 using CustomersCanvas.Core;
 using CustomersCanvas.Core.ProductModel.Items;
+using JetBrains.Annotations;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 

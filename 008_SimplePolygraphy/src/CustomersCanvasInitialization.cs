@@ -1,0 +1,59 @@
+using System.Web.Http;
+using System.Web.Routing;
+using Autofac;
+using Autofac.Integration.WebApi;
+using CustomersCanvas.Core;
+using CustomersCanvas.Core.Data;
+using NLog;
+using SimplePolygraphy.Code;
+
+namespace SimplePolygraphy
+{
+    /// <summary>
+    /// Start of the application (Global.Application_Start): container, routes, resources path, token database, background services.
+    /// Bundles are not registered: their LESS styles need BundleTransformer's translator, which the stand-in does not have.
+    /// </summary>
+    public static class CustomersCanvasInitialization
+    {
+        public static void Load()
+        {
+            var builder = new ContainerBuilder();
+            foreach (var registration in Global.DefaultDependecies.Values)
+                registration(builder);
+
+            // Resolved from the request scope by ApiKeyAuthorizationFilterAttribute.
+            builder.Register(ctx => LogManager.GetLogger("WebApi")).As<ILogger>().SingleInstance();
+            // Controllers are components too: some take others in their constructors (HiRes, Preview, PrivateGallery).
+            builder.RegisterApiControllers(typeof(Global).Assembly);
+            builder.RegisterWebApiFilterProvider(GlobalConfiguration.Configuration);
+
+            var container = builder.Build();
+            Injector.CurrentFactory = () => container;
+
+            GlobalConfiguration.Configure(config =>
+            {
+                config.DependencyResolver = new AutofacWebApiDependencyResolver(container);
+                config.EnableCors();
+                config.MapHttpAttributeRoutes();
+                config.Routes.MapHttpRoute("PrivateGallery", "api/Gallery/Private/{userId}/{action}/{*itemPath}",
+                    new { controller = "PrivateGallery", itemPath = RouteParameter.Optional });
+                config.Routes.MapHttpRoute("PublicGallery", "api/Gallery/Public/{action}/{*filePath}",
+                    new { controller = "PublicGallery" });
+                config.Routes.MapHttpRoute("ProductTemplates", "api/ProductTemplates/{action}/{*id}",
+                    new { controller = "ProductTemplates", id = RouteParameter.Optional });
+                config.Routes.MapHttpRoute("States", "api/users/{userId}/states/{stateId}",
+                    new { controller = "States", stateId = RouteParameter.Optional });
+                config.Routes.MapHttpRoute("DefaultApi", "api/{controller}/{action}/{id}",
+                    new { action = "Default", id = RouteParameter.Optional });
+            });
+
+            RouteTable.Routes.MapPageRoute("EditorPage", "Editor/{pageName}", "~/EditorPage.aspx");
+            RouteTable.Routes.MapPageRoute("EditorExample", "Examples/{exampleName}", "~/EditorPage.aspx");
+
+            SpConfiguration.Instance.Init("~/Resources/");
+            CcDbContext.Initialize();
+            container.Resolve<CleanUpLogsService>().Init();
+            container.Resolve<IStatesService>().QueueDelayedSaveStateTasks();
+        }
+    }
+}

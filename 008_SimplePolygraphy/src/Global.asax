@@ -1,0 +1,1 @@
+<%@ Application Inherits="SimplePolygraphy.Global" Language="C#" %>
