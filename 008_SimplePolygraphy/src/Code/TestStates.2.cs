@@ -36,7 +36,7 @@ namespace SimplePolygraphy.Code
             };
             spState.Product.Surfaces.Add(surface);
 
-            var printArea = new PrintArea(rect: new RectangleF(0, 0, surface.Width, surface.Height))
+            var printArea = new PrintArea(bounds: new RectangleF(0, 0, surface.Width, surface.Height))
             {
                 Name = "main_printarea"
             };
@@ -44,15 +44,13 @@ namespace SimplePolygraphy.Code
             printArea.SafetyLines.Add(
                 new SafetyLine(
                     name: "test",
-                    width: 15,
-                    fillColor: RgbColor.Aqua,
-                    borderColor: RgbColor.Beige,
-                    borderSize: 5,
-                    mask: 2,
-                    minLimitLength: 5,
-                    maxLimitLength: 20)
+                    margin: 15,
+                    color: RgbColor.Aqua,
+                    altColor: RgbColor.Beige,
+                    stepPx: 5,
+                    widthPx: 2)
                 {
-                    PdfBox = PdfBox.CropBox,
+                    PdfBox = PdfBox.Crop,
                 }
             );
 
@@ -244,9 +242,9 @@ namespace SimplePolygraphy.Code
             // image
             var imageId = fc.AddFile(System.IO.Path.Combine(TestResourcesPath, "test1.jpg"), autoCreatePath: false);
             var imageItem1 = new ImageItem(
-                    imagePath: imageId,
+                    storageId: imageId,
                     location: new PointF(findMaxRightUsedPlace().Right + 10, findMaxRightUsedPlace().Top),
-                    maxSize: 0.3f * surface.Height
+                    width: 0.3f * surface.Height
                 ) {
                     ImagePermissions =
                     {
@@ -261,9 +259,9 @@ namespace SimplePolygraphy.Code
             mainContainer.Items.Add(imageItem1);
             
             var imageItem2 = new ImageItem(
-                imagePath: imageId,
+                storageId: imageId,
                 location: new PointF(findMaxRightUsedPlace().Right + 10, findMaxRightUsedPlace().Top),
-                maxSize: 0.3f * surface.Height
+                width: 0.3f * surface.Height
             ) {
                 ImagePermissions =
                 {
@@ -396,9 +394,9 @@ namespace SimplePolygraphy.Code
             const BarcodeFormat testFormat = BarcodeFormat.QR_CODE;
             const string testValue = "http://testurl.com";
             var barcodeItem = new BarcodeItem(
-                format: testFormat,
-                value: testValue,
-                imagePath: imageId,
+                barcodeFormat: testFormat,
+                barcodeContent: testValue,
+                storageId: imageId,
                 location: new PointF(findMaxRightUsedPlace().Right + 10, findMaxRightUsedPlace().Top),
                 width: 200f,
                 height: 200)
@@ -467,7 +465,7 @@ namespace SimplePolygraphy.Code
 
             var autoScaledTextRect = new RectangleF((int)findMaxRightUsedPlace().Right + 10, (int)findMaxRightUsedPlace().Top + 100, 400, 100);
 
-            var autoScaledTextItem = new AutoScaledTextItem("", textRectangle: autoScaledTextRect)
+            var autoScaledTextItem = new AutoScaledTextItem("", rectangle: autoScaledTextRect)
             {
                 Text = "Lorem ipsum dolor sit amet",
                 Font =
@@ -514,10 +512,10 @@ namespace SimplePolygraphy.Code
 
             imageId = fc.AddFile(System.IO.Path.Combine(TestResourcesPath, "cc-logo.pdf"), autoCreatePath: false);
             var imageItem3 = new ImageItem(
-                    imagePath: imageId,
+                    storageId: imageId,
                     location: new PointF(20, findMaxRightUsedPlace().Bottom + 20),
-                    maxSize: 200,
-                    pageNumber: 1
+                    width: 200,
+                    pageIndex: 1
                 ) {
                     Name = "second_page"
                 };
@@ -540,7 +538,7 @@ namespace SimplePolygraphy.Code
                             Compression = CompressionType.Lzw,
                             JpegCompressionQuality = 60,
                             BackgroundColor = RgbColor.White,
-                            FlipMode = FlipType.Vertical
+                            FlipMode = FlipType.Vertically
                         }
                     }
                 },
@@ -553,7 +551,7 @@ namespace SimplePolygraphy.Code
                     WatermarkFontPostScriptName = "Tahoma",
                     WatermarkFontSize = 11,
                     WatermarkText = "new watermark",
-                    FlipMode = FlipType.Horizontal
+                    FlipMode = FlipType.Horizontally
                 }
             };
 

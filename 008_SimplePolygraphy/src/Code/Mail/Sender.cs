@@ -1,12 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Net;
-using System.Net.Mail;
-using System.Net.Mime;
-using System.Text;
+using System.Net.Sockets;
 using System.Web.Hosting;
 using System.Xml.Serialization;
+using HigLabo.Net.Mail;
+using HigLabo.Net.Smtp;
 using System.IO;
 
 namespace SimplePolygraphy.Code.Mail {
@@ -29,17 +28,22 @@ namespace SimplePolygraphy.Code.Mail {
 				config.TemplateFileName = Path.Combine(HostingEnvironment.MapPath("~/Configuration/email"), config.TemplateFileName);
 			}
 
-			using (var client = new SmtpClient(config.SmtpServerName, config.Port) {
-				EnableSsl = config.SslEnabled
+			using (var client = new SmtpClient {
+				ServerName = config.SmtpServerName,
+				Port = config.Port,
+				Ssl = config.SslEnabled,
+				UserName = config.Login,
+				Password = config.Password
 			}) {
-				// System.Net.Mail picks the SMTP authentication mechanism itself: Login and Auto both send the credentials.
 				switch(config.AuthMethod) {
 					case Configuration.AuthMode.None:
-						client.UseDefaultCredentials = false;
+						client.AuthenticateMode = SmtpAuthenticateMode.None;
 						break;
 					case Configuration.AuthMode.Login:
+						client.AuthenticateMode = SmtpAuthenticateMode.Login;
+						break;
 					case Configuration.AuthMode.Auto:
-						client.Credentials = new NetworkCredential(config.Login, config.Password);
+						client.AuthenticateMode = SmtpAuthenticateMode.Auto;
 						break;
 				}
 
@@ -60,24 +64,22 @@ namespace SimplePolygraphy.Code.Mail {
 					.Replace("[TIMESTAMP]", DateTime.Now.ToString("d MMM yyyy HH:m:s tt zzz", CultureInfo.InvariantCulture))
 					.Replace("[MESSAGE]", message);
 
-				using (var msg = new MailMessage {
-					BodyTransferEncoding = TransferEncoding.Base64,
-					HeadersEncoding = Encoding.UTF8,
-					SubjectEncoding = Encoding.UTF8,
-					BodyEncoding = Encoding.UTF8,
+				var msg = new SmtpMessage {
+					ContentTransferEncoding = TransferEncoding.Base64,
+					HeaderTransferEncoding = TransferEncoding.Base64,
 					Subject = subject,
-					Body = message,
+					BodyText = message,
 					From = new MailAddress(config.From)
-				}) {
-					foreach (string email in emails) {
-						msg.To.Add(new MailAddress(email));
-					}
+				};
 
-					try {
-						client.Send(msg);
-					} catch (SmtpException ex) {
-						throw new MailException($"Send mail failed on {ex.StatusCode}: {ex.Message}", ex);
-					}
+				foreach (string email in emails) {
+					msg.To.Add(new MailAddress(email));
+				}
+
+				var res = client.SendMail(msg);
+
+				if (!res.SendSuccessful) {
+					throw new MailException($"Send mail failed on {res.State}");
 				}
 			}
 		}

@@ -2,7 +2,7 @@ using Newtonsoft.Json;
 
 namespace SimplePolygraphy.Code.BaseEditor.UiConfiguration
 {
-	public partial class RotationConfig
+	public class RotationConfig
 	{
 		[JsonProperty("stepAngle")]
 		public float? StepAngle;

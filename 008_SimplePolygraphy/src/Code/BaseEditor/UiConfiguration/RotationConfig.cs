@@ -3,11 +3,20 @@ using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
 
 namespace SimplePolygraphy.Code.BaseEditor.UiConfiguration
 {
-    // The other part of this class (angles) is in RotationConfig.2.cs, whose GetDefault serves both: these fields keep their defaults.
-    public partial class RotationConfig
+    // Not the editor's rotation settings (RotationConfig, in RotationConfig.2.cs): the algorithm and type of a rotation.
+    public class RotationAlgorithmConfig
     {
         public RotationAlgorithm Algorithm = RotationAlgorithm.Workspace;
 
         public RotationType Type = RotationType.Rotate90;
+
+        public static RotationAlgorithmConfig GetDefault()
+        {
+            return new RotationAlgorithmConfig
+            {
+                Algorithm = RotationAlgorithm.Workspace,
+                Type = RotationType.Rotate90
+            };
+        }
     }
 }
