@@ -1,4 +1,5 @@
 using System.Web.Http;
+using System.Web.Optimization;
 using System.Web.Routing;
 using Autofac;
 using Autofac.Integration.WebApi;
@@ -10,8 +11,8 @@ using SimplePolygraphy.Code;
 namespace SimplePolygraphy
 {
     /// <summary>
-    /// Start of the application (Global.Application_Start): container, routes, resources path, token database, background services.
-    /// Bundles are not registered: their LESS styles need BundleTransformer's translator, which the stand-in does not have.
+    /// Start of the application (Global.Application_Start): container, routes, bundles, resources path, token database, background services.
+    /// The vector-object library configures itself from appSettings (FileCacheFolder, FontsFolder) and logs through NLog.
     /// </summary>
     public static class CustomersCanvasInitialization
     {
@@ -49,6 +50,7 @@ namespace SimplePolygraphy
 
             RouteTable.Routes.MapPageRoute("EditorPage", "Editor/{pageName}", "~/EditorPage.aspx");
             RouteTable.Routes.MapPageRoute("EditorExample", "Examples/{exampleName}", "~/EditorPage.aspx");
+            BundleConfig.RegisterBundles(BundleTable.Bundles);
 
             SpConfiguration.Instance.Init("~/Resources/");
             CcDbContext.Initialize();

@@ -32,8 +32,9 @@ namespace SimplePolygraphy
         protected override void OnPreInit(EventArgs e)
         {
             // The default master is set before routing so that a page route can replace it.
+            // App-relative: Mono resolves a relative master path against the route URL, not the page.
             // MasterPageFile can only be changed during PreInit.
-            MasterPageFile = "./Master/Standalone.Master";
+            MasterPageFile = "~/Master/Standalone.Master";
             HandlePageRoutingData();
             base.OnPreInit(e);
         }
@@ -116,10 +117,10 @@ namespace SimplePolygraphy
             {
                 case "parameterizediframe":
                 case "iframe":
-                    MasterPageFile = "./Master/IFrame.Master";
+                    MasterPageFile = "~/Master/IFrame.Master";
                     break;
                 case "standalone":
-                    MasterPageFile = "./Master/Standalone.Master";
+                    MasterPageFile = "~/Master/Standalone.Master";
                     break;
                 default:
                     DoErrorResponse(404, $"Unknown page \"{pageName}\"");

@@ -1,0 +1,1 @@
+// Promise is native in current browsers; the polyfill library is not shipped.

@@ -1,0 +1,57 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net.Http;
+using System.Threading;
+using Xunit;
+
+namespace SimplePolygraphy.Tests
+{
+    /// <summary>The web program started as the README starts it (.ci/start-web), on its own port, with an API key.</summary>
+    public sealed class Site : IDisposable
+    {
+        public const string ApiKey = "test-api-key";
+        public const int Port = 8398;
+        private static readonly string Root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../.."));
+        private readonly Process _process;
+
+        public Site()
+        {
+            Client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false })
+            {
+                BaseAddress = new Uri($"http://127.0.0.1:{Port}/"),
+                Timeout = TimeSpan.FromMinutes(5)
+            };
+            var start = new ProcessStartInfo("bash", $".ci/start-web {Port}") { WorkingDirectory = Root, UseShellExecute = false };
+            start.EnvironmentVariables["SP_API_KEY"] = ApiKey;
+            _process = Process.Start(start);
+            for (var i = 0; i < 300; i++, Thread.Sleep(1000))
+            {
+                try
+                {
+                    if (Client.GetAsync("Index.aspx").Result.IsSuccessStatusCode)
+                        return;
+                }
+                catch (AggregateException)
+                {
+                }
+            }
+            throw new TimeoutException("The web program did not start");
+        }
+
+        public HttpClient Client { get; }
+
+        public string SiteFolder => Path.Combine(Root, "008_SimplePolygraphy/bin/site");
+
+        public void Dispose()
+        {
+            Process.Start(new ProcessStartInfo("bash", ".ci/start-web stop") { WorkingDirectory = Root, UseShellExecute = false })?.WaitForExit();
+            _process.WaitForExit(10000);
+        }
+    }
+
+    [CollectionDefinition("Site")]
+    public class SiteCollection : ICollectionFixture<Site>
+    {
+    }
+}
