@@ -211,12 +211,18 @@ namespace Aurigma.GraphicsMill.AjaxControls.VectorObjects
             if (string.IsNullOrEmpty(folder) || !Directory.Exists(folder))
                 return Enumerable.Empty<FontData>();
 
-            return Directory.EnumerateFiles(folder, "*", SearchOption.AllDirectories)
+            var files = Directory.EnumerateFiles(folder, "*", SearchOption.AllDirectories)
                 .Where(FontFileReader.IsFontFile)
                 .OrderBy(f => f, StringComparer.Ordinal)
-                .SelectMany(f => FontFileReader.ReadFonts(f, system))
                 .ToList();
+            // Mono's libgdiplus measures and draws a family only when fontconfig finds it by name (a private collection's family has no metrics)
+            if (!system && System.IO.Path.DirectorySeparatorChar == '/')
+                files.ForEach(f => FcConfigAppFontAddFile(IntPtr.Zero, f));
+            return files.SelectMany(f => FontFileReader.ReadFonts(f, system)).ToList();
         }
+
+        [System.Runtime.InteropServices.DllImport("libfontconfig.so.1")]
+        private static extern bool FcConfigAppFontAddFile(IntPtr config, string file);
 
         private static IReadOnlyDictionary<string, IList<FontData>> GroupByFamily(IEnumerable<FontData> fonts)
         {

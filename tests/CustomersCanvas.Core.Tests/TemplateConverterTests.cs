@@ -50,6 +50,26 @@ namespace CustomersCanvas.Core.Tests
         }
 
         [Fact]
+        public void PointTextInAFontOfTheMachineIsMeasuredAndDrawnInIt()
+        {
+            var product = Converter.Convert(Path.Combine(DataFolder, "mono.psd"));
+
+            var name = (PlainTextItem) product.Surfaces[0].PrintAreas[0].MainContainer.Items.Single(i => i.Name == "Name");
+            Assert.Equal("DejaVuSansMono", name.Font.PostScriptName);
+            var bounds = name.GetTransformedRectangle().ToRectangleF();
+            // eight letters of DejaVu Sans Mono, each 1233/2048 of the size, hinted to whole units (DejaVu Sans, the fallback, makes 54)
+            Assert.Equal(8 * Math.Round(12 * 1233 / 2048.0), bounds.Width, 1);
+            var path = ProductRenderer.RenderProofImage(product, RenderingConfig.GetDefault(), 0, 0, new Size(240, 160));
+            using (var proof = new Bitmap(path))
+            {
+                var ink = Enumerable.Range((int) bounds.Left * 2, (int) bounds.Width * 2)
+                    .Sum(x => Enumerable.Range((int) bounds.Top * 2, (int) bounds.Height * 2).Count(y => proof.GetPixel(x, y).GetBrightness() < 0.5f));
+                Assert.True(ink > 100, ink + " text pixels");
+            }
+            File.Delete(path);
+        }
+
+        [Fact]
         public void IdmlTemplateBecomesAProduct()
         {
             var product = Converter.Convert(Path.Combine(DataFolder, "template.idml"));

@@ -385,8 +385,6 @@ namespace Aurigma.GraphicsMill.AjaxControls.VectorObjects
     /// <summary>Text measuring and the System.Drawing font of a text object.</summary>
     internal static class TextMeasurer
     {
-        private static readonly Dictionary<string, Gdi.Text.PrivateFontCollection> _collections = new Dictionary<string, Gdi.Text.PrivateFontCollection>();
-
         /// <summary>Size of the text in points.</summary>
         public static SizeF Measure(string text, FontSettings fontSettings, float tracking, float leading)
         {
@@ -436,24 +434,11 @@ namespace Aurigma.GraphicsMill.AjaxControls.VectorObjects
             }
         }
 
+        /// <summary>The family by name: fontconfig holds the system's fonts and the application's (Configuration.ScanFolder hands them on).</summary>
         private static FontFamily GetFamily(FontData data)
         {
             if (data == null)
                 return FontFamily.GenericSansSerif;
-            if (!string.IsNullOrEmpty(data.FilePath) && File.Exists(data.FilePath))
-            {
-                lock (_collections)
-                {
-                    if (!_collections.TryGetValue(data.FilePath, out var collection))
-                    {
-                        collection = new Gdi.Text.PrivateFontCollection();
-                        collection.AddFontFile(data.FilePath);
-                        _collections[data.FilePath] = collection;
-                    }
-                    if (collection.Families.Length > 0)
-                        return collection.Families[0];
-                }
-            }
             try
             {
                 return new FontFamily(data.Family);

@@ -5,6 +5,7 @@
                  group "Decor" { "Dot" raster 10x10 at (100,10) }; "Name <TACT_f><MAD_f>" point text
                  "Jane Doe" ArialMT 12 at (10,70); "Slogan <MAMH_f>" paragraph text "Hi there" 50x20 at (65,50);
                  "Stamp <FG><VNP>" raster 10x10 at (105,65).
+  mono.psd       the same with "Name" in DejaVuSansMono (a font the machine holds).
   template.idml  one 200x100 pt page, no bleed/slug: TextFrame "Title" 120x30 at (10,10) "Hello IDML"
                  MinionPro 18, Rectangle "Photo" 40x40 at (150,50) holding image.png (8x8 px, scaled 5),
                  Rectangle "Logo <PH><MAR_f>" 20x20 at (10,60) holding image.png scaled 2.
@@ -96,7 +97,7 @@ def lsct(kind):
     return block('lsct', P('>i', kind) + (b'8BIMpass' if kind == 1 else b''))
 
 
-def psd():
+def psd(name_font='ArialMT'):
     end = ('</Layer group>', (0, 0, 0, 0), (0, 0, 0, 0), lsct(3), 10)
     layers = [layer(*a) for a in [
         ('Paper <BG>', (0, 0, 80, 120), (230, 230, 230, 255)),
@@ -105,7 +106,7 @@ def psd():
             ('Rd  ', b'doub' + P('>d', 0)), ('Grn ', b'doub' + P('>d', 0)), ('Bl  ', b'doub' + P('>d', 255))]))])) + vmsk(5, 5, 55, 45)),
         ('Photo <PH><PAEC_f>', (0, 0, 0, 0), (0, 0, 0, 0), lsct(1)),
         end, ('Dot', (10, 100, 20, 110), (0, 128, 0, 255)), ('Decor', (0, 0, 0, 0), (0, 0, 0, 0), lsct(1)),
-        ('Name <TACT_f><MAD_f>', (58, 10, 74, 60), (255, 0, 0, 255), tysh('Jane Doe', 10.0, 70.0, 'ArialMT', 12.0)),
+        ('Name <TACT_f><MAD_f>', (58, 10, 74, 60), (255, 0, 0, 255), tysh('Jane Doe', 10.0, 70.0, name_font, 12.0)),
         ('Slogan <MAMH_f>', (50, 65, 70, 115), (255, 0, 0, 255), tysh('Hi there', 65.0, 50.0, 'ArialMT', 8.0, (50.0, 20.0))),
         ('Stamp <FG><VNP>', (65, 105, 75, 115), (0, 0, 0, 255))]]
     info = P('>h', len(layers)) + b''.join(r for r, _ in layers) + b''.join(d for _, d in layers)
@@ -171,6 +172,8 @@ def main():
     folder = sys.argv[1] if len(sys.argv) > 1 else os.path.dirname(os.path.abspath(__file__))
     with open(os.path.join(folder, 'template.psd'), 'wb') as f:
         f.write(psd())
+    with open(os.path.join(folder, 'mono.psd'), 'wb') as f:
+        f.write(psd('DejaVuSansMono'))
     with open(os.path.join(folder, 'image.png'), 'wb') as f:
         f.write(png(8, 8))
     with zipfile.ZipFile(os.path.join(folder, 'template.idml'), 'w') as z:
