@@ -7,11 +7,13 @@ using Xunit;
 
 namespace SimplePolygraphy.Tests
 {
-    /// <summary>The web program started as the README starts it (.ci/start-web), on its own port, with an API key.</summary>
+    /// <summary>
+    /// The web program started as the README starts it (.ci/start-web), with an API key, on its own port (SP_TEST_PORT, default 8398).
+    /// </summary>
     public sealed class Site : IDisposable
     {
         public const string ApiKey = "test-api-key";
-        public const int Port = 8398;
+        public static readonly int Port = int.TryParse(Environment.GetEnvironmentVariable("SP_TEST_PORT"), out var port) ? port : 8398;
         private static readonly string Root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../.."));
         private readonly Process _process;
 
