@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Newtonsoft.Json;
 using System.Drawing;
 using Aurigma.GraphicsMill;
 using CustomersCanvas.Core;
@@ -7,6 +8,7 @@ using CustomersCanvas.Core.ProductModel;
 
 namespace SimplePolygraphy.Code.IframeApiModel
 {
+    [JsonConverter(typeof(ModelJsonConverter))]
     public abstract class BasePrintAreaDefinition : IModelComponent
     {
         public string Name { get; set; }
@@ -38,6 +40,7 @@ namespace SimplePolygraphy.Code.IframeApiModel
         public RectangleF Bounds { get; set; }
     }
 
+    [JsonConverter(typeof(ModelJsonConverter))]
     public class ContainerDefinition : IModelComponent
     {
         public string Name { get; set; }

@@ -1,9 +1,11 @@
 using System.Collections.Generic;
+using Newtonsoft.Json;
 using CustomersCanvas.Core;
 using CoreSurfaceTemplate = CustomersCanvas.Core.Convert.SurfaceTemplate;
 
 namespace SimplePolygraphy.Code.IframeApiModel
 {
+    [JsonConverter(typeof(ModelJsonConverter))]
     public abstract class BaseSurfaceDefinition : IModelComponent
     {
         public string Name { get; set; }
