@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -57,6 +58,9 @@ namespace SimplePolygraphy.Code.Controllers
             public PublicApiConfig Config;
 
             public JObject Translations;
+
+            /// <summary>Thumbnails of the surfaces for the editor's first request that gives a maximum thumbnail size.</summary>
+            public string[] SurfaceThumbnailUrls;
         }
 
         /// <summary>
@@ -86,8 +90,14 @@ namespace SimplePolygraphy.Code.Controllers
         [NonAction]
         public EditorInitData GetFirstInitData(FirstRequestData data, HttpContext context, bool isFirstRequest)
         {
-            _logger.Trace($"First init data (user {data.UserId}, first request of the editor: {isFirstRequest})");
-            return CreateInitData(data, context, true);
+            var result = CreateInitData(data, context, true);
+            if (isFirstRequest && data.MaxThumbnailWidth > 0 && data.MaxThumbnailHeight > 0)
+            {
+                var size = new Size(data.MaxThumbnailWidth.Value, data.MaxThumbnailHeight.Value);
+                result.SurfaceThumbnailUrls = result.Product.Surfaces.Select((surface, i) => RenderingController.GetFileUrl(context,
+                    ProductRenderer.RenderThumbnail(RenderingController.Copy(result.Product), result.RenderingConfig, i, size))).ToArray();
+            }
+            return result;
         }
 
         /// <summary>
@@ -104,8 +114,7 @@ namespace SimplePolygraphy.Code.Controllers
                     return ControllerHelper.ErrorMessageToResponse("Request data is required.", HttpStatusCode.BadRequest);
 
                 var context = HttpContext.Current;
-                var data = ToRequestData(body);
-                var initData = GetInitData(data, context) ?? GetFirstInitData(data, context, true);
+                var initData = GetFirstInitData(ToRequestData(body), context, true);
 
                 var state = new SpState { Product = initData.Product, RenderingConfig = initData.RenderingConfig, UiConfig = initData.Config };
                 return ControllerHelper.ToJsonResponse(new
@@ -113,7 +122,8 @@ namespace SimplePolygraphy.Code.Controllers
                     initData.UserId,
                     initData.StateId,
                     State = JObject.Parse(_stateSerializer.Serialize(state)),
-                    initData.Translations
+                    initData.Translations,
+                    initData.SurfaceThumbnailUrls
                 });
             }
             catch (Exception ex)
@@ -163,6 +173,7 @@ namespace SimplePolygraphy.Code.Controllers
                     if (!convertTemplates)
                         return null;
 
+                    _logger.Info($"Converting {templates.Count} templates (user {result.UserId})");
                     var converted = _templateConverter.Convert(templates);
                     _productCachingService.CacheProduct(templates, converted.Item1, converted.Item2);
                     result.Product = converted.Item1;

@@ -204,14 +204,14 @@ namespace SimplePolygraphy.Code.Controllers
             return ControllerHelper.ToJsonResponse(urls, resolver: new Newtonsoft.Json.Serialization.DefaultContractResolver());
         }
 
-        private static Product Copy(Product product)
+        internal static Product Copy(Product product)
         {
             var serializer = Injector.Instance.Resolve<StateSerializer>();
             return serializer.Deserialize<State>(serializer.Serialize(new State { Product = product })).Product;
         }
 
         /// <summary>Moves the rendered temporary file into the file cache; returns its id.</summary>
-        private static string AddToFileCache(string path)
+        internal static string AddToFileCache(string path)
         {
             try
             {
@@ -223,7 +223,8 @@ namespace SimplePolygraphy.Code.Controllers
             }
         }
 
-        private static string GetFileUrl(HttpContext context, string path, string fileId = null)
+        /// <summary>URL of the rendered temporary file (moved into the file cache) or of the file cache id.</summary>
+        internal static string GetFileUrl(HttpContext context, string path, string fileId = null)
         {
             return $"{UrlUtil.GetApplicationUrl(context)}/api/userimages/download/{fileId ?? AddToFileCache(path)}";
         }
