@@ -22,7 +22,8 @@ namespace SimplePolygraphy.Controllers
 
     /// <summary>
     /// Turns an uploaded image into the editor's item (api/GetItemFromFileApi/GetItemFromFile): an image item at the image's
-    /// own size, or a shape item of an SVG's outline; written as the product's items are ("$type", camelCase).
+    /// own size, or a shape item of an SVG's outline (an SVG without shapes stays an image); written as the product's items
+    /// are ("$type", camelCase).
     /// </summary>
     [ApiKeyAuthorizationFilter(false)]
     public class GetItemFromFileApiController : ApiController
@@ -37,7 +38,7 @@ namespace SimplePolygraphy.Controllers
             if (files.Count < 1 || files[0].ContentLength <= 0)
                 return ControllerHelper.ErrorMessageToResponse("Invalid file", HttpStatusCode.BadRequest);
 
-            VObject vObject;
+            VObject vObject = null;
             try
             {
                 var storageId = FileCache.AddFile(Path.GetExtension(files[0].FileName), files[0].InputStream, true);
@@ -46,9 +47,14 @@ namespace SimplePolygraphy.Controllers
                 {
                     using (var stream = FileCache.GetReadStream(storageId, true))
                     using (var svgReader = new SvgReader(stream))
-                        vObject = ImagePickerController.CreateShapeItemFromSvg(svgReader);
+                    {
+                        var shape = ImagePickerController.CreateShapeItemFromSvg(svgReader);
+                        if (!shape.Path.IsEmpty)
+                            vObject = shape;
+                    }
                 }
-                else
+
+                if (vObject == null)
                 {
                     var image = new ImageVObject(true, new PointF(0, 0), 0, 0);
                     image.LoadImage(storageId, pageIndex, true, false);
@@ -58,7 +64,9 @@ namespace SimplePolygraphy.Controllers
             catch (Exception e) when (e is GMException || e is ArgumentException)
             {
                 _logger.Error(e, e.Message);
-                return ControllerHelper.ErrorMessageToResponse($"Unable to read {files[0].FileName}: {e.Message}", HttpStatusCode.BadRequest);
+                // The reason phrase takes one line only.
+                return ControllerHelper.ErrorMessageToResponse($"Unable to read {files[0].FileName}: {e.Message.Split('\r', '\n')[0]}",
+                    HttpStatusCode.BadRequest);
             }
 
             var item = new VObjectConverter().Convert(vObject);

@@ -63,7 +63,10 @@ namespace SimplePolygraphy.Controllers
                 return ControllerHelper.ErrorMessageToResponse($"Cannot find file with {storageId} id", HttpStatusCode.NotFound);
 
             var size = new Size(width, height);
-            var sourceParams = FileCache.GetSourceImageParams(storageId, pageIndex);
+            var sourceParams = FileCache.GetSourceImageParams(storageId);
+            if (pageIndex < 0 || pageIndex >= Math.Max(1, sourceParams.PageCount))
+                return ControllerHelper.ErrorMessageToResponse($"The file has no page {pageIndex}", HttpStatusCode.BadRequest);
+
             var asDesign = sourceParams.FileFormat == FileFormat.Psd && psdAction == PsdActionMode.Design;
             var previewId = "gallerypreview_" + Common.CalculateMD5(string.Join("|", storageId, width, height, pageIndex,
                 asDesign, asDesign ? JsonConvert.SerializeObject(themeConfig) : null)) + ".png";
