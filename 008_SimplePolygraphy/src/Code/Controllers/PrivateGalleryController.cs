@@ -111,7 +111,7 @@ namespace SimplePolygraphy.Code.Controllers
 
             var themeConfigObj = (ProductThemeConfig)null;
 
-            if (themeConfig != null)
+            if (themeConfig != null && themeConfig.Length > 0)
             {
                 themeConfigObj = new ProductThemeConfig();
                 themeConfig.ForEach(x => themeConfigObj.Add(x.Key, x.Value));
