@@ -1,0 +1,37 @@
+// Stand-in for the base utility library: shared enums, the localizer base and attributes (called members only).
+using System;
+using System.Collections.Generic;
+
+namespace DevExpress {
+	public static class AssemblyInfo {
+		public const string SRAssemblyWebDesign = "Web.Design";
+	}
+}
+namespace DevExpress.Utils {
+	public enum DefaultBoolean { True, False, Default }
+}
+namespace DevExpress.Utils.Localization {
+	public abstract class XtraLocalizer<T> where T : struct {
+		static ActiveLocalizerProvider<T> provider;
+		readonly Dictionary<T, string> table = new Dictionary<T, string>();
+		bool populated;
+		public static XtraLocalizer<T> Active {
+			get { return provider != null ? provider.GetActiveLocalizer() : null; }
+		}
+		public static void SetActiveLocalizerProvider(ActiveLocalizerProvider<T> value) { provider = value; }
+		public abstract XtraLocalizer<T> CreateResXLocalizer();
+		protected abstract void PopulateStringTable();
+		protected virtual void AddString(T id, string value) { table[id] = value; }
+		public virtual string GetLocalizedString(T id) {
+			if(!populated) { populated = true; PopulateStringTable(); }
+			string value;
+			return table.TryGetValue(id, out value) ? value : string.Empty;
+		}
+	}
+	public class ActiveLocalizerProvider<T> where T : struct {
+		readonly Func<XtraLocalizer<T>> create;
+		XtraLocalizer<T> active;
+		public ActiveLocalizerProvider(Func<XtraLocalizer<T>> create) { this.create = create; }
+		public virtual XtraLocalizer<T> GetActiveLocalizer() { return active ?? (active = create()); }
+	}
+}
