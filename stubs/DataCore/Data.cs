@@ -25,3 +25,13 @@ namespace DevExpress.Data.Filtering {
 namespace DevExpress.Data.Filtering.Helpers {
 	public enum FilterColumnClauseClass { Generic, String, DateTime, Lookup, Blob }
 }
+namespace DevExpress.Data {
+	public interface IParameter {
+		string Name { get; }
+		object Value { get; set; }
+		System.Type Type { get; }
+	}
+	public interface IDataSessionConsumer { }
+	public class EmptyDataSessionConsumer : IDataSessionConsumer { }
+}
+namespace DevExpress.Data { public class ResFinder { } }

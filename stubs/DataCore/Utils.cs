@@ -3,12 +3,29 @@ using System;
 using System.Collections.Generic;
 
 namespace DevExpress {
+	public static class Guard {
+		public static void ArgumentNotNull(object value, string name) {
+			if(value == null) throw new ArgumentNullException(name);
+		}
+	}
 	public static class AssemblyInfo {
 		public const string SRAssemblyWebDesign = "Web.Design";
 	}
 }
 namespace DevExpress.Utils {
 	public enum DefaultBoolean { True, False, Default }
+	public enum UrlAccessSecurityLevel { Unrestricted, WebUrlsOnly, FilesOnly }
+	public static class UrlAccessSecurityLevelSetting {
+		public static UrlAccessSecurityLevel SecurityLevel { get; private set; }
+		public static void SafeSetSecurityLevel(UrlAccessSecurityLevel level) { SecurityLevel = level; }
+	}
+	public static class ObsoleteText {
+		public const string SRMobileLayoutModeAuto = "The Auto mode is obsolete. Use the Always or Never mode.";
+	}
+	public abstract class XmlSerializer<T> {
+		public abstract T LoadFromXml(System.Xml.Linq.XElement element);
+		public abstract System.Xml.Linq.XElement SaveToXml(T value);
+	}
 }
 namespace DevExpress.Utils.Localization {
 	public abstract class XtraLocalizer<T> where T : struct {
