@@ -59,7 +59,8 @@ namespace DevExpress.DashboardWeb {
 	public enum LimitVisibleDataMode {
 		Designer,
 		DesignerAndViewer,
-		None
+		None,
+		AllData
 	}
 	public enum MobileLayoutMode {
 		[Obsolete(ObsoleteText.SRMobileLayoutModeAuto)]
@@ -69,7 +70,9 @@ namespace DevExpress.DashboardWeb {
 	}
 	public enum ClientTrustLevel {
 		Full,
-		Restricted
+		Restricted,
+		ClientRead,
+		ClientWrite
 	}
 }
 namespace DevExpress.DashboardWeb.Localization {

@@ -156,7 +156,7 @@ namespace DevExpress.DashboardCommon {
 	}
 	public class CustomParametersEventArgs : EventArgs {
 		public CustomParametersEventArgs(IEnumerable<IParameter> parameters) { Parameters = parameters.ToList(); }
-		public List<IParameter> Parameters { get; private set; }
+		public List<IParameter> Parameters { get; set; }
 	}
 	public class DataLoadingErrorEventArgs : EventArgs {
 		public DataLoadingErrorEventArgs(IEnumerable<Exception> errors) { Errors = errors.ToList(); }
@@ -183,5 +183,11 @@ namespace DevExpress.DashboardCommon.Native.DashboardRestfulService {
 		public DataConnectionParametersBase ConnectionParameters { get; set; }
 		public bool Valid { get; set; } = true;
 		public string ExceptionMessage { get; set; }
+	}
+}
+namespace DevExpress.DashboardCommon {
+	/// <summary>The licence provider of the dashboard controls.</summary>
+	public class DXDashboardLicenseProvider : Utils.About.DXLicenseProvider {
+		protected override Utils.About.ProductKind Kind { get { return Utils.About.ProductKind.AspxDashboard; } }
 	}
 }

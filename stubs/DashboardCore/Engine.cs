@@ -16,6 +16,10 @@ using DevExpress.XtraPrinting.Native.WebClientUIControl;
 
 namespace DevExpress.DashboardCommon.Native {
 	public sealed class DashboardSession { }
+	/// <summary>Sets up the engine's cache of extracted data; the stand-in engine keeps no cache.</summary>
+	public static class ExtractCacheOptionsInitializer {
+		public static void InitializePersistenceCache() { }
+	}
 	/// <summary>Converts the data sources of older dashboard files; the stand-in's dashboards need no conversion.</summary>
 	public sealed class DataSourceConversionManager : IDisposable {
 		public void Initialize(DashboardSession session, Dashboard dashboard) { }
@@ -114,7 +118,7 @@ namespace DevExpress.DashboardCommon.Native {
 		public DashboardExportMode Mode { get; set; }
 		public ViewerState ViewerState { get; set; }
 		public string GroupName { get; set; }
-		public DashboardFontInfo FontInfo { get; set; }
+		public Printing.DashboardFontInfo FontInfo { get; set; }
 	}
 	public class ExportArgs {
 		public ExportInfo ExportInfo { get; set; }

@@ -14,7 +14,7 @@ namespace DevExpress.DashboardCommon {
 	public enum DashboardExportAction { ExportToPdf, ExportToImage, ExportToExcel, Print }
 	public enum DashboardExportFormat { Pdf, Image, Excel }
 	public enum ExtendedExportFormat { Pdf, Image, Excel }
-	public enum DashboardExportImageFormat { Png, Gif, Jpg }
+	public enum DashboardExportImageFormat { Png, Gif, Jpg, Jpeg = Jpg }
 	public enum DashboardExportPageLayout { Portrait, Landscape, Auto }
 	public enum DashboardExportDocumentScaleMode { None, UseScaleFactor, AutoFitToPagesWidth, AutoFitWithinOnePage }
 	public enum ChartExportSizeMode { None, Stretch, Zoom }
@@ -24,18 +24,20 @@ namespace DevExpress.DashboardCommon {
 	public enum DashboardStateExportPosition { Below, SeparatePage }
 	public enum DashboardStateExcelExportPosition { Below, SeparateSheet }
 	public enum ExcelFormat { Xls, Xlsx, Csv }
-	public enum FilterStatePresentation { None, After, AfterAndSplitPage }
-	public interface IDashboardExportOptions { }
-	public class DashboardFontInfo {
-		public string Name { get; set; }
-		public byte? GdiCharSet { get; set; }
+	/// <summary>Where the filter state goes in an export; any export filter-state enumeration converts to it by value.</summary>
+	public struct FilterStatePresentation {
+		public static readonly FilterStatePresentation None = new FilterStatePresentation(0), After = new FilterStatePresentation(1), AfterAndSplitPage = new FilterStatePresentation(2);
+		FilterStatePresentation(int value) { Value = value; }
+		public int Value { get; private set; }
+		public static implicit operator FilterStatePresentation(Enum value) { return new FilterStatePresentation(Convert.ToInt32(value)); }
 	}
+	public interface IDashboardExportOptions { }
 	public class ExportFontInfo {
 		public string Name { get; set; }
 		public byte GdiCharSet { get; set; }
 		public bool UseCustomFontInfo { get; set; }
-		public DashboardFontInfo GetDashboardFontInfo() {
-			return UseCustomFontInfo ? new DashboardFontInfo { Name = Name, GdiCharSet = GdiCharSet } : null;
+		public Printing.DashboardFontInfo GetDashboardFontInfo() {
+			return UseCustomFontInfo ? new Printing.DashboardFontInfo { Name = Name, GdiCharSet = GdiCharSet } : null;
 		}
 	}
 	public class DashboardExportOptionsBase : IDashboardExportOptions {
@@ -130,6 +132,11 @@ namespace DevExpress.DashboardCommon.Service {
 	}
 }
 namespace DevExpress.DashboardCommon.Printing {
+	public class DashboardFontInfo {
+		public string Name { get; set; }
+		public byte? GdiCharSet { get; set; }
+	}
+
 	public enum ItemSizeMode { None, Stretch, Zoom, FitWidth }
 	public class FormatOptions {
 		public DashboardExportFormat Format { get; set; }

@@ -8,6 +8,7 @@ using DevExpress.DataAccess.ConnectionParameters;
 using DevExpress.DataAccess.EntityFramework;
 using DevExpress.DataAccess.Excel;
 using DevExpress.DataAccess.Sql;
+using DevExpress.DataAccess.Web;
 
 namespace DevExpress.DashboardCommon.Native.DashboardRestfulService {
 	public interface IServiceDataConnectionParametersProvider {

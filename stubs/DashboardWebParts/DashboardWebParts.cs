@@ -40,3 +40,17 @@ namespace DevExpress.DashboardWeb.Native {
 		}
 	}
 }
+namespace DevExpress.DashboardWeb.Localization {
+	/// <summary>English texts of the dashboard web library.</summary>
+	public class DashboardWebLocalizer : Utils.Localization.XtraLocalizer<DashboardWebStringId> {
+		public override Utils.Localization.XtraLocalizer<DashboardWebStringId> CreateResXLocalizer() { return new DashboardWebLocalizer(); }
+		protected override void PopulateStringTable() {
+			AddString(DashboardWebStringId.IncompatibleBrowser, "The dashboard cannot be shown in this browser.");
+		}
+	}
+}
+namespace DevExpress.DashboardCommon {
+	public class ServiceValidateDashboardCustomSqlQueryEventArgs : DashboardWeb.ValidateDashboardCustomSqlQueryWebEventArgs {
+		public ServiceValidateDashboardCustomSqlQueryEventArgs(DashboardWeb.ValidateDashboardCustomSqlQueryWebEventArgs args) : base(args) { }
+	}
+}

@@ -15,7 +15,6 @@ namespace DevExpress.DataAccess {
 		public string TableName { get; private set; }
 		public Data.Filtering.CriteriaOperator FilterExpression { get; set; }
 	}
-	public interface IObjectDataSourceCustomFillService { }
 }
 namespace DevExpress.DataAccess.ConnectionParameters {
 	public abstract class DataConnectionParametersBase { }
@@ -101,6 +100,7 @@ namespace DevExpress.DataAccess.Web {
 			return settings == null ? null : new CustomStringConnectionParameters(settings.ConnectionString);
 		}
 	}
+	public interface IObjectDataSourceCustomFillService { }
 	public interface IDataConnectionParametersService {
 		DataConnectionParametersBase RaiseConfigureDataConnection(string connectionName, DataConnectionParametersBase connectionParameters);
 		DataConnectionParametersBase RaiseHandleConnectionError(Sql.ConnectionErrorEventArgs args);
@@ -156,6 +156,23 @@ namespace DevExpress.DataAccess.Native {
 	public interface ISensitiveInfoContainer { bool HasSensitiveInfo { get; } }
 }
 namespace DevExpress.DataAccess.Native.Sql {
+	/// <summary>Encodes secret values so that the client sees no plain connection data.</summary>
+	public class SecureDataConverterBase {
+		const string Prefix = "protected:";
+		public virtual string Protect(string value) { return Prefix + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(value)); }
+		public virtual string Unprotect(string value) {
+			return value.StartsWith(Prefix) ? System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(value.Substring(Prefix.Length))) : value;
+		}
+	}
+	/// <summary>Protects the connection strings and passwords of connection elements.</summary>
+	public class DataSourceProtectorFactory(SecureDataConverterBase converter) {
+		static readonly string[] SecretNames = { "ConnectionString", "Password", "password", "connectionString" };
+		System.Collections.Generic.IEnumerable<System.Xml.Linq.XAttribute> Secrets(System.Xml.Linq.XElement element) {
+			return System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(System.Linq.Enumerable.SelectMany(element.DescendantsAndSelf(), e => e.Attributes()), a => System.Array.IndexOf(SecretNames, a.Name.LocalName) >= 0));
+		}
+		public void Protect(System.Xml.Linq.XElement element) { foreach(var a in Secrets(element)) a.Value = converter.Protect(a.Value); }
+		public void Unprotect(System.Xml.Linq.XElement element) { foreach(var a in Secrets(element)) a.Value = converter.Unprotect(a.Value); }
+	}
 	public static class DataSourceHelper {
 		public static bool IsOlapConnection(ConnectionParameters.DataConnectionParametersBase parameters) {
 			ConnectionParameters.CustomStringConnectionParameters custom = parameters as ConnectionParameters.CustomStringConnectionParameters;

@@ -31,7 +31,7 @@ namespace DevExpress.Data {
 		object Value { get; set; }
 		System.Type Type { get; }
 	}
-	public interface IDataSessionConsumer { }
-	public class EmptyDataSessionConsumer : IDataSessionConsumer { }
+	public interface IDataSessionConsumer { string GetDataSessionId(); }
+	public class EmptyDataSessionConsumer : IDataSessionConsumer { public string GetDataSessionId() { return string.Empty; } }
 }
 namespace DevExpress.Data { public class ResFinder { } }

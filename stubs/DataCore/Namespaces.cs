@@ -5,7 +5,4 @@ namespace DevExpress.Utils.Design { internal static class Namespace { } }
 namespace DevExpress.Utils.Localization.Internal { internal static class Namespace { } }
 namespace DevExpress.Data.Browsing.Design { internal static class Namespace { } }
 namespace DevExpress.Data.Filtering.Exceptions { internal static class Namespace { } }
-namespace DevExpress.Utils.About { internal static class Namespace { } }
-namespace DevExpress.Utils.Controls { internal static class Namespace { } }
 namespace DevExpress.Utils.Filtering.Internal { internal static class Namespace { } }
-namespace DevExpress.Utils.Serializing { internal static class Namespace { } }

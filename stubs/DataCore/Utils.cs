@@ -19,6 +19,8 @@ namespace DevExpress.Utils {
 		public static UrlAccessSecurityLevel SecurityLevel { get; private set; }
 		public static void SafeSetSecurityLevel(UrlAccessSecurityLevel level) { SecurityLevel = level; }
 	}
+	[AttributeUsage(AttributeTargets.All)]
+	public sealed class DXDocumentationProviderAttribute(string name, string url) : Attribute { public string Url { get; } = url; }
 	public static class ObsoleteText {
 		public const string SRMobileLayoutModeAuto = "The Auto mode is obsolete. Use the Always or Never mode.";
 	}
@@ -50,5 +52,20 @@ namespace DevExpress.Utils.Localization {
 		XtraLocalizer<T> active;
 		public ActiveLocalizerProvider(Func<XtraLocalizer<T>> create) { this.create = create; }
 		public virtual XtraLocalizer<T> GetActiveLocalizer() { return active ?? (active = create()); }
+	}
+}
+namespace DevExpress.Utils.Serializing {
+	[AttributeUsage(AttributeTargets.Property)]
+	public sealed class XtraSerializablePropertyAttribute : Attribute { }
+}
+namespace DevExpress.Utils.Controls {
+	public static class OptionsHelper {
+		/// <summary>The object's browsable properties as "Name = value" pairs.</summary>
+		public static string GetObjectText(object options) {
+			System.Collections.Generic.List<string> parts = new System.Collections.Generic.List<string>();
+			foreach(System.ComponentModel.PropertyDescriptor property in System.ComponentModel.TypeDescriptor.GetProperties(options))
+				if(property.IsBrowsable) parts.Add(property.Name + " = " + property.GetValue(options));
+			return string.Join(", ", parts);
+		}
 	}
 }

@@ -8,6 +8,7 @@ using DevExpress.Data.Filtering;
 using DevExpress.Data.Filtering.Helpers;
 
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Web.ASPxTreeList")]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("DashboardWeb.WebForms")]
 
 namespace DevExpress.Web {
 	public interface IDataColumnAdapter { string FilterExpression { get; } bool HasHeaderFilter { get; } }

@@ -3,5 +3,3 @@ namespace DevExpress.Web.Design { internal static class Namespace { } }
 namespace DevExpress.Web.FilterControl { internal static class Namespace { } }
 namespace DevExpress.Compatibility.System.Web.UI { internal static class Namespace { } }
 namespace DevExpress.Web.Client { internal static class Namespace { } }
-namespace DevExpress.Web.Resources { internal static class Namespace { } }
-namespace DevExpress.Web.Resources.Native { internal static class Namespace { } }

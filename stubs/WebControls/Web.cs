@@ -9,7 +9,6 @@ namespace DevExpress.Web {
 	[AttributeUsage(AttributeTargets.All)]
 	public sealed class AutoFormatEnableAttribute : Attribute { }
 
-	public class ASPxWebControl : WebControl, IWebControlObject { }
 }
 namespace DevExpress.Web.Localization {
 	public abstract class ASPxResLocalizerBase<T> : XtraLocalizer<T> where T : struct {
