@@ -19,7 +19,7 @@ namespace DevExpress.DashboardWeb.Mvc {
             var routeValues = new RouteValueDictionary() { { "namespaces", namespaces } };
             if(!string.IsNullOrEmpty(areaName))
                 routeValues.Add("area", areaName);
-            var dataTokens = new RouteValueDictionary(new { Namespaces = controllerName });
+            var dataTokens = new RouteValueDictionary(new { controller = controllerName });
             routes.Insert(0, new Route(routePrefix + "data/{action}/{dashboardId}/{itemId}",
                 new RouteValueDictionary{
                     { "controller", controllerName },
