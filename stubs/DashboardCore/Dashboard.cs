@@ -158,10 +158,7 @@ namespace DevExpress.DashboardCommon {
 		public CustomParametersEventArgs(IEnumerable<IParameter> parameters) { Parameters = parameters.ToList(); }
 		public List<IParameter> Parameters { get; set; }
 	}
-	public class DataLoadingErrorEventArgs : EventArgs {
-		public DataLoadingErrorEventArgs(IEnumerable<Exception> errors) { Errors = errors.ToList(); }
-		public List<Exception> Errors { get; private set; }
-	}
+	public class DataLoadingErrorEventArgs : EventArgs { }
 	public class CustomizeDashboardItemEventArgs : EventArgs { }
 	public class CustomizeDataSourceEventArgs : EventArgs { }
 	public class CustomizeFieldListEventArgs : EventArgs { }
@@ -182,7 +179,6 @@ namespace DevExpress.DashboardCommon.Native.DashboardRestfulService {
 		public CustomSqlQuery CustomSqlQuery { get; set; }
 		public DataConnectionParametersBase ConnectionParameters { get; set; }
 		public bool Valid { get; set; } = true;
-		public string ExceptionMessage { get; set; }
 	}
 }
 namespace DevExpress.DashboardCommon {

@@ -107,7 +107,6 @@ namespace DevExpress.DashboardCommon {
 		readonly List<Predicate<DashboardItem>> hidden = new List<Predicate<DashboardItem>>();
 		public void HideItem(string itemComponentName) { hidden.Add(item => item.ComponentName == itemComponentName); }
 		public void HideItem(Predicate<DashboardItem> match) { hidden.Add(match); }
-		public bool IsHidden(DashboardItem item) { return hidden.Exists(match => match(item)); }
 	}
 	public class CustomPaletteEventArgs : EventArgs { public DashboardPalette Palette { get; set; } }
 	public class MasterFilterDefaultValuesEventArgs : EventArgs {
@@ -122,9 +121,8 @@ namespace DevExpress.DashboardCommon {
 }
 namespace DevExpress.DashboardCommon.Service {
 	public class DashboardItemPadding {
-		public DashboardItemPadding(int all) { All = all; }
-		public DashboardItemPadding(int left, int top, int right, int bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
-		public int All { get { return Left == Top && Top == Right && Right == Bottom ? Left : -1; } set { Left = Top = Right = Bottom = value; } }
+		public DashboardItemPadding(int all) : this(all, all, all, all) { }
+		public DashboardItemPadding(int left, int right, int top, int bottom) { Left = left; Right = right; Top = top; Bottom = bottom; }
 		public int Left { get; set; }
 		public int Top { get; set; }
 		public int Right { get; set; }

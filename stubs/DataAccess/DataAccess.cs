@@ -61,7 +61,6 @@ namespace DevExpress.DataAccess.Sql {
 		public ValidateCustomSqlQueryEventArgs(CustomSqlQuery customSqlQuery, bool valid) { CustomSqlQuery = customSqlQuery; Valid = valid; }
 		public CustomSqlQuery CustomSqlQuery { get; private set; }
 		public bool Valid { get; set; }
-		public string ExceptionMessage { get; set; }
 	}
 }
 namespace DevExpress.DataAccess.Excel {
@@ -133,8 +132,7 @@ namespace DevExpress.DataAccess.Native.Web {
 	}
 	/// <summary>The SQL data source wizard's service: a plain stand-in, no database schema is read.</summary>
 	public class SqlDataSourceWizardService {
-		public SqlDataSourceWizardService(SqlDataSourceWizardServiceContext context) { Context = context; }
-		public SqlDataSourceWizardServiceContext Context { get; private set; }
+		public SqlDataSourceWizardService(SqlDataSourceWizardServiceContext context) { }
 		public virtual string Execute(System.Collections.Specialized.NameValueCollection args) { return "{}"; }
 	}
 	public abstract class XmlToJsonAdapter {

@@ -30,11 +30,6 @@ namespace DevExpress.Web {
 		protected string GetEventHandler(string name) { return GetStringProperty(name, string.Empty); }
 		protected void SetEventHandler(string name, string value) { SetStringProperty(name, string.Empty, value); }
 		protected virtual void AddEventNames(List<string> names) { names.Add("Init"); }
-		public IEnumerable<KeyValuePair<string, string>> GetHandlers() {
-			List<string> names = new List<string>();
-			AddEventNames(names);
-			return names.Select(n => new KeyValuePair<string, string>(n, GetEventHandler(n))).Where(p => p.Value.Length > 0);
-		}
 	}
 	public abstract class CallbackClientSideEventsBase : ClientSideEventsBase {
 		public string CustomDataCallback { get { return GetEventHandler("CustomDataCallback"); } set { SetEventHandler("CustomDataCallback", value); } }
@@ -146,10 +141,8 @@ namespace DevExpress.Web {
 	/// <summary>The HTTP module that hands requests to the subscribed handlers (register it in Web.config).</summary>
 	public class ASPxHttpHandlerModule : IHttpModule {
 		static readonly List<IHttpHandlerSubscriber> handlers = new List<IHttpHandlerSubscriber>();
-		static readonly List<IHttpModuleSubscriber> modules = new List<IHttpModuleSubscriber>();
 		public static void Subscribe(IHttpHandlerSubscriber subscriber) { Subscribe(subscriber, false); }
 		public static void Subscribe(IHttpHandlerSubscriber subscriber, bool ignoreSessionState) { lock(handlers) handlers.Add(subscriber); }
-		public static void Subscribe(IHttpModuleSubscriber subscriber) { lock(modules) modules.Add(subscriber); }
 		public void Init(HttpApplication application) {
 			application.PostResolveRequestCache += (s, e) => {
 				HttpContext context = ((HttpApplication)s).Context;
@@ -310,7 +303,6 @@ namespace DevExpress.Web.WebClientUIControl.Internal {
 		protected abstract string IconName { get; }
 		protected abstract Type GetResourceType();
 		protected abstract string GetResourceImagePath();
-		public string GetIconResourceName() { return GetResourceImagePath() + IconName + ".png"; }
 	}
 }
 namespace DevExpress.Web.Resources.Native {

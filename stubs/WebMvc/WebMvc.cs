@@ -16,12 +16,6 @@ namespace DevExpress.Web.Mvc.Internal {
 		protected abstract ASPxWebControl[] GetControls();
 		protected virtual void ApplyThemeRecurcive(Control control, string theme, string skinID, bool isThemeSpecified) { }
 		protected virtual string GetControlsSetKey(string theme, string skinID) { return theme + "|" + skinID; }
-		/// <summary>The extension's controls with the theme applied.</summary>
-		public ASPxWebControl[] GetThemedControls(string theme, string skinID) {
-			ASPxWebControl[] controls = GetControls();
-			foreach(ASPxWebControl control in controls) ApplyThemeRecurcive(control, theme, skinID, !string.IsNullOrEmpty(theme));
-			return controls;
-		}
 	}
 	public static class Utils {
 		/// <summary>The URL of a controller action through the application's routes.</summary>
