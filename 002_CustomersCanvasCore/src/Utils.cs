@@ -108,7 +108,8 @@ namespace CustomersCanvas.Core
 
         public static string GetLongPathPrefix()
         {
-            if (HttpRuntime.TargetFramework >= new Version("4.6.2"))
+            // The long-path prefix is Windows' own: elsewhere it would become a folder named "?".
+            if (System.IO.Path.DirectorySeparatorChar == '\\' && HttpRuntime.TargetFramework >= new Version("4.6.2"))
                 return "\\\\?\\";
 
             return "";
