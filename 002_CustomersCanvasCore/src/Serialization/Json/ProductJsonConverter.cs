@@ -5,6 +5,7 @@ using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects.Serialization;
 using Autofac;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
 using ColorConverter = Aurigma.GraphicsMill.AjaxControls.VectorObjects.Serialization.JsonSerializer.ColorConverter;
 
@@ -73,14 +74,32 @@ namespace CustomersCanvas.Core.Serialization.Json
             return serializer;
         }
 
+        /// <summary>
+        /// The product's tags (its components leave them out of their JSON) go with it as "tags": a saved state keeps
+        /// the user's tag that the state list and the tags call read.
+        /// </summary>
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
-            CreateSerializer(serializer, true).Serialize(writer, value);
+            var inner = CreateSerializer(serializer, true);
+            var json = JObject.FromObject(value, inner);
+            var tags = ((Model.Product) value).Tags;
+            if (tags.Count > 0)
+                json["tags"] = JObject.FromObject(tags, inner);
+            json.WriteTo(writer);
         }
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
-            return CreateSerializer(serializer, false).Deserialize(reader, objectType);
+            if (reader.TokenType == JsonToken.Null)
+                return null;
+            var inner = CreateSerializer(serializer, false);
+            var json = JObject.Load(reader);
+            var tags = json["tags"] as JObject;
+            json.Remove("tags");
+            var product = (Model.Product) json.ToObject(objectType, inner);
+            foreach (var tag in tags?.Properties() ?? Enumerable.Empty<JProperty>())
+                product.Tags[tag.Name] = tag.Value.ToObject<object>(inner);
+            return product;
         }
 
         public override bool CanConvert(Type objectType)

@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 
 namespace SimplePolygraphy.Code.StateManagment
 {
+    [Newtonsoft.Json.JsonConverter(typeof(StatePatchCommandConverter))]
     public interface IStatePatchCommand
     {
         Task Patch(SpState state);
