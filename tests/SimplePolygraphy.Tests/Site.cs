@@ -45,6 +45,15 @@ namespace SimplePolygraphy.Tests
 
         public string SiteFolder => Path.Combine(Root, "008_SimplePolygraphy/bin/site");
 
+        /// <summary>A call as API clients make it: with the API key in its header, unless another key (or null, none) is given.</summary>
+        public HttpResponseMessage Send(HttpMethod method, string url, HttpContent content = null, string apiKey = ApiKey)
+        {
+            var request = new HttpRequestMessage(method, url) { Content = content };
+            if (apiKey != null)
+                request.Headers.Add("X-CustomersCanvasAPIKey", apiKey);
+            return Client.SendAsync(request).Result;
+        }
+
         public void Dispose()
         {
             Process.Start(new ProcessStartInfo("bash", ".ci/start-web stop") { WorkingDirectory = Root, UseShellExecute = false })?.WaitForExit();
