@@ -67,6 +67,7 @@ namespace SimplePolygraphy.Tests
             Assert.Equal(HttpStatusCode.NotFound, _site.Send(HttpMethod.Delete, design + "Missing").StatusCode);
             Assert.Equal(HttpStatusCode.NotFound, _site.Send(Patch, design + "Missing?name=x").StatusCode);
 
+            Assert.Equal("content is empty", _site.Send(HttpMethod.Post, "api/ProductTemplates/Designs", Upload("empty.png", "")).Content.ReadAsStringAsync().Result);
             Assert.Equal("Invalid path", _site.Send(Patch, design + "?path=../outside").Content.ReadAsStringAsync().Result);
             Assert.Equal("Invalid name", _site.Send(Patch, design + "?name=../outside").Content.ReadAsStringAsync().Result);
             Assert.Equal("You should fill name or path", _site.Send(Patch, design).Content.ReadAsStringAsync().Result);
