@@ -1,12 +1,13 @@
 <%@ Page Language="C#" Inherits="SimplePolygraphy.EditorPage" %>
 <%@ Register TagPrefix="ui" Namespace="System.Web.UI" Assembly="System.Web" %>
+<%@ Register TagPrefix="hc" Namespace="System.Web.UI.HtmlControls" Assembly="System.Web" %>
 <%@ Register TagPrefix="gm" Namespace="Aurigma.GraphicsMill.AjaxControls" Assembly="Aurigma.GraphicsMill.AjaxControls" %>
 <asp:Content ContentPlaceHolderID="HeadBegin" runat="server">
     <title><%: HtmlTitle %></title>
 </asp:Content>
 <asp:Content ContentPlaceHolderID="StylesEnd" runat="server">
     <link href="<%= ResolveUrl(GetBundleUrl("styles")) %>" rel="stylesheet" />
-    <link id="CustomStyle" runat="server" rel="stylesheet" />
+    <hc:HtmlLink ID="CustomStyle" runat="server" rel="stylesheet" />
 </asp:Content>
 <asp:Content ContentPlaceHolderID="Content" runat="server">
     <form id="aspnetForm" runat="server">

@@ -53,10 +53,19 @@ namespace SimplePolygraphy
             // ExampleRouteHandler. Without a query string, the route or default parameters stay.
             if (Request.QueryString.HasKeys())
             {
-                var parameters = new QueryParameters(Request.QueryString);
-                SetHtmlTitle(parameters.Header);
-                SetCustomStyle(parameters.CustomStyle);
-                Parameters = parameters;
+                try
+                {
+                    var parameters = new QueryParameters(Request.QueryString);
+                    SetHtmlTitle(parameters.Header);
+                    SetCustomStyle(parameters.CustomStyle);
+                    Parameters = parameters;
+                    // The theme's bundles are built here, so that a wrong theme gives the page's error before it renders.
+                    GetBundleUrl("styles");
+                }
+                catch (Exception ex)
+                {
+                    DoErrorResponse(400, ex.Message);
+                }
             }
 
             this.WidgetTemplates.Text = TemplatesFileContent;
