@@ -377,7 +377,8 @@ namespace SimplePolygraphy.Code
                 if (surfaceIntent.DesignFilename != null)
                 {
                     var designTemplateFilePath = ProductTemplatesController.GetDesignFilePath(surfaceIntent.DesignFilename);
-                    if (designTemplateFilePath == null)
+                    // GetDesignFilePath falls back to the .psd path of a design that doesn't exist.
+                    if (designTemplateFilePath == null || !File.Exists(designTemplateFilePath))
                     {
                         throw ControllerHelper.CreateHttpResponseException($"Design {surfaceIntent.DesignFilename} not found",
                             HttpStatusCode.NotFound);
@@ -450,7 +451,7 @@ namespace SimplePolygraphy.Code
             if (template is MultipageTemplate multiTemplateIntent && multiTemplateIntent.Filename != null)
             {
                 var multipageTemplateFile = ProductTemplatesController.GetDesignFilePath(multiTemplateIntent.Filename);
-                if (multipageTemplateFile == null)
+                if (multipageTemplateFile == null || !File.Exists(multipageTemplateFile))
                 {
                     throw ControllerHelper.CreateHttpResponseException($"Multipage design {multiTemplateIntent.Filename} not found",
                         HttpStatusCode.NotFound);

@@ -9,6 +9,8 @@ using CustomersCanvas.Core;
 using CustomersCanvas.Core.Convert;
 using CustomersCanvas.Core.Model;
 using CustomersCanvas.Core.Serialization.Json;
+using Autofac;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using NLog;
 using SimplePolygraphy.Code.BaseEditor.UiConfiguration;
@@ -139,7 +141,9 @@ namespace SimplePolygraphy.Code.Controllers
                 ? new QueryParameters(HttpUtility.ParseQueryString(queryString)).Serialize()
                 : (string) body["queryParameters"];
 
-            var data = body.ToObject<FirstRequestData>();
+            // Colours (safety lines, spot colour containers) are read as the rest of the program reads them.
+            var data = body.ToObject<FirstRequestData>(JsonSerializer.Create(new JsonSerializerSettings
+                { Converters = { Injector.Instance.Resolve<Aurigma.GraphicsMill.AjaxControls.VectorObjects.Serialization.JsonSerializer.ColorConverter>() } }));
             return queryParameters == null
                 ? data
                 : new FirstRequestData(LegacyRequestDataConvertor.Convert(new LegacyRequestData(queryParameters)), data.MaxThumbnailWidth, data.MaxThumbnailHeight);
