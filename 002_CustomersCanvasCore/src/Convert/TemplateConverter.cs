@@ -133,12 +133,6 @@ namespace CustomersCanvas.Core.Convert
                         surface.Mockup.UpContainers.Add(spineAndFoldingContainer);
                     }
 
-                    foreach (var printArea in surface.PrintAreas)
-                    {
-                        template.SafetyLines?.ForEach(printArea.SafetyLines.Add);
-                        template.CropMarks?.ForEach(printArea.CropMarks.Add);
-                    }
-
                     if (template.BgFoldingMode?.Enabled == true && template.FoldingLines?.Any() == true)
                     {
                         ApplyBgFoldingMode(surface, template.FoldingLines, template.BgFoldingMode);

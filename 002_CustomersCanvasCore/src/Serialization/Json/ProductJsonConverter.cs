@@ -45,6 +45,7 @@ namespace CustomersCanvas.Core.Serialization.Json
                 new ItemConverter(),
                 new ImageSourceConverter(runTimeStorage, _serializationStorage),
                 new MockupContainerConverter(),
+                new PrintAreaContainerConverter(),
                 new PathConverter(),
                 new PointConverter(),
                 new PointFConverter(),

@@ -182,6 +182,16 @@ namespace SimplePolygraphy.Code.Controllers
                     _productCachingService.CacheProduct(templates, converted.Item1, converted.Item2);
                     result.Product = converted.Item1;
                 }
+                // The cached product holds no safety lines or crop marks (the templates' cache key leaves them out): each request adds its own.
+                for (var i = 0; i < result.Product.Surfaces.Count; i++)
+                {
+                    var template = templates.ElementAtOrDefault(i) ?? templates.FirstOrDefault();
+                    foreach (var printArea in result.Product.Surfaces[i].PrintAreas)
+                    {
+                        template?.SafetyLines?.ForEach(printArea.SafetyLines.Add);
+                        template?.CropMarks?.ForEach(printArea.CropMarks.Add);
+                    }
+                }
                 result.RenderingConfig = RenderingConfig.Merge(renderingConfig, parsed.RenderingConfig);
 
                 result.Product.WatermarkConfig = result.Product.WatermarkConfig ?? config.Watermark;
