@@ -9,6 +9,8 @@ using CustomersCanvas.Core;
 using CustomersCanvas.Core.Convert;
 using CustomersCanvas.Core.Model;
 using CustomersCanvas.Core.Serialization.Json;
+using Autofac;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using NLog;
 using SimplePolygraphy.Code.BaseEditor.UiConfiguration;
@@ -139,7 +141,9 @@ namespace SimplePolygraphy.Code.Controllers
                 ? new QueryParameters(HttpUtility.ParseQueryString(queryString)).Serialize()
                 : (string) body["queryParameters"];
 
-            var data = body.ToObject<FirstRequestData>();
+            // Colours (safety lines, spot colour containers) are read as the rest of the program reads them.
+            var data = body.ToObject<FirstRequestData>(JsonSerializer.Create(new JsonSerializerSettings
+                { Converters = { Injector.Instance.Resolve<Aurigma.GraphicsMill.AjaxControls.VectorObjects.Serialization.JsonSerializer.ColorConverter>() } }));
             return queryParameters == null
                 ? data
                 : new FirstRequestData(LegacyRequestDataConvertor.Convert(new LegacyRequestData(queryParameters)), data.MaxThumbnailWidth, data.MaxThumbnailHeight);
@@ -177,6 +181,16 @@ namespace SimplePolygraphy.Code.Controllers
                     var converted = _templateConverter.Convert(templates);
                     _productCachingService.CacheProduct(templates, converted.Item1, converted.Item2);
                     result.Product = converted.Item1;
+                }
+                // The cached product holds no safety lines or crop marks (the templates' cache key leaves them out): each request adds its own.
+                for (var i = 0; i < result.Product.Surfaces.Count; i++)
+                {
+                    var template = templates.ElementAtOrDefault(i) ?? templates.FirstOrDefault();
+                    foreach (var printArea in result.Product.Surfaces[i].PrintAreas)
+                    {
+                        template?.SafetyLines?.ForEach(printArea.SafetyLines.Add);
+                        template?.CropMarks?.ForEach(printArea.CropMarks.Add);
+                    }
                 }
                 result.RenderingConfig = RenderingConfig.Merge(renderingConfig, parsed.RenderingConfig);
 
