@@ -134,7 +134,7 @@ namespace SimplePolygraphy.Code.Controllers
         {
             return new HttpResponseMessage(statusCode)
             {
-                ReasonPhrase = message,
+                ReasonPhrase = message.Split('\r', '\n')[0],
                 Content = new StringContent(message)
             };
         }
