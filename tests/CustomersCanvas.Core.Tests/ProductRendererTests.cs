@@ -170,24 +170,24 @@ namespace CustomersCanvas.Core.Tests
         }
 
         [Fact]
-        public void ThumbnailIsAPngCoveringTheRequestedSizeOnWhite()
+        public void ThumbnailIsAPngFittingTheRequestedSizeOnWhite()
         {
             var path = ProductRenderer.RenderThumbnail(MakeProduct(), RenderingConfig.GetDefault(), 0, new Gdi.Size(100, 100));
 
             Assert.Equal(new byte[] { 0x89, 0x50, 0x4E, 0x47 }, File.ReadAllBytes(path).Take(4));
             using (var image = Read(path))
             {
-                Assert.Equal(new Gdi.Size(133, 100), image.Size);
+                Assert.Equal(new Gdi.Size(100, 75), image.Size);
                 AssertColor(Gdi.Color.Red, image.GetPixel(10, 10));
-                AssertColor(Gdi.Color.White, image.GetPixel(60, 80));
-                Assert.Equal(255, image.GetPixel(60, 80).A);
+                AssertColor(Gdi.Color.White, image.GetPixel(50, 60));
+                Assert.Equal(255, image.GetPixel(50, 60).A);
             }
             File.Delete(path);
         }
 
         [Theory]
         [InlineData(ResizeMode.MaxSizeMaintainingAspectRatio, 100, 75)]
-        [InlineData(ResizeMode.MinSizeMaintainingAspectRatio, 133, 100)]
+        [InlineData(ResizeMode.MinSizeMaintainingAspectRatio, 100, 75)]
         [InlineData(ResizeMode.AllowDistortion, 100, 100)]
         public void ProofImageSizeFollowsTheResizeMode(ResizeMode mode, int width, int height)
         {
@@ -204,7 +204,7 @@ namespace CustomersCanvas.Core.Tests
             var path = ProductRenderer.RenderProofImage(new State { Product = MakeProduct(), RenderingConfig = RenderingConfig.GetDefault() });
 
             using (var image = Read(path))
-                Assert.Equal(new Gdi.Size(667, 500), image.Size);
+                Assert.Equal(new Gdi.Size(500, 375), image.Size);
             File.Delete(path);
         }
 

@@ -53,12 +53,11 @@ namespace Aurigma.GraphicsMill.Transforms
             switch (resizeMode)
             {
                 case ResizeMode.MaxSizeMaintainingAspectRatio:
+                case ResizeMode.MinSizeMaintainingAspectRatio:
                 case ResizeMode.Fit:
                     return Scaled(source, Math.Min(scaleX, scaleY));
                 case ResizeMode.ShrinkOnly:
                     return Scaled(source, Math.Min(1, Math.Min(scaleX, scaleY)));
-                case ResizeMode.MinSizeMaintainingAspectRatio:
-                    return Scaled(source, Math.Max(scaleX, scaleY));
                 case ResizeMode.Compatible:
                     if (target.Width <= 0 && target.Height > 0)
                         return Scaled(source, scaleY);

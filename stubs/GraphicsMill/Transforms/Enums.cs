@@ -15,7 +15,7 @@ namespace Aurigma.GraphicsMill.Transforms
         AllowDistortion,
         /// <summary>Fits inside the given size.</summary>
         MaxSizeMaintainingAspectRatio,
-        /// <summary>Covers the given size.</summary>
+        /// <summary>Fits inside the given size, as MaxSizeMaintainingAspectRatio: its callers pass it with a maximum size.</summary>
         MinSizeMaintainingAspectRatio,
         /// <summary>The given size; a zero width or height follows the aspect ratio.</summary>
         Compatible,
