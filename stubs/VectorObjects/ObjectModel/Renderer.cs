@@ -19,13 +19,13 @@ namespace Aurigma.GraphicsMill.AjaxControls.VectorObjects
     /// </summary>
     public class Renderer : IRenderer
     {
-        /// <summary>Draws the visible layers at the resolution onto a new 32-bit bitmap of the workspace size.</summary>
+        /// <summary>Draws the visible layers at the resolution onto a new 32-bit bitmap of the workspace size (in pixels as ConvertPointsToPixels counts them).</summary>
         internal Gdi.Bitmap Render(ICanvas canvas, float dpi, Color backgroundColor, bool isPreview)
         {
             var scale = dpi / 72f;
             var image = new Gdi.Bitmap(
-                System.Math.Max(1, (int)System.Math.Ceiling(canvas.WorkspaceWidth * scale)),
-                System.Math.Max(1, (int)System.Math.Ceiling(canvas.WorkspaceHeight * scale)),
+                System.Math.Max(1, Common.ConvertPointsToPixels(dpi, canvas.WorkspaceWidth)),
+                System.Math.Max(1, Common.ConvertPointsToPixels(dpi, canvas.WorkspaceHeight)),
                 Gdi.Imaging.PixelFormat.Format32bppArgb);
             image.SetResolution(dpi, dpi);
 
@@ -142,13 +142,17 @@ namespace Aurigma.GraphicsMill.AjaxControls.VectorObjects
                 _graphics = graphics;
             }
 
-            public void Visit(ShapeVObject shape)
+            public void Visit(ShapeVObject shape) => Paint(shape, true, true);
+
+            /// <summary>The shape's fill and/or border: an image's or placeholder's fill lies under its picture, the border over it.</summary>
+            private void Paint(ShapeVObject shape, bool fill, bool border)
             {
                 using (var path = shape.GetTransformedPath().ToGraphicsPath())
                 {
                     using (var brush = _renderer.CreateBrush(shape.FillColor, shape.Opacity))
-                        _graphics.FillPath(brush, path);
-                    if (shape.BorderWidth <= 0)
+                        if (fill)
+                            _graphics.FillPath(brush, path);
+                    if (!border || shape.BorderWidth <= 0)
                         return;
                     if (shape.Dash != null && shape.Dash.Length > 0)
                         StrokePath(path, shape.AltBorderColor, shape.BorderWidth, shape.Opacity, null);
@@ -162,6 +166,7 @@ namespace Aurigma.GraphicsMill.AjaxControls.VectorObjects
 
             public void Visit(PlaceholderVObject placeholder)
             {
+                Paint(placeholder, true, false);
                 placeholder.BottomFrames?.ForEach(frame => frame.Accept(this));
                 if (placeholder.Content != null)
                 {
@@ -172,11 +177,12 @@ namespace Aurigma.GraphicsMill.AjaxControls.VectorObjects
                     _graphics.Restore(state);
                 }
                 placeholder.TopFrames?.ForEach(frame => frame.Accept(this));
-                Visit((ShapeVObject)placeholder);
+                Paint(placeholder, false, true);
             }
 
             public void Visit(ImageVObject image)
             {
+                Paint(image, true, false);
                 using (var picture = _renderer.LoadPicture(image))
                 {
                     if (picture != null)
@@ -205,7 +211,7 @@ namespace Aurigma.GraphicsMill.AjaxControls.VectorObjects
                         });
                     }
                 }
-                Visit((ShapeVObject)image);
+                Paint(image, false, true);
             }
 
             public void Visit(PlainTextVObject text) => DrawText(text, false);
