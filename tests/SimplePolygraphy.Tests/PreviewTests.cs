@@ -104,8 +104,10 @@ namespace SimplePolygraphy.Tests
                 new { productDefinitions = new[] { stateId }, previewOptions = new { width = 60, height = 60, resizeMode = "Fit" } });
             Assert.Equal(new Size(60, 40), ImageSize(_site, (string) urls[0][0][0]));
 
-            var unknown = PostJson(_site, "api/Preview/GeneratePreview", new { productDefinitions = new[] { "no-such-state" } }, HttpStatusCode.InternalServerError);
-            Assert.Equal("The specified state file cannot be found.", (string) unknown[0]["message"]);
+            var unknown = Post(_site, "api/Preview/GeneratePreview", new { productDefinitions = new[] { "no-such-state" }, clientData = new { order = 7 } });
+            Assert.Equal(HttpStatusCode.InternalServerError, unknown.StatusCode);
+            Assert.Equal("The specified state file cannot be found.", (string) Newtonsoft.Json.Linq.JArray.Parse(unknown.Content.ReadAsStringAsync().Result)[0]["message"]);
+            Assert.Equal("{\"order\":7}", unknown.Headers.GetValues("X-ClientData").Single());
 
             WithImageServer(server =>
             {
