@@ -36,7 +36,7 @@ namespace SimplePolygraphy.Tests
             var png = TestFiles.Image(ImageFormat.Png);
             var uploaded = _site.Send(HttpMethod.Post, gallery + "Files", TestFiles.Form(("img.png", png),
                 ("img.jpg", TestFiles.Image(ImageFormat.Jpeg)), ("img.svg", Encoding.UTF8.GetBytes(TestFiles.Svg)),
-                ("doc.pdf", TestFiles.Pdf()), ("design.psd", _site.Psd())), token: token).Json()["Items"];
+                ("doc.pdf", TestFiles.Pdf()), ("design.psd", _site.Psd())), token: token, apiKey: null).Json()["Items"];
 
             Assert.Equal(new[] { "img.png", "img.jpg", "img.svg", "doc.pdf", "doc.pdf", "design.psd" }, uploaded.Names());
             Assert.Equal(new[] { "120x80", "120x80", "100x50", "200x100", "100x300", "240x160" },
@@ -44,11 +44,11 @@ namespace SimplePolygraphy.Tests
             Assert.Equal(new[] { false, false, true, true, true, false }, uploaded.Select(item => (bool) item["IsVector"]));
             Assert.EndsWith("/doc.pdf?pageIndex=1", (string) uploaded[4]["PreviewUrl"]);
 
-            Assert.Equal("img (1).png", _site.Send(HttpMethod.Post, gallery + "Files", TestFiles.Form(("img.png", png)), token: token)
+            Assert.Equal("img (1).png", _site.Send(HttpMethod.Post, gallery + "Files", TestFiles.Form(("img.png", png)), token: token, apiKey: null)
                 .Json()["Items"][0]["Name"]);
             Assert.Equal("img.png", _site.Send(HttpMethod.Post, gallery + "Files?overwriteExistingFiles=true",
-                TestFiles.Form(("img.png", TestFiles.Image(ImageFormat.Jpeg))), token: token).Json()["Items"][0]["Name"]);
-            Assert.Equal("120x80 red blue", _site.Send(HttpMethod.Get, gallery + "Files/img.png", token: token).Describe());
+                TestFiles.Form(("img.png", TestFiles.Image(ImageFormat.Jpeg))), token: token, apiKey: null).Json()["Items"][0]["Name"]);
+            Assert.Equal("120x80 red blue", _site.Send(HttpMethod.Get, gallery + "Files/img.png", token: token, apiKey: null).Describe());
         }
 
         [Fact]
@@ -57,17 +57,17 @@ namespace SimplePolygraphy.Tests
             var (gallery, token) = NewUser();
             var png = TestFiles.Image(ImageFormat.Png);
             _site.Send(HttpMethod.Post, gallery + "Files", TestFiles.Form(("c.png", png), ("a.png", png), ("b.svg",
-                Encoding.UTF8.GetBytes(TestFiles.Svg))), token: token);
+                Encoding.UTF8.GetBytes(TestFiles.Svg))), token: token, apiKey: null);
 
-            var page = _site.Send(HttpMethod.Get, gallery + "Files?pageSize=2&page=1", token: token).Json();
+            var page = _site.Send(HttpMethod.Get, gallery + "Files?pageSize=2&page=1", token: token, apiKey: null).Json();
             Assert.Equal(new[] { "c.png" }, page["Items"].Names());
             Assert.Equal(-1, (int) page["NextPage"]);
-            Assert.Equal(new[] { "a.png", "c.png" }, _site.Send(HttpMethod.Get, gallery + "Files?allowedExtensions=png", token: token)
+            Assert.Equal(new[] { "a.png", "c.png" }, _site.Send(HttpMethod.Get, gallery + "Files?allowedExtensions=png", token: token, apiKey: null)
                 .Json()["Items"].Names());
 
-            var day = _site.Send(HttpMethod.Get, gallery + "Categories", token: token).Json().Single();
+            var day = _site.Send(HttpMethod.Get, gallery + "Categories", token: token, apiKey: null).Json().Single();
             Assert.Equal(3, (int) day["FileCount"]);
-            Assert.Equal(3, _site.Send(HttpMethod.Get, gallery + $"Files?categoryId={day["Id"]}", token: token).Json()["Items"].Count());
+            Assert.Equal(3, _site.Send(HttpMethod.Get, gallery + $"Files?categoryId={day["Id"]}", token: token, apiKey: null).Json()["Items"].Count());
         }
 
         [Fact]
@@ -76,8 +76,8 @@ namespace SimplePolygraphy.Tests
             var (gallery, token) = NewUser();
             var png = TestFiles.Image(ImageFormat.Png);
             var items = _site.Send(HttpMethod.Post, gallery + "Files", TestFiles.Form(("img.png", png), ("doc.pdf", TestFiles.Pdf()),
-                ("design.psd", _site.Psd())), token: token).Json()["Items"];
-            HttpResponseMessage Get(string query) => _site.Send(HttpMethod.Get, gallery + "Files/" + query, token: token);
+                ("design.psd", _site.Psd())), token: token, apiKey: null).Json()["Items"];
+            HttpResponseMessage Get(string query) => _site.Send(HttpMethod.Get, gallery + "Files/" + query, token: token, apiKey: null);
             const string whole = "x=0&y=0&originalWidth=0&originalHeight=0&width=0&height=0&angle=0";
 
             Assert.Equal(png, Get("img.png?" + whole).Content.ReadAsByteArrayAsync().Result);
@@ -90,8 +90,8 @@ namespace SimplePolygraphy.Tests
             Assert.StartsWith("100x67", Get("design.psd?width=100&height=100").Describe());
 
             var preview = $"api/GalleryDialog/GetGalleryPreview/{items[0]["StorageId"]}?width=60&height=60";
-            Assert.Equal($"60x40 {Red} {Blue}", _site.Send(HttpMethod.Get, preview).Describe());
-            Assert.StartsWith("20x60", _site.Send(HttpMethod.Get, $"api/GalleryDialog/GetGalleryPreview/{items[1]["StorageId"]}?width=60&height=60&pageIndex=1").Describe());
+            Assert.Equal($"60x40 {Red} {Blue}", _site.Send(HttpMethod.Get, preview, apiKey: null).Describe());
+            Assert.StartsWith("20x60", _site.Send(HttpMethod.Get, $"api/GalleryDialog/GetGalleryPreview/{items[1]["StorageId"]}?width=60&height=60&pageIndex=1", apiKey: null).Describe());
         }
 
         [Fact]
@@ -99,15 +99,15 @@ namespace SimplePolygraphy.Tests
         {
             var (gallery, token) = NewUser();
             var png = TestFiles.Image(ImageFormat.Png);
-            _site.Send(HttpMethod.Post, gallery + "Files", TestFiles.Form(("a.png", png), ("b.png", png)), token: token);
-            HttpStatusCode Call(HttpMethod method, string url) => _site.Send(method, gallery + url, token: token).StatusCode;
+            _site.Send(HttpMethod.Post, gallery + "Files", TestFiles.Form(("a.png", png), ("b.png", png)), token: token, apiKey: null);
+            HttpStatusCode Call(HttpMethod method, string url) => _site.Send(method, gallery + url, token: token, apiKey: null).StatusCode;
 
             Assert.Equal(HttpStatusCode.OK, Call(HttpMethod.Put, "Files/a.png?name=c.png"));
             Assert.Equal(HttpStatusCode.Conflict, Call(HttpMethod.Put, "Files/b.png?name=c.png"));
             Assert.Equal(HttpStatusCode.OK, Call(HttpMethod.Put, "Files/b.png?name=c.png&overwrite=true"));
             Assert.Equal(HttpStatusCode.OK, Call(HttpMethod.Put, "Files/c.png?path=pics"));
-            Assert.Empty(_site.Send(HttpMethod.Get, gallery + "Files", token: token).Json()["Items"]);
-            Assert.Equal(new[] { "c.png" }, _site.Send(HttpMethod.Get, gallery + "Files?path=pics", token: token).Json()["Items"].Names());
+            Assert.Empty(_site.Send(HttpMethod.Get, gallery + "Files", token: token, apiKey: null).Json()["Items"]);
+            Assert.Equal(new[] { "c.png" }, _site.Send(HttpMethod.Get, gallery + "Files?path=pics", token: token, apiKey: null).Json()["Items"].Names());
 
             Assert.Equal(HttpStatusCode.OK, Call(HttpMethod.Delete, "Files/pics/c.png"));
             Assert.Equal(HttpStatusCode.NotFound, Call(HttpMethod.Delete, "Files/pics/c.png"));
@@ -117,9 +117,9 @@ namespace SimplePolygraphy.Tests
         public void FoldersAreCreatedListedRenamedAndDeleted()
         {
             var (gallery, token) = NewUser();
-            HttpStatusCode Call(HttpMethod method, string url) => _site.Send(method, gallery + url, token: token).StatusCode;
+            HttpStatusCode Call(HttpMethod method, string url) => _site.Send(method, gallery + url, token: token, apiKey: null).StatusCode;
             string[] Folders(string query = "") =>
-                _site.Send(HttpMethod.Get, gallery + "Folders" + query, token: token).Json()["Folders"].Names();
+                _site.Send(HttpMethod.Get, gallery + "Folders" + query, token: token, apiKey: null).Json()["Folders"].Names();
 
             Assert.Equal(HttpStatusCode.OK, Call(HttpMethod.Post, "Folders?name=pics"));
             Assert.Equal(HttpStatusCode.OK, Call(HttpMethod.Post, "Folders?name=sub&path=pics"));
@@ -138,30 +138,30 @@ namespace SimplePolygraphy.Tests
         {
             var (gallery, token) = NewUser();
             var (other, _) = NewUser();
-            _site.Send(HttpMethod.Post, gallery + "Files", TestFiles.Form(("a.png", TestFiles.Image(ImageFormat.Png))), token: token);
+            _site.Send(HttpMethod.Post, gallery + "Files", TestFiles.Form(("a.png", TestFiles.Image(ImageFormat.Png))), token: token, apiKey: null);
             var expired = _site.Token(TestFiles.NewUser(), 1);
             Thread.Sleep(2500);
 
-            Assert.Equal(HttpStatusCode.Forbidden, _site.Send(HttpMethod.Get, other + "Folders", token: token).StatusCode);
-            Assert.Equal(HttpStatusCode.Forbidden, _site.Send(HttpMethod.Get, gallery + "Folders").StatusCode);
-            Assert.Equal(HttpStatusCode.Forbidden, _site.Send(HttpMethod.Get, gallery + "Folders", token: Guid.NewGuid().ToString()).StatusCode);
-            Assert.Equal(HttpStatusCode.Forbidden, _site.Send(HttpMethod.Get, gallery + "Folders", token: expired).StatusCode);
-            Assert.Equal(HttpStatusCode.OK, _site.Send(HttpMethod.Get, gallery + "Folders", apiKey: true).StatusCode);
+            Assert.Equal(HttpStatusCode.Forbidden, _site.Send(HttpMethod.Get, other + "Folders", token: token, apiKey: null).StatusCode);
+            Assert.Equal(HttpStatusCode.Forbidden, _site.Send(HttpMethod.Get, gallery + "Folders", apiKey: null).StatusCode);
+            Assert.Equal(HttpStatusCode.Forbidden, _site.Send(HttpMethod.Get, gallery + "Folders", token: Guid.NewGuid().ToString(), apiKey: null).StatusCode);
+            Assert.Equal(HttpStatusCode.Forbidden, _site.Send(HttpMethod.Get, gallery + "Folders", token: expired, apiKey: null).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, _site.Send(HttpMethod.Get, gallery + "Folders").StatusCode);
 
-            Assert.Equal(HttpStatusCode.BadRequest, _site.Send(HttpMethod.Post, gallery + @"Folders?name=..\..\x", token: token).StatusCode);
-            Assert.Equal(HttpStatusCode.NotFound, _site.Send(HttpMethod.Get, gallery + @"Folders?path=..\..", token: token).StatusCode);
-            Assert.Equal(HttpStatusCode.OK, _site.Send(HttpMethod.Post, gallery + "Folders?name=pics", token: token).StatusCode);
-            Assert.Equal(HttpStatusCode.BadRequest, _site.Send(HttpMethod.Put, gallery + @"Folders/pics?path=..\..", token: token).StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, _site.Send(HttpMethod.Post, gallery + @"Folders?name=..\..\x", token: token, apiKey: null).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, _site.Send(HttpMethod.Get, gallery + @"Folders?path=..\..", token: token, apiKey: null).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, _site.Send(HttpMethod.Post, gallery + "Folders?name=pics", token: token, apiKey: null).StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, _site.Send(HttpMethod.Put, gallery + @"Folders/pics?path=..\..", token: token, apiKey: null).StatusCode);
 
-            Assert.Equal(HttpStatusCode.BadRequest, _site.Send(HttpMethod.Get, gallery + "Files/a.png?width=501&height=50", token: token).StatusCode);
-            Assert.Equal(HttpStatusCode.BadRequest, _site.Send(HttpMethod.Get, gallery + "Files/none.png?x=0&y=0&originalWidth=0&originalHeight=0&width=0&height=0&angle=0", token: token).StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, _site.Send(HttpMethod.Get, gallery + "Files/a.png?width=501&height=50", token: token, apiKey: null).StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, _site.Send(HttpMethod.Get, gallery + "Files/none.png?x=0&y=0&originalWidth=0&originalHeight=0&width=0&height=0&angle=0", token: token, apiKey: null).StatusCode);
         }
 
         [Fact]
         public void ItemsAreMadeFromImagesAndSvgOutlines()
         {
             HttpResponseMessage Item(string query, string name, byte[] bytes) =>
-                _site.Send(HttpMethod.Post, "api/GetItemFromFileApi/GetItemFromFile" + query, TestFiles.Form((name, bytes)), apiKey: true);
+                _site.Send(HttpMethod.Post, "api/GetItemFromFileApi/GetItemFromFile" + query, TestFiles.Form((name, bytes)));
 
             var image = Item("", "img.png", TestFiles.Image(ImageFormat.Png)).Json();
             Assert.Equal("ImageItem", (string) image["$type"]);
@@ -180,10 +180,10 @@ namespace SimplePolygraphy.Tests
             File.WriteAllBytes(Path.Combine(_site.SiteFolder, "PublicGalleryFolder", folder, "img.png"), png);
             var file = $"api/Gallery/Public/Files/{folder}/";
 
-            Assert.Equal(png, _site.Send(HttpMethod.Get, file + "img.png").Content.ReadAsByteArrayAsync().Result);
-            Assert.Equal($"30x40 {Blue} {Blue}", _site.Send(HttpMethod.Get, file + "img.png?x=60&originalWidth=60&originalHeight=80&width=30&height=40").Describe());
-            Assert.Equal($"120x80 {Blue} {Red}", _site.Send(HttpMethod.Get, file + "img.png?originalWidth=120&originalHeight=80&angle=180").Describe());
-            Assert.Equal(HttpStatusCode.BadRequest, _site.Send(HttpMethod.Get, file + "none.png").StatusCode);
+            Assert.Equal(png, _site.Send(HttpMethod.Get, file + "img.png", apiKey: null).Content.ReadAsByteArrayAsync().Result);
+            Assert.Equal($"30x40 {Blue} {Blue}", _site.Send(HttpMethod.Get, file + "img.png?x=60&originalWidth=60&originalHeight=80&width=30&height=40", apiKey: null).Describe());
+            Assert.Equal($"120x80 {Blue} {Red}", _site.Send(HttpMethod.Get, file + "img.png?originalWidth=120&originalHeight=80&angle=180", apiKey: null).Describe());
+            Assert.Equal(HttpStatusCode.BadRequest, _site.Send(HttpMethod.Get, file + "none.png", apiKey: null).StatusCode);
         }
     }
 

@@ -22,10 +22,10 @@ namespace SimplePolygraphy.Tests
         }
 
         private JToken Post(string url, JToken body) =>
-            _site.Send(HttpMethod.Post, url, new StringContent(body?.ToString() ?? "", Encoding.UTF8, "application/json"), true).Json();
+            _site.Send(HttpMethod.Post, url, new StringContent(body?.ToString() ?? "", Encoding.UTF8, "application/json")).Json();
 
         private JToken ItemOf(byte[] image) =>
-            _site.Send(HttpMethod.Post, "api/GetItemFromFileApi/GetItemFromFile", TestFiles.Form(("img.png", image)), true).Json();
+            _site.Send(HttpMethod.Post, "api/GetItemFromFileApi/GetItemFromFile", TestFiles.Form(("img.png", image))).Json();
 
         /// <summary>The names of the images in the zip of the state's user images.</summary>
         private string[] ZippedImages(string user, string state)
@@ -55,13 +55,13 @@ namespace SimplePolygraphy.Tests
             using (var zip = new ZipArchive(zipped, ZipArchiveMode.Create, true))
             using (var entry = zip.CreateEntry($"{user}_{stateId}_{pngId}").Open())
                 entry.Write(jpeg, 0, jpeg.Length);
-            Assert.Equal(HttpStatusCode.OK, _site.Send(HttpMethod.Post, "api/UserImages/Upload", TestFiles.Form(("images.zip", zipped.ToArray())), true).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, _site.Send(HttpMethod.Post, "api/UserImages/Upload", TestFiles.Form(("images.zip", zipped.ToArray()))).StatusCode);
             // The new image keeps the extension of the one it replaces.
             var replaced = Path.GetFileNameWithoutExtension(jpegId) + ".png";
             Assert.Equal(new[] { $"{user}_{stateId}_{replaced}" }, ZippedImages(user, stateId));
 
             Assert.Equal(HttpStatusCode.OK, _site.Send(HttpMethod.Post, "api/UserImages/Upload",
-                TestFiles.Form(($"{user}_{stateId}_{replaced}", png)), true).StatusCode);
+                TestFiles.Form(($"{user}_{stateId}_{replaced}", png))).StatusCode);
             Assert.Equal(new[] { $"{user}_{stateId}_{pngId}" }, ZippedImages(user, stateId));
         }
 
@@ -73,7 +73,7 @@ namespace SimplePolygraphy.Tests
             var png = TestFiles.Image(ImageFormat.Png);
             var jpeg = TestFiles.Image(ImageFormat.Jpeg);
             HttpStatusCode Upload(string query, byte[] bytes) =>
-                _site.Send(HttpMethod.Post, "api/SourceImages/Upload" + query, TestFiles.Form((name, bytes)), true).StatusCode;
+                _site.Send(HttpMethod.Post, "api/SourceImages/Upload" + query, TestFiles.Form((name, bytes))).StatusCode;
 
             Assert.Equal(HttpStatusCode.OK, Upload("", png));
             Assert.Equal(png, File.ReadAllBytes(path));
@@ -90,7 +90,7 @@ namespace SimplePolygraphy.Tests
             const string crop = "{effects:[{type:'crop',x:50,y:0,width:40,height:80}]}";
             const string erase = "{effects:[{type:'autoErase',points:[{x:10,y:10,tolerance:10,pointColor:'rgb(255,0,0)'}]}]}";
             HttpResponseMessage Preview(string imageId, int size, string data) => _site.Send(HttpMethod.Get,
-                $"api/ImageEditor/GetPreview?id={imageId}&width={size}&height={size}&data={WebUtility.UrlEncode(data)}");
+                $"api/ImageEditor/GetPreview?id={imageId}&width={size}&height={size}&data={WebUtility.UrlEncode(data)}", apiKey: null);
 
             Assert.Equal("60x40 red blue", Preview(id, 60, "").Describe());
             Assert.Equal("30x60 red blue", Preview(id, 60, crop).Describe());
@@ -98,7 +98,7 @@ namespace SimplePolygraphy.Tests
             Assert.Equal(HttpStatusCode.NotFound, Preview("none.png", 60, "").StatusCode);
             Assert.Equal(HttpStatusCode.BadRequest, Preview(id, 0, "").StatusCode);
 
-            var contrast = _site.Send(HttpMethod.Get, $"api/ImageEditor/GetContrastPixelColor?id={id}&data={WebUtility.UrlEncode(erase)}").Json();
+            var contrast = _site.Send(HttpMethod.Get, $"api/ImageEditor/GetContrastPixelColor?id={id}&data={WebUtility.UrlEncode(erase)}", apiKey: null).Json();
             Assert.Equal("rgba(0,255,255,1)", (string) contrast["color"]);
 
             var processed = Post($"api/ImageEditor/ProcessImage?id={id}", JObject.Parse(crop));
@@ -111,7 +111,7 @@ namespace SimplePolygraphy.Tests
         {
             Assert.Equal("rgba(255,0,0,1)", (string) Post("api/ColorConvertor/CmykToRgb?color=cmyk(0,1,1,0,1)&id=a", null)["color"]);
             Assert.Equal("cmyk(0,1,1,0,1,rgba(255,0,0,1))", (string) Post("api/ColorConvertor/RgbToCmyk?color=rgb(255,0,0)&id=b", null)["color"]);
-            Assert.Equal(HttpStatusCode.BadRequest, _site.Send(HttpMethod.Post, "api/ColorConvertor/RgbToCmyk?color=cmyk(0,1,1,0,1)&id=b", apiKey: true).StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, _site.Send(HttpMethod.Post, "api/ColorConvertor/RgbToCmyk?color=cmyk(0,1,1,0,1)&id=b").StatusCode);
         }
     }
 }

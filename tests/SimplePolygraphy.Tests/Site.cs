@@ -45,12 +45,14 @@ namespace SimplePolygraphy.Tests
 
         public string SiteFolder => Path.Combine(Root, "008_SimplePolygraphy/bin/site");
 
-        /// <summary>A call as API clients make it: with the API key in its header, unless another key (or null, none) is given.</summary>
-        public HttpResponseMessage Send(HttpMethod method, string url, HttpContent content = null, string apiKey = ApiKey)
+        /// <summary>A call as API clients make it: with the API key in its header, unless another key (or null, none) is given; a user token goes in X-CustomersCanvasToken.</summary>
+        public HttpResponseMessage Send(HttpMethod method, string url, HttpContent content = null, string apiKey = ApiKey, string token = null)
         {
             var request = new HttpRequestMessage(method, url) { Content = content };
             if (apiKey != null)
                 request.Headers.Add("X-CustomersCanvasAPIKey", apiKey);
+            if (token != null)
+                request.Headers.Add("X-CustomersCanvasToken", token);
             return Client.SendAsync(request).Result;
         }
 

@@ -69,23 +69,12 @@ namespace SimplePolygraphy.Tests
             return form;
         }
 
-        public static HttpResponseMessage Send(this Site site, HttpMethod method, string url, HttpContent content = null,
-            bool apiKey = false, string token = null)
-        {
-            var request = new HttpRequestMessage(method, url) { Content = content };
-            if (apiKey)
-                request.Headers.Add("X-CustomersCanvasAPIKey", Site.ApiKey);
-            if (token != null)
-                request.Headers.Add("X-CustomersCanvasToken", token);
-            return site.Client.SendAsync(request).Result;
-        }
-
         /// <summary>The answer's JSON, its dates left as the program wrote them.</summary>
         public static JToken Json(this HttpResponseMessage response) => JToken.ReadFrom(
             new JsonTextReader(new StringReader(response.Content.ReadAsStringAsync().Result)) { DateParseHandling = DateParseHandling.None });
 
         public static string Token(this Site site, string userId, int seconds = 3600) =>
-            (string) site.Send(HttpMethod.Post, $"api/Auth/Tokens?userId={userId}&seconds={seconds}", apiKey: true).Json()["TokenId"];
+            (string) site.Send(HttpMethod.Post, $"api/Auth/Tokens?userId={userId}&seconds={seconds}").Json()["TokenId"];
 
         /// <summary>The image's size and the colours (clear, red or blue) of its left and right edges, in the middle row.</summary>
         public static string Describe(this HttpResponseMessage response)

@@ -83,8 +83,8 @@ namespace CustomersCanvas.Core.Serialization.Json
         {
             var inner = CreateSerializer(serializer, true);
             var json = JObject.FromObject(value, inner);
-            var tags = ((Model.Product) value).Tags;
-            if (tags.Count > 0)
+            var tags = (value as Model.Product)?.Tags;
+            if (tags?.Count > 0)
                 json["tags"] = JObject.FromObject(tags, inner);
             json.WriteTo(writer);
         }
@@ -97,10 +97,10 @@ namespace CustomersCanvas.Core.Serialization.Json
             var json = JObject.Load(reader);
             var tags = json["tags"] as JObject;
             json.Remove("tags");
-            var product = (Model.Product) json.ToObject(objectType, inner);
+            var result = json.ToObject(objectType, inner);
             foreach (var tag in tags?.Properties() ?? Enumerable.Empty<JProperty>())
-                product.Tags[tag.Name] = tag.Value.ToObject<object>(inner);
-            return product;
+                ((Model.Product) result).Tags[tag.Name] = tag.Value.ToObject<object>(inner);
+            return result;
         }
 
         public override bool CanConvert(Type objectType)
