@@ -108,7 +108,8 @@ namespace CustomersCanvas.Core
 
         public static string GetLongPathPrefix()
         {
-            if (HttpRuntime.TargetFramework >= new Version("4.6.2"))
+            // Windows alone knows the \\?\ prefix; elsewhere it would put every path under a folder named "?".
+            if (System.IO.Path.DirectorySeparatorChar == '\\' && HttpRuntime.TargetFramework >= new Version("4.6.2"))
                 return "\\\\?\\";
 
             return "";
