@@ -1,8 +1,11 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
+using System.Text;
 using System.Threading;
+using System.Xml.Linq;
 using Xunit;
 
 namespace SimplePolygraphy.Tests
@@ -16,6 +19,7 @@ namespace SimplePolygraphy.Tests
         public static readonly int Port = int.TryParse(Environment.GetEnvironmentVariable("SP_TEST_PORT"), out var port) ? port : 8398;
         private static readonly string Root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../.."));
         private readonly Process _process;
+        private string _webConfig;
 
         public Site()
         {
@@ -44,6 +48,49 @@ namespace SimplePolygraphy.Tests
         public HttpClient Client { get; }
 
         public string SiteFolder => Path.Combine(Root, "008_SimplePolygraphy/bin/site");
+
+        /// <summary>A call that carries the API key; a body is sent as JSON.</summary>
+        public HttpResponseMessage Send(HttpMethod method, string url, string json = null)
+        {
+            var request = new HttpRequestMessage(method, url);
+            request.Headers.Add("X-CustomersCanvasAPIKey", ApiKey);
+            if (json != null)
+                request.Content = new StringContent(json, Encoding.UTF8, "application/json");
+            return Client.SendAsync(request).Result;
+        }
+
+        /// <summary>
+        /// Restarts the program as a changed Web.config does, with the started Web.config changed by <paramref name="change"/>
+        /// (none: as started), and waits for the new start to end.
+        /// </summary>
+        public void Restart(Action<XElement> change = null)
+        {
+            var path = Path.Combine(SiteFolder, "Web.config");
+            var config = XElement.Parse(_webConfig ?? (_webConfig = File.ReadAllText(path)));
+            change?.Invoke(config);
+            var starts = Starts();
+            File.WriteAllText(path, config.ToString());
+            for (var i = 0; i < 120 && Starts() == starts; i++, Thread.Sleep(1000))
+                Client.GetAsync("Index.aspx").Wait();
+            Assert.NotEqual(starts, Starts());
+        }
+
+        /// <summary>Sets appSettings given as key, value, key, value...</summary>
+        public static void SetAppSettings(XElement config, params string[] keysAndValues)
+        {
+            var settings = config.Element("appSettings");
+            for (var i = 0; i < keysAndValues.Length; i += 2)
+            {
+                settings.Elements("add").SingleOrDefault(e => (string) e.Attribute("key") == keysAndValues[i])?.Remove();
+                settings.Add(new XElement("add", new XAttribute("key", keysAndValues[i]), new XAttribute("value", keysAndValues[i + 1])));
+            }
+        }
+
+        private int Starts()
+        {
+            return Directory.GetFiles(Path.Combine(SiteFolder, "App_Data/logs"))
+                .Sum(f => File.ReadAllText(f).Split(new[] { "Application_Stard end" }, StringSplitOptions.None).Length - 1);
+        }
 
         public void Dispose()
         {

@@ -352,13 +352,16 @@ namespace Aurigma.GraphicsMill.AjaxControls.VectorObjects
     /// <summary>Renders single text objects to PNG files in the file cache.</summary>
     public static class TextRenderer
     {
-        /// <summary>Draws the text object's bounds at the resolution; hasMissedGlyphs is true when its font is not installed.</summary>
+        /// <summary>Draws the text object's bounds at the resolution; a font that is not installed cannot be loaded (ArgumentException).
+        /// Glyph coverage is not checked: hasMissedGlyphs is false.</summary>
         public static string RenderToFile(BaseTextVObject textVObject, float dpi, out bool? hasMissedGlyphs)
         {
             if (textVObject == null)
                 throw new ArgumentNullException(nameof(textVObject));
 
-            hasMissedGlyphs = FontService.FindSuitableFont(textVObject.Font.PostScriptName) == null;
+            if (FontService.FindSuitableFont(textVObject.Font.PostScriptName) == null)
+                throw new ArgumentException(string.Format(Localization.FontNotFound, textVObject.Font.PostScriptName));
+            hasMissedGlyphs = false;
             var bounds = textVObject.Bounds;
             var canvas = new CanvasSlim(null) { WorkspaceWidth = bounds.Right, WorkspaceHeight = bounds.Bottom };
             var layer = new Layer();

@@ -18,10 +18,13 @@ namespace SimplePolygraphy.Code.Controllers
         public const string HeaderName = "X-CustomersCanvasAPIKey";
 
         private readonly bool _requireApiKeyOnGetRequest;
+        private readonly bool _isAuthorizationRequired;
 
-        public ApiKeyAuthorizationFilterAttribute(bool requireApiKeyOnGetRequest = false)
+        /// <param name="isAuthorizationRequired">False: no call needs the API key (the licence is still checked).</param>
+        public ApiKeyAuthorizationFilterAttribute(bool requireApiKeyOnGetRequest = false, bool isAuthorizationRequired = true)
         {
             _requireApiKeyOnGetRequest = requireApiKeyOnGetRequest;
+            _isAuthorizationRequired = isAuthorizationRequired;
         }
 
         public override void OnAuthorization(HttpActionContext actionContext)
@@ -49,7 +52,7 @@ namespace SimplePolygraphy.Code.Controllers
 
                 if (authRequired)
                 {
-                    if (actionContext.Request.Method != HttpMethod.Get || _requireApiKeyOnGetRequest)
+                    if (_isAuthorizationRequired && (actionContext.Request.Method != HttpMethod.Get || _requireApiKeyOnGetRequest))
                     {
                         var serverApiKey = configuration.ApiSecurityKey;
 

@@ -10,7 +10,7 @@ namespace SimplePolygraphy.Code.Controllers
     using System.Web.Http;
     using System.IO;
 
-    [ApiKeyAuthorizationFilter(false)]
+    [ApiKeyAuthorizationFilter(isAuthorizationRequired: false)]
     public class CKEditorController : ApiController
     {
         public class FontsMethodData
