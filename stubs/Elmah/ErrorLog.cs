@@ -56,8 +56,9 @@ namespace Elmah
         {
             if (string.IsNullOrEmpty(logPath))
                 throw new ConfigurationErrorsException("The XML-file error log needs a logPath.");
+            // Joined to the application's folder: Mono's MapPath gives "" outside a request (the clean-up timer's thread).
             LogPath = logPath.StartsWith("~/", StringComparison.Ordinal) && HostingEnvironment.IsHosted
-                ? HostingEnvironment.MapPath(logPath)
+                ? Path.Combine(HostingEnvironment.ApplicationPhysicalPath, logPath.Substring(2))
                 : Path.GetFullPath(logPath);
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using System.Globalization;
 using System.IO;
 using System.Timers;
 using Autofac;
@@ -74,9 +75,9 @@ namespace SimplePolygraphy.Code
             }
         }
 
-        private static int ReadMinutes(string key, int defaultValue)
+        private static double ReadMinutes(string key, double defaultValue)
         {
-            return int.TryParse(ConfigurationManager.AppSettings[key], out var value) && value > 0 ? value : defaultValue;
+            return double.TryParse(ConfigurationManager.AppSettings[key], NumberStyles.Float, CultureInfo.InvariantCulture, out var value) && value > 0 ? value : defaultValue;
         }
     }
 }

@@ -57,7 +57,7 @@ namespace SimplePolygraphy.Code.ImagePicker
         public void CleanUp(int timeout)
         {
             try {
-                foreach (string d in Directory.GetDirectories(SpConfiguration.Instance.UserDataFolderAbsolutePath).Where(d => d.StartsWith("demo_")))
+                foreach (string d in Directory.GetDirectories(SpConfiguration.Instance.UserDataFolderAbsolutePath).Where(d => Path.GetFileName(d).StartsWith("demo_")))
                 {
                     string timestampFile = Path.Combine(d, _timeStamp);
                     if (File.Exists(timestampFile)) {
