@@ -15,12 +15,10 @@ namespace SimplePolygraphy.Tests
     public class BackgroundServiceTests : IDisposable
     {
         private readonly Site _site;
-        private readonly string _fileCache;
 
         public BackgroundServiceTests(Site site)
         {
             _site = site;
-            _fileCache = Path.Combine(site.SiteFolder, "App_Data/FileCache");
         }
 
         public void Dispose()
@@ -29,8 +27,8 @@ namespace SimplePolygraphy.Tests
             foreach (var folder in new[] { "App_Data/errors", "UserDataFolder/delayed", "UserDataFolder/demo_recent" })
                 if (Directory.Exists(Path.Combine(_site.SiteFolder, folder)))
                     Directory.Delete(Path.Combine(_site.SiteFolder, folder), true);
-            foreach (var file in new[] { "kept.png", "fresh.png" })
-                File.Delete(Path.Combine(_fileCache, file));
+            foreach (var file in new[] { "App_Data/FileCache/kept.png", "App_Data/FileCache/fresh.png", "end-session.aspx" })
+                File.Delete(Path.Combine(_site.SiteFolder, file));
         }
 
         [Fact]
@@ -59,21 +57,22 @@ namespace SimplePolygraphy.Tests
         public void TempStatesLeftByAStoppedProgramAreSavedAtTheNextStartAndOldUnprotectedCacheFilesGo()
         {
             var user = Path.Combine(_site.SiteFolder, "UserDataFolder/delayed");
+            var fileCache = Path.Combine(_site.SiteFolder, "App_Data/FileCache");
             Directory.CreateDirectory(Path.Combine(user, "tmpstates"));
             // s1: a state the program had put into the file cache, but not yet saved, when it stopped.
             File.WriteAllText(Path.Combine(user, "tmpstates/s1.json"), "[\"s1_delayed.json\"]");
-            File.WriteAllText(Path.Combine(_fileCache, "s1_delayed.json"), "{\"Product\":{\"surfaces\":[]}}", Encoding.Unicode);
+            File.WriteAllText(Path.Combine(fileCache, "s1_delayed.json"), "{\"Product\":{\"surfaces\":[]}}", Encoding.Unicode);
             // s2: its state is gone from the cache, so it cannot be saved, and the image it names stays protected.
             File.WriteAllText(Path.Combine(user, "tmpstates/s2.json"), "[\"s2_delayed.json\",\"kept.png\"]");
-            var kept = Make(_fileCache, "kept.png", 120);
-            var old = Make(_fileCache, "old.png", 120);
-            var fresh = Make(_fileCache, "fresh.png", 0);
+            var kept = Make(fileCache, "kept.png", 120);
+            var old = Make(fileCache, "old.png", 120);
+            var fresh = Make(fileCache, "fresh.png", 0);
 
             _site.Restart(config => Site.SetAppSettings(config, "FileCacheCleanUpInterval", "0.05", "FileCacheLifetime", "60"));
 
             Assert.True(WaitFor(() => File.Exists(Path.Combine(user, "states/s1.st")) && !File.Exists(old)));
             Assert.False(File.Exists(Path.Combine(user, "tmpstates/s1.json")));
-            Assert.False(File.Exists(Path.Combine(_fileCache, "s1_delayed.json")));
+            Assert.False(File.Exists(Path.Combine(fileCache, "s1_delayed.json")));
             Assert.True(File.Exists(Path.Combine(user, "tmpstates/s2.json")));
             Assert.True(File.Exists(kept));
             Assert.True(File.Exists(fresh));
@@ -81,23 +80,32 @@ namespace SimplePolygraphy.Tests
         }
 
         [Fact]
-        public void ADemoSessionStartRemovesDemoUserFoldersOlderThanTheSessionTimeout()
+        public void ADemoSessionsUserFolderIsRemovedWhenItEndsAndOldOnesWhenOneStarts()
         {
+            _site.Restart(config =>
+            {
+                Site.SetAppSettings(config, "DemoModeEnabled", "true");
+                config.Element("system.web").Element("sessionState").SetAttributeValue("timeout", "1");
+            });
             var users = Path.Combine(_site.SiteFolder, "UserDataFolder");
             var stale = Directory.CreateDirectory(Path.Combine(users, "demo_stale")).FullName;
             Make(stale, "timestamp", 5);
             var recent = Directory.CreateDirectory(Path.Combine(users, "demo_recent")).FullName;
             Make(recent, "timestamp", 0);
 
-            // The restart's first request starts a session.
-            _site.Restart(config =>
-            {
-                Site.SetAppSettings(config, "DemoModeEnabled", "true");
-                config.Element("system.web").Element("sessionState").SetAttributeValue("timeout", "1");
-            });
-
+            var handler = new HttpClientHandler();
+            var client = new HttpClient(handler) { BaseAddress = _site.Client.BaseAddress };
+            client.GetAsync("Index.aspx").Wait();
             Assert.False(Directory.Exists(stale));
             Assert.True(Directory.Exists(recent));
+
+            // Mono's session store raises no Session_End on a timeout (its cache never expires the item); ending the session by
+            // Session.Abandon raises it as a timeout does elsewhere.
+            File.WriteAllText(Path.Combine(_site.SiteFolder, "end-session.aspx"), "<%@ Page Language=\"C#\" %><% Session.Abandon(); %>");
+            var session = handler.CookieContainer.GetCookies(client.BaseAddress)["ASP.NET_SessionId"].Value;
+            var folder = Directory.CreateDirectory(Path.Combine(users, "demo_" + session, "images")).Parent.FullName;
+            client.GetAsync("end-session.aspx").Wait();
+            Assert.True(WaitFor(() => !Directory.Exists(folder)));
         }
 
         private static string Make(string folder, string name, int minutesOld)
