@@ -70,9 +70,8 @@ namespace HigLabo.Net.Smtp
                 // System.Net.Mail picks the authentication mechanism itself: Login and Auto both send the credentials.
                 if (AuthenticateMode != SmtpAuthenticateMode.None && !string.IsNullOrEmpty(UserName))
                     client.Credentials = new NetworkCredential(UserName, Password);
+                // UTF-8 text: System.Net.Mail picks the transfer encodings itself.
                 mail.SubjectEncoding = mail.HeadersEncoding = mail.BodyEncoding = Encoding.UTF8;
-                if (message.ContentTransferEncoding == TransferEncoding.Base64)
-                    mail.BodyTransferEncoding = System.Net.Mime.TransferEncoding.Base64;
                 foreach (var to in message.To)
                     mail.To.Add(to.Value);
                 try
