@@ -12,8 +12,6 @@ namespace SimplePolygraphy.Tests
     [Collection("Site")]
     public class BarcodeTests
     {
-        private static HttpContent JsonBody(string json) => new StringContent(json, System.Text.Encoding.UTF8, "application/json");
-
         private readonly Site _site;
 
         public BarcodeTests(Site site)
@@ -57,14 +55,14 @@ namespace SimplePolygraphy.Tests
             Assert.Contains("13 digits", (string) bad["errorMessage"]);
             Assert.False((bool) Validate("{BarcodeValue:'5901234123457',BarcodeFormat:'EAN_13'}")["error"]);
 
-            var noFormat = _site.Send(HttpMethod.Post, "api/Barcode/CreateForLinearBarcode?dpi=72&size=300", JsonBody("{BarcodeValue:'5901234123457'}"));
+            var noFormat = _site.Send(HttpMethod.Post, "api/Barcode/CreateForLinearBarcode?dpi=72&size=300", Site.JsonBody("{BarcodeValue:'5901234123457'}"));
             Assert.Equal(HttpStatusCode.BadRequest, noFormat.StatusCode);
             Assert.Equal("Parameter: \"bar code format\"", noFormat.ReasonPhrase);
         }
 
         private JObject Create(string action, string barcode)
         {
-            var response = _site.Send(HttpMethod.Post, "api/Barcode/" + action, JsonBody(barcode));
+            var response = _site.Send(HttpMethod.Post, "api/Barcode/" + action, Site.JsonBody(barcode));
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
             // The actions return their JSON as a string.
             return JObject.Parse(JsonConvert.DeserializeObject<string>(response.Content.ReadAsStringAsync().Result));
@@ -73,7 +71,7 @@ namespace SimplePolygraphy.Tests
         private JObject Validate(string barcode)
         {
             return JObject.Parse(JsonConvert.DeserializeObject<string>(
-                _site.Send(HttpMethod.Post, "api/Barcode/ValidateBarcodeContent", JsonBody(barcode)).Content.ReadAsStringAsync().Result));
+                _site.Send(HttpMethod.Post, "api/Barcode/ValidateBarcodeContent", Site.JsonBody(barcode)).Content.ReadAsStringAsync().Result));
         }
 
         private string CachePath(JObject metadata)

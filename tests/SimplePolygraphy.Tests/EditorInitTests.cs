@@ -32,9 +32,7 @@ namespace SimplePolygraphy.Tests
 
         private JToken Post(string url, string body)
         {
-            var request = new HttpRequestMessage(HttpMethod.Post, url) { Content = new StringContent(body, Encoding.UTF8, "application/json") };
-            request.Headers.Add("X-CustomersCanvasAPIKey", Site.ApiKey);
-            return JToken.Parse(_site.Client.SendAsync(request).Result.Content.ReadAsStringAsync().Result);
+            return JToken.Parse(_site.Send(HttpMethod.Post, url, Site.JsonBody(body)).Content.ReadAsStringAsync().Result);
         }
 
         private static string[][] Items(JToken answer)

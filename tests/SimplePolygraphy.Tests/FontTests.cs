@@ -88,7 +88,7 @@ namespace SimplePolygraphy.Tests
         private HttpResponseMessage Fonts(string psName, bool advancedMode)
         {
             var json = $"{{\"requestedFontsByPsName\":[\"{psName}\"],\"advancedMode\":{advancedMode.ToString().ToLowerInvariant()}}}";
-            return _site.Client.PostAsync("api/CKEditor/Fonts", new StringContent(json, Encoding.UTF8, "application/json")).Result;
+            return _site.Send(HttpMethod.Post, "api/CKEditor/Fonts", Site.JsonBody(json), apiKey: null);
         }
     }
 }

@@ -22,7 +22,7 @@ namespace SimplePolygraphy.Tests
         }
 
         private JToken Post(string url, JToken body) =>
-            _site.Send(HttpMethod.Post, url, new StringContent(body?.ToString() ?? "", Encoding.UTF8, "application/json")).Json();
+            _site.Send(HttpMethod.Post, url, Site.JsonBody(body?.ToString() ?? "")).Json();
 
         private JToken ItemOf(byte[] image) =>
             _site.Send(HttpMethod.Post, "api/GetItemFromFileApi/GetItemFromFile", TestFiles.Form(("img.png", image))).Json();

@@ -33,12 +33,7 @@ namespace SimplePolygraphy.Tests
 
         public static HttpResponseMessage Post(Site site, string url, object body)
         {
-            var request = new HttpRequestMessage(HttpMethod.Post, url)
-            {
-                Content = new StringContent(JToken.FromObject(body).ToString(), Encoding.UTF8, "application/json")
-            };
-            request.Headers.Add("X-CustomersCanvasAPIKey", Site.ApiKey);
-            return site.Client.SendAsync(request).Result;
+            return site.Send(HttpMethod.Post, url, Site.JsonBody(JToken.FromObject(body).ToString()));
         }
 
         public static JToken PostJson(Site site, string url, object body, HttpStatusCode expected = HttpStatusCode.OK)

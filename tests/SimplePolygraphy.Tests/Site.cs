@@ -49,6 +49,9 @@ namespace SimplePolygraphy.Tests
 
         public string SiteFolder => Path.Combine(Root, "008_SimplePolygraphy/bin/site");
 
+        /// <summary>A JSON request body.</summary>
+        public static HttpContent JsonBody(string json) => new StringContent(json, Encoding.UTF8, "application/json");
+
         /// <summary>A call as API clients make it: with the API key in its header, unless another key (or null, none) is given; a user token goes in X-CustomersCanvasToken.</summary>
         public HttpResponseMessage Send(HttpMethod method, string url, HttpContent content = null, string apiKey = ApiKey, string token = null)
         {

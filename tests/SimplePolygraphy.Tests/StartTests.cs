@@ -46,9 +46,7 @@ namespace SimplePolygraphy.Tests
         {
             Assert.Equal(HttpStatusCode.Forbidden, _site.Client.GetAsync("api/Auth/Tokens?userId=default").Result.StatusCode);
 
-            var request = new HttpRequestMessage(HttpMethod.Get, "api/Auth/Tokens?userId=default");
-            request.Headers.Add("X-CustomersCanvasAPIKey", Site.ApiKey);
-            var response = _site.Client.SendAsync(request).Result;
+            var response = _site.Send(HttpMethod.Get, "api/Auth/Tokens?userId=default");
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
             Assert.Contains("\"Tokens\":[", response.Content.ReadAsStringAsync().Result);
         }

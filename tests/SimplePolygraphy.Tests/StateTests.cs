@@ -60,7 +60,7 @@ namespace SimplePolygraphy.Tests
         private string States(string userId, string path = "") => _site.Client.GetStringAsync($"api/users/{userId}/states{path}").Result;
 
         private HttpResponseMessage Copy(string userId, string stateId, string body, string apiKey = Site.ApiKey) =>
-            _site.Send(HttpMethod.Post, $"api/users/{userId}/states/{stateId}", new StringContent(body, Encoding.UTF8, "application/json"), apiKey);
+            _site.Send(HttpMethod.Post, $"api/users/{userId}/states/{stateId}", Site.JsonBody(body), apiKey);
 
         [Fact]
         public void SavedStatesAreListedDownloadedAndTheirTagsRead()
@@ -100,7 +100,7 @@ namespace SimplePolygraphy.Tests
             var user = NewId();
             Save(_site, user, "s1", "before");
 
-            var patch = new StringContent("{\"tags\":{\"order\":42}}", Encoding.UTF8, "application/json");
+            var patch = Site.JsonBody("{\"tags\":{\"order\":42}}");
             Assert.Equal(HttpStatusCode.NoContent, _site.Send(new HttpMethod("PATCH"), $"api/users/{user}/states/s1", patch).StatusCode);
             Assert.Equal("{\"order\":42}", States(user, "/s1/tags"));
 

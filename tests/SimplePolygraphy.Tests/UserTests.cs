@@ -19,7 +19,7 @@ namespace SimplePolygraphy.Tests
 
         private HttpResponseMessage Merge(string source, string destination, string apiKey = Site.ApiKey) =>
             _site.Send(HttpMethod.Post, "api/User/MergeUsers",
-                new StringContent($"{{\"source\":\"{source}\",\"destination\":\"{destination}\"}}", Encoding.UTF8, "application/json"), apiKey);
+                Site.JsonBody($"{{\"source\":\"{source}\",\"destination\":\"{destination}\"}}"), apiKey);
 
         private string Images(string userId) => Path.Combine(_site.SiteFolder, "UserDataFolder", userId, "images");
 
