@@ -37,7 +37,7 @@ namespace SimplePolygraphy
                 config.EnableCors();
                 // Colours in request bodies (iframe API product definitions, rendering configs) as web colour strings or colour objects.
                 config.Formatters.JsonFormatter.SerializerSettings.Converters.Add(
-                    new Aurigma.GraphicsMill.AjaxControls.VectorObjects.Serialization.JsonSerializer.ColorConverter(container.Resolve<Aurigma.GraphicsMill.AjaxControls.VectorObjects.ColorManagement>()));
+                    container.Resolve<Aurigma.GraphicsMill.AjaxControls.VectorObjects.Serialization.JsonSerializer.ColorConverter>());
                 config.MapHttpAttributeRoutes();
                 config.Routes.MapHttpRoute("PrivateGallery", "api/Gallery/Private/{userId}/{action}/{*itemPath}",
                     new { controller = "PrivateGallery", itemPath = RouteParameter.Optional });
