@@ -67,7 +67,10 @@ namespace SimplePolygraphy.Tests
             // The legacy form: the editor page's query string.
             var legacy = Post("api/EditorInit", "{\"queryString\":\"designFolder=EditorTests&lang=de&safetyLines=[{\\\"m\\\":2,\\\"c\\\":\\\"#0000ff\\\"}]\"}");
             Assert.Equal(new[] { IdmlItems, PsdItems }, Items(legacy));
-            Assert.Equal(255, (int) legacy["state"]["Product"]["surfaces"][1]["printAreas"][0]["safetyLines"][0]["color"]["b"]);
+            var safetyLine = legacy["state"]["Product"]["surfaces"][1]["printAreas"][0]["safetyLines"][0];
+            Assert.Equal(255, (int) safetyLine["color"]["b"]);
+            // The margin goes through QueryParameters' own JSON (capitalised keys) and back.
+            Assert.Equal(new[] { 2f, 2f, 2f, 2f }, new[] { "left", "top", "right", "bottom" }.Select(side => (float) safetyLine["margin"][side]));
             Assert.Equal("de", (string) legacy["state"]["UiConfig"]["DefaultLanguage"]);
         }
 

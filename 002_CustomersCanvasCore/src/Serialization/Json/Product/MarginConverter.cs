@@ -34,7 +34,7 @@ namespace CustomersCanvas.Core.Serialization.Json.Product
 			float? bottom = null;
 			foreach (var property in jObject)
 			{
-				switch (property.Key)
+				switch (property.Key.ToLowerInvariant())
 				{
 					case "horizontal":
 						horizontal = property.Value.Value<float>();
