@@ -114,6 +114,18 @@ namespace SimplePolygraphy.Tests
         }
 
         [Fact]
+        public void FilesUploadedIntoAFolderAreListedThereWithUrlsThatReachThem()
+        {
+            var (gallery, token) = NewUser();
+            _site.Send(HttpMethod.Post, gallery + "Folders?name=trip", token: token, apiKey: null);
+            _site.Send(HttpMethod.Post, gallery + "Files?path=trip", TestFiles.Form(("img.png", TestFiles.Image(ImageFormat.Png))), token: token, apiKey: null);
+
+            var item = _site.Send(HttpMethod.Get, gallery + "Files?path=trip", token: token, apiKey: null).Json()["Items"].Single();
+            Assert.Equal("img.png", (string) item["Name"]);
+            Assert.Equal($"120x80 {Red} {Blue}", _site.Send(HttpMethod.Get, (string) item["PreviewUrl"], token: token, apiKey: null).Describe());
+        }
+
+        [Fact]
         public void FoldersAreCreatedListedRenamedAndDeleted()
         {
             var (gallery, token) = NewUser();

@@ -129,10 +129,9 @@ namespace SimplePolygraphy.Controllers
             }
         }
 
-        /// <summary>Saves the uploaded file into the user's images, over a file of that name or under a new name; returns the saved file's path.</summary>
-        public string SaveImage(HttpPostedFileBase file, string fileName, string userId, bool overwriteExistingFiles)
+        /// <summary>Saves the uploaded file into the folder (of the user's images), over a file of that name or under a new name; returns the saved file's path.</summary>
+        public string SaveImage(HttpPostedFileBase file, string fileName, string folder, bool overwriteExistingFiles)
         {
-            var folder = UserDataPathResolver.GetImageFolderPath(userId);
             var filePath = overwriteExistingFiles ? Path.Combine(folder, fileName) : GetUniqueFilePath(folder, fileName);
             file.SaveAs(filePath);
             return filePath;

@@ -305,7 +305,7 @@ namespace SimplePolygraphy.Code.Controllers
         {
             var metaData = _metaDataCache.UpdateMetadata(file.FullName);
 
-            var fileName = file.Name.Replace("#", HttpUtility.UrlEncode("#"));
+            var fileName = Path.Combine(path ?? "", file.Name).Replace('\\', '/').Replace("#", HttpUtility.UrlEncode("#"));
             var previewUrl = UrlUtil.GetApplicationUrl() + $"/api/Gallery/Private/{userId}/files/{fileName}";
 
             if (pageIndex > 0)
@@ -334,6 +334,14 @@ namespace SimplePolygraphy.Code.Controllers
                 folderLock = UserController.GetFolderLock(userId);
                 folderLock.EnterReadLock();
 
+                var imageFolder = UserDataPathResolver.GetImageFolderPath(userId);
+                var folder = path != null ? Path.Combine(imageFolder, path) : imageFolder;
+
+                if (!IsWithinFolder(imageFolder, folder) || !Directory.Exists(folder))
+                {
+                    throw ControllerHelper.CreateHttpResponseException("Folder does not exist", HttpStatusCode.NotFound);
+                }
+
                 var context = new HttpContextWrapper(HttpContext.Current);
 
                 var generatedFiles = new List<string>();
@@ -355,7 +363,7 @@ namespace SimplePolygraphy.Code.Controllers
 
                         lock (_namedLocker.GetOrAddLock(lockName))
                         {
-                            var saveFileResult = _imagePickerController.SaveImage(uploadedFile, fileName, userId, overwriteExistingFiles);
+                            var saveFileResult = _imagePickerController.SaveImage(uploadedFile, fileName, folder, overwriteExistingFiles);
                             generatedFiles.Add(saveFileResult);
                             _metaDataCache.UpdateMetadata(saveFileResult);
                         }
