@@ -16,6 +16,8 @@ using System.Collections;
 using System.Collections.Specialized;
 using System.Security.Principal;
 using System.Web;
+using System.Web.Http.WebHost;
+using System.Web.Routing;
 using System.Web.SessionState;
 using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
 using Autofac.Integration.WebApi;
@@ -432,21 +434,43 @@ namespace SimplePolygraphy
 
         protected void Application_PostAuthorizeRequest()
         {
-            var url = HttpContext.Current?.Request?.AppRelativeCurrentExecutionFilePath;
-            if (url == null)
-                return;
+            if (RequiresSession(HttpContext.Current?.Request?.AppRelativeCurrentExecutionFilePath))
+            {
+                HttpContext.Current.SetSessionStateBehavior(SessionStateBehavior.Required);
+            }
+        }
 
-            if (url.StartsWith("~/api/GetItemFromFileApi/GetItemFromFile", StringComparison.InvariantCultureIgnoreCase)
+        /// <summary>
+        /// The Web API handler of the calls that work with the session also asks for it: a session module may load the
+        /// session only for such handlers and ignore SetSessionStateBehavior (Mono's does).
+        /// </summary>
+        protected void Application_PostMapRequestHandler()
+        {
+            if (Context.Handler is HttpControllerHandler && RequiresSession(Request.AppRelativeCurrentExecutionFilePath))
+                Context.Handler = new SessionControllerHandler(Request.RequestContext.RouteData);
+        }
+
+        private class SessionControllerHandler : HttpControllerHandler, IRequiresSessionState
+        {
+            public SessionControllerHandler(RouteData routeData) : base(routeData)
+            {
+            }
+        }
+
+        /// <summary>The calls that work with the session (in demo mode, its user).</summary>
+        private static bool RequiresSession(string url)
+        {
+            if (url == null)
+                return false;
+
+            return url.StartsWith("~/api/GetItemFromFileApi/GetItemFromFile", StringComparison.InvariantCultureIgnoreCase)
                 || url.StartsWith("~/api/Rendering/GetPsdThumbnails", StringComparison.InvariantCultureIgnoreCase)
                 || url.StartsWith("~/api/ProductTemplates/Designs", StringComparison.InvariantCultureIgnoreCase)
                 || url.StartsWith("~/api/ProductTemplates/Mockups", StringComparison.InvariantCultureIgnoreCase)
                 || url.StartsWith("~/api/EditorInit", StringComparison.InvariantCultureIgnoreCase)
                 || url.StartsWith("~/api/GalleryDialog/GetGalleryPreview/", StringComparison.InvariantCultureIgnoreCase)
                 || url.StartsWith("~/api/Preview/GeneratePreview", StringComparison.InvariantCultureIgnoreCase)
-                || url.StartsWith("~/api/HiRes/GenerateHiRes", StringComparison.InvariantCultureIgnoreCase))
-            {
-                HttpContext.Current.SetSessionStateBehavior(SessionStateBehavior.Required);
-            }
+                || url.StartsWith("~/api/HiRes/GenerateHiRes", StringComparison.InvariantCultureIgnoreCase);
         }
 
         protected void Application_End(object sender, EventArgs e)

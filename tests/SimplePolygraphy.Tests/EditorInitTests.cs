@@ -86,6 +86,29 @@ namespace SimplePolygraphy.Tests
         }
 
         [Fact]
+        public void InDemoModeACallWithAVisitsSessionCookieWorksAsThatVisitsUser()
+        {
+            PutDesigns(_site);
+            _site.Restart(config => Site.SetAppSettings(config, "DemoModeEnabled", "true"));
+            try
+            {
+                var handler = new HttpClientHandler();
+                var visitor = new HttpClient(handler) { BaseAddress = _site.Client.BaseAddress };
+                visitor.GetAsync("Index.aspx").Wait();
+                var user = "demo_" + handler.CookieContainer.GetCookies(visitor.BaseAddress)["ASP.NET_SessionId"].Value;
+                string UserId(HttpClient client) => (string) JToken.Parse(_site.Send(HttpMethod.Post, "api/EditorInit",
+                    Site.JsonBody("{\"productDefinition\":{" + TwoSurfaces + "}}"), client: client).Content.ReadAsStringAsync().Result)["userId"];
+
+                Assert.Equal(user, UserId(visitor));
+                Assert.NotEqual(user, UserId(new HttpClient { BaseAddress = visitor.BaseAddress }));
+            }
+            finally
+            {
+                _site.Restart();
+            }
+        }
+
+        [Fact]
         public void WhatIsMissingIsNamed()
         {
             PutDesigns(_site);

@@ -52,15 +52,18 @@ namespace SimplePolygraphy.Tests
         /// <summary>A JSON request body.</summary>
         public static HttpContent JsonBody(string json) => new StringContent(json, Encoding.UTF8, "application/json");
 
-        /// <summary>A call as API clients make it: with the API key in its header, unless another key (or null, none) is given; a user token goes in X-CustomersCanvasToken.</summary>
-        public HttpResponseMessage Send(HttpMethod method, string url, HttpContent content = null, string apiKey = ApiKey, string token = null)
+        /// <summary>
+        /// A call as API clients make it: with the API key in its header, unless another key (or null, none) is given; a user token goes in
+        /// X-CustomersCanvasToken. It goes through <paramref name="client"/> (another visitor, with its own cookies) when given.
+        /// </summary>
+        public HttpResponseMessage Send(HttpMethod method, string url, HttpContent content = null, string apiKey = ApiKey, string token = null, HttpClient client = null)
         {
             var request = new HttpRequestMessage(method, url) { Content = content };
             if (apiKey != null)
                 request.Headers.Add("X-CustomersCanvasAPIKey", apiKey);
             if (token != null)
                 request.Headers.Add("X-CustomersCanvasToken", token);
-            return Client.SendAsync(request).Result;
+            return (client ?? Client).SendAsync(request).Result;
         }
 
         /// <summary>
