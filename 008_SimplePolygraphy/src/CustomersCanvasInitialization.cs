@@ -42,7 +42,7 @@ namespace SimplePolygraphy
                 config.Routes.MapHttpRoute("PrivateGallery", "api/Gallery/Private/{userId}/{action}/{*itemPath}",
                     new { controller = "PrivateGallery", itemPath = RouteParameter.Optional });
                 config.Routes.MapHttpRoute("PublicGallery", "api/Gallery/Public/{action}/{*filePath}",
-                    new { controller = "PublicGallery" });
+                    new { controller = "PublicGallery", filePath = RouteParameter.Optional });
                 config.Routes.MapHttpRoute("ProductTemplates", "api/ProductTemplates/{action}/{*id}",
                     new { controller = "ProductTemplates", id = RouteParameter.Optional });
                 config.Routes.MapHttpRoute("States", "api/users/{userId}/states/{stateId}",

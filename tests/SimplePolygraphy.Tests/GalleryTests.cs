@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Threading;
+using Newtonsoft.Json.Linq;
 using SimplePolygraphy.Code.ImagePicker;
 using Xunit;
 
@@ -185,9 +186,31 @@ namespace SimplePolygraphy.Tests
             Assert.Equal($"120x80 {Blue} {Red}", _site.Send(HttpMethod.Get, file + "img.png?originalWidth=120&originalHeight=80&angle=180", apiKey: null).Describe());
             Assert.Equal(HttpStatusCode.BadRequest, _site.Send(HttpMethod.Get, file + "none.png", apiKey: null).StatusCode);
         }
+
+        [Fact]
+        public void PublicFilesAreListedByCategoryAndFetchedByTheirUrls()
+        {
+            var folder = TestFiles.NewUser();
+            var png = TestFiles.Image(ImageFormat.Png);
+            foreach (var name in new[] { "cats", "dogs" })
+            {
+                Directory.CreateDirectory(Path.Combine(_site.SiteFolder, "PublicGalleryFolder", folder, name));
+                File.WriteAllBytes(Path.Combine(_site.SiteFolder, "PublicGalleryFolder", folder, name, name + ".png"), png);
+            }
+            Thread.Sleep(1500);
+            var categories = _site.Send(HttpMethod.Get, "api/Gallery/Public/Categories", apiKey: null).Json();
+            JToken Files(string id) => _site.Send(HttpMethod.Get, "api/Gallery/Public/Files?categoryId=" + id, apiKey: null).Json()["Items"];
+            JToken Category(string name) => Files((string) categories.Single(c => (string) c["Name"] == $"{folder}/{name}")["Id"]);
+
+            var dogs = Category("dogs");
+            Assert.Equal(new[] { "cats.png" }, Category("cats").Names());
+            Assert.Equal(new[] { "dogs.png" }, dogs.Names());
+            Assert.Equal(png, _site.Send(HttpMethod.Get, (string) dogs[0]["OriginalUrl"], apiKey: null).Content.ReadAsByteArrayAsync().Result);
+            Assert.Equal(HttpStatusCode.NotFound, _site.Send(HttpMethod.Get, "api/Gallery/Public/Files?categoryId=none", apiKey: null).StatusCode);
+        }
     }
 
-    /// <summary>The public gallery's category tree, as the program makes it over its folder (no API hands it out).</summary>
+    /// <summary>The public gallery's category tree, as the program makes it over its folder.</summary>
     public class CategoryTreeTests
     {
         [Fact]
