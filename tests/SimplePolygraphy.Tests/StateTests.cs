@@ -60,7 +60,16 @@ namespace SimplePolygraphy.Tests
         private string States(string userId, string path = "") => _site.Client.GetStringAsync($"api/users/{userId}/states{path}").Result;
 
         private HttpResponseMessage Copy(string userId, string stateId, string body, string apiKey = Site.ApiKey) =>
-            _site.Send(HttpMethod.Post, $"api/users/{userId}/states/{stateId}", Site.JsonBody(body), apiKey);
+            _site.Send(HttpMethod.Post, $"api/users/{userId}/states/{stateId}".TrimEnd('/'), Site.JsonBody(body), apiKey);
+
+        /// <summary>Waits until the delayed-save queue has written the state file and dropped the temporary state.</summary>
+        private void WaitForSave(string userId, string stateId)
+        {
+            var tempState = Path.Combine(_site.SiteFolder, "UserDataFolder", userId, "tmpstates", stateId + ".json");
+            for (var i = 0; i < 100 && File.Exists(tempState); i++)
+                Thread.Sleep(100);
+            Assert.False(File.Exists(tempState));
+        }
 
         [Fact]
         public void SavedStatesAreListedDownloadedAndTheirTagsRead()
@@ -95,6 +104,45 @@ namespace SimplePolygraphy.Tests
         }
 
         [Fact]
+        public void CopyWithoutATargetIdKeepsTheSourceIdAndTheListShowsTheOverwrite()
+        {
+            var from = NewId();
+            var to = NewId();
+            Save(_site, from, "s1", "from");
+            Save(_site, to, "s1", "to");
+            var copy = $"{{\"CopyFrom\":{{\"UserId\":\"{from}\",\"StateId\":\"s1\"}}";
+
+            Assert.Contains("\"Tag\":\"to\"", States(to));
+            Assert.Equal("The state \"s1\" already exists.", Copy(to, null, copy + "}").Content.ReadAsStringAsync().Result);
+            Assert.Equal(HttpStatusCode.NoContent, Copy(to, null, copy + ",\"Overwrite\":true}").StatusCode);
+            Assert.Contains("\"Tag\":\"from\"", States(to));
+        }
+
+        [Fact]
+        public void OptimizedStatesAreDownloadedAndCopiedAsTheirOwnFiles()
+        {
+            _site.Restart(config => Site.SetAppSettings(config, "StateFileStorageEnabled", "true"));
+            try
+            {
+                var user = NewId();
+                Save(_site, user, "s1", "plain");
+                // The delayed save writes the patched state in the optimized form, <id>.sto.
+                _site.Send(new HttpMethod("PATCH"), $"api/users/{user}/states/s1", Site.JsonBody("{\"tags\":\"optimized\"}"));
+                WaitForSave(user, "s1");
+                var saved = Path.ChangeExtension(StatePath(_site, user, "s1"), "sto");
+
+                Assert.Equal(File.ReadAllBytes(saved), _site.Client.GetByteArrayAsync($"api/users/{user}/states/s1").Result);
+                Assert.Equal(HttpStatusCode.NoContent, Copy(user, "s2", "{\"CopyFrom\":{\"StateId\":\"s1\"}}").StatusCode);
+                Assert.True(File.Exists(Path.ChangeExtension(StatePath(_site, user, "s2"), "sto")));
+                Assert.Equal("\"optimized\"", States(user, "/s2/tags"));
+            }
+            finally
+            {
+                _site.Restart();
+            }
+        }
+
+        [Fact]
         public void PatchedStateIsSavedThroughTheDelayedSaveQueue()
         {
             var user = NewId();
@@ -105,10 +153,7 @@ namespace SimplePolygraphy.Tests
             Assert.Equal("{\"order\":42}", States(user, "/s1/tags"));
 
             // The queue writes the state file, then drops the temporary state and the file's backup.
-            var tempState = Path.Combine(_site.SiteFolder, "UserDataFolder", user, "tmpstates", "s1.json");
-            for (var i = 0; i < 100 && File.Exists(tempState); i++)
-                Thread.Sleep(100);
-            Assert.False(File.Exists(tempState));
+            WaitForSave(user, "s1");
             var statePath = StatePath(_site, user, "s1");
             Assert.Equal(new[] { statePath }, Directory.GetFiles(Path.GetDirectoryName(statePath)));
             using (var file = File.OpenRead(statePath))

@@ -478,7 +478,7 @@ namespace SimplePolygraphy.Code
             throw new StateServiceException(string.Format("State {0} for user {1} not found!", stateId, userId));
         }
 
-        private string FindStatePath(string userId, string stateId, out bool optimizedState)
+        public static string FindStatePath(string userId, string stateId, out bool optimizedState)
         {
             var exts = new[] {StateExtension, OptimizedStateExtension};
             foreach (var ext in exts)

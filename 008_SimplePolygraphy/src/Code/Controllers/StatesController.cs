@@ -48,7 +48,7 @@ namespace SimplePolygraphy.Code.Controllers
         }
         
         [HttpPost]
-        public void PostState(string userId, string stateId, [FromBody] DtoCopyStateParams dtoCopyStateParams)
+        public void PostState(string userId, [FromBody] DtoCopyStateParams dtoCopyStateParams, string stateId = null)
         {
             var copyFromUserId = dtoCopyStateParams.CopyFrom.UserId ?? dtoCopyStateParams.CopyFromUser ?? userId;
             var copyFromStateId = dtoCopyStateParams.CopyFrom.StateId ?? stateId;
@@ -61,11 +61,16 @@ namespace SimplePolygraphy.Code.Controllers
             var targetStateId = stateId ?? copyFromStateId;
             if (!dtoCopyStateParams.Overwrite && _statesService.StateExists(userId, targetStateId))
             {
-                throw ControllerHelper.CreateHttpResponseException($"The state \"{stateId}\" already exists.", HttpStatusCode.BadRequest);
+                throw ControllerHelper.CreateHttpResponseException($"The state \"{targetStateId}\" already exists.", HttpStatusCode.BadRequest);
             }
-            var srcPath = StatesService.GetStatePath(copyFromUserId, copyFromStateId); 
-            var dstPath = StatesService.GetStatePath(userId, targetStateId);
+            var srcPath = StatesService.FindStatePath(copyFromUserId, copyFromStateId, out var optimized);
+            var dstPath = StatesService.GetStatePath(userId, targetStateId, optimized);
             _logger.TraceExt($"Copy state '{copyFromStateId}' from user '{copyFromUserId}' to user '{userId}' with stateId '{stateId}'; overwrite = '{overwrite}'");
+            if (srcPath != dstPath)
+            {
+                // As a save replaces it: the target's cached info goes, and its file in either form.
+                _statesService.DeleteState(userId, targetStateId);
+            }
             File.Copy(srcPath, dstPath, overwrite);
         }
 
@@ -83,7 +88,7 @@ namespace SimplePolygraphy.Code.Controllers
                 fileLock.ExitReadLock();
             });
             enterReadLockEvent.WaitOne();
-            var path = StatesService.GetStatePath(userId, stateId);
+            var path = StatesService.FindStatePath(userId, stateId, out _);
             var fileName = Path.GetFileName(path);
             if (!File.Exists(path))
             {
