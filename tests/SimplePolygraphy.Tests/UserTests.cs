@@ -45,6 +45,23 @@ namespace SimplePolygraphy.Tests
         }
 
         [Fact]
+        public void MergeMovesGalleryFoldersWithTheirImages()
+        {
+            var source = StateTests.NewId();
+            var destination = StateTests.NewId();
+            foreach (var user in new[] { source, destination })
+            {
+                Assert.Equal(HttpStatusCode.OK, _site.Send(HttpMethod.Post, $"api/Gallery/Private/{user}/Folders?name=pics").StatusCode);
+                File.WriteAllText(Path.Combine(Images(user), "pics", "photo.png"), user);
+            }
+
+            Assert.Equal(HttpStatusCode.OK, Merge(source, destination).StatusCode);
+
+            var images = Directory.GetFiles(Path.Combine(Images(destination), "pics")).Select(File.ReadAllText).OrderBy(t => t == source);
+            Assert.Equal(new[] { destination, source }, images);
+        }
+
+        [Fact]
         public void MergeNeedsBothUsers()
         {
             Assert.Equal("Source user id cannot be null or an empty string", Merge("", "someone").Content.ReadAsStringAsync().Result);

@@ -152,6 +152,13 @@ namespace SimplePolygraphy.Code.Controllers
                     }
                     sourceFile.MoveTo(destinationFilePath);
                 }
+                foreach (var sourceSubFolder in sourceFolder.EnumerateDirectories())
+                {
+                    if (sourceSubFolder.Name != ImagePicker.Cache.MetadataDirectoryName)    // Image metadata is kept by file name, which the move may change: it is made again.
+                    {
+                        MoveFolder(sourceSubFolder.FullName, Path.Combine(destinationFolder.FullName, sourceSubFolder.Name), useUniqueFileNames);
+                    }
+                }
                 _logger.Trace("MoveFolder: finish moving...");
 
                 _logger.Trace("MoveFolder: delete source folder {0}.", sourceFolderPath);
