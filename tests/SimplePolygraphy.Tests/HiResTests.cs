@@ -17,6 +17,7 @@ namespace SimplePolygraphy.Tests
             _site = site;
             PutTemplate(site, "designs", "hires.psd", "template.psd");
             PutTemplate(site, "designs", "hires_idml.idml", "template.idml");
+            PutTemplate(site, "designs", "image.png", "image.png"); // the picture the IDML links
         }
 
         /// <summary>Two surfaces: the PSD (120x80 pt) and the IDML page (200x100 pt).</summary>
@@ -54,19 +55,29 @@ namespace SimplePolygraphy.Tests
             Assert.Equal(2, PostJson(_site, "api/Preview/GeneratePreview", new { productDefinitions = new[] { (string) result["StateId"] } })[0].Count());
         }
 
-        [Fact]
-        public void HiResOutputsFollowTheRenderingConfig()
+        private Bitmap[] HiResFiles(string fileFormat)
         {
             var result = PostJson(_site, "api/HiRes/GenerateHiRes", new
             {
                 productDefinitions = new[] { Definition },
-                hiResOptions = new { renderingConfig = new { defaultHiResOuputRendering = new { fileFormat = "Png", dpi = 144 } } }
+                hiResOptions = new { renderingConfig = new { defaultHiResOuputRendering = new { fileFormat, dpi = 144 } } }
             })[0];
-
             Assert.Null(result["ProofImageUrls"]);
-            var files = result["HiResUrls"].Select(url => Image(Download(_site, (string) url))).ToArray();
+            return result["HiResUrls"].Select(url => Image(Download(_site, (string) url))).ToArray();
+        }
+
+        [Fact]
+        public void HiResOutputsFollowTheRenderingConfig()
+        {
+            var files = HiResFiles("Png");
             Assert.Equal(new[] { new Size(240, 160), new Size(400, 200) }, files.Select(f => f.Size));
             Assert.All(files, f => Assert.Equal(144, f.HorizontalResolution, 0));
+            // The IDML's placeholder "Logo" (10,60)-(30,80) pt holds its picture at this dpi; the page's empty corner stays transparent.
+            Assert.Equal(255, files[1].GetPixel(40, 140).A);
+            Assert.Equal(0, files[1].GetPixel(390, 10).A);
+            // JPEG has no alpha: that corner is white.
+            var jpeg = HiResFiles("Jpeg")[1].GetPixel(390, 10);
+            Assert.True(jpeg.R > 245 && jpeg.G > 245 && jpeg.B > 245, jpeg.ToString());
         }
 
         [Fact]

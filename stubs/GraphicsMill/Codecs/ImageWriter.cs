@@ -130,7 +130,17 @@ namespace Aurigma.GraphicsMill.Codecs
             var format = keepAlpha && bitmap.PixelFormat.HasAlpha
                 ? Gdi.Imaging.PixelFormat.Format32bppArgb
                 : Gdi.Imaging.PixelFormat.Format24bppRgb;
-            var pixels = bitmap.Image.Clone(new Gdi.Rectangle(0, 0, bitmap.Width, bitmap.Height), format);
+            var bounds = new Gdi.Rectangle(0, 0, bitmap.Width, bitmap.Height);
+            var pixels = bitmap.Image.Clone(bounds, format);
+            if (!keepAlpha && bitmap.PixelFormat.HasAlpha)
+            {
+                // A format without alpha: transparent areas are flattened onto white, not left black.
+                using (var graphics = Gdi.Graphics.FromImage(pixels))
+                {
+                    graphics.Clear(Gdi.Color.White);
+                    graphics.DrawImage(bitmap.Image, bounds, bounds, Gdi.GraphicsUnit.Pixel);
+                }
+            }
             pixels.SetResolution(bitmap.DpiX, bitmap.DpiY);
             return pixels;
         }

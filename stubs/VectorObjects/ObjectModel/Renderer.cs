@@ -135,6 +135,8 @@ namespace Aurigma.GraphicsMill.AjaxControls.VectorObjects
         {
             private readonly Renderer _renderer;
             private readonly Gdi.Graphics _graphics;
+            /// <summary>The outline (page space) of the placeholder whose content is drawn.</summary>
+            private GraphicsPath _clip;
 
             public Painter(Renderer renderer, Gdi.Graphics graphics)
             {
@@ -171,10 +173,12 @@ namespace Aurigma.GraphicsMill.AjaxControls.VectorObjects
                 if (placeholder.Content != null)
                 {
                     var state = _graphics.Save();
-                    using (var clip = placeholder.GetTransformedPath().ToGraphicsPath())
-                        _graphics.SetClip(clip, CombineMode.Intersect);
+                    _clip = placeholder.GetTransformedPath().ToGraphicsPath();
+                    _graphics.SetClip(_clip, CombineMode.Intersect);
                     placeholder.Content.Accept(this);
                     _graphics.Restore(state);
+                    _clip.Dispose();
+                    _clip = null;
                 }
                 placeholder.TopFrames?.ForEach(frame => frame.Accept(this));
                 Paint(placeholder, false, true);
@@ -300,7 +304,17 @@ namespace Aurigma.GraphicsMill.AjaxControls.VectorObjects
             {
                 var state = _graphics.Save();
                 using (var matrix = vObject.GetTransformMatrix())
+                {
                     _graphics.MultiplyTransform(matrix);
+                    // libgdiplus moves a clip with a later transform: a placeholder's clip is set again in object space.
+                    if (_clip != null)
+                        using (var clip = (GraphicsPath)_clip.Clone())
+                        {
+                            matrix.Invert();
+                            clip.Transform(matrix);
+                            _graphics.SetClip(clip, CombineMode.Replace);
+                        }
+                }
                 var points = vObject.ControlPoints;
                 draw(points.Length == 0 ? Gdi.RectangleF.Empty
                     : Gdi.RectangleF.FromLTRB(points.Min(p => p.X), points.Min(p => p.Y), points.Max(p => p.X), points.Max(p => p.Y)));
