@@ -78,7 +78,10 @@ namespace SimplePolygraphy.Tests
             var starts = Starts();
             File.WriteAllText(path, config.ToString());
             for (var i = 0; i < 120 && Starts() == starts; i++, Thread.Sleep(1000))
-                Client.GetAsync("Index.aspx").Wait();
+            {
+                try { Client.GetAsync("Index.aspx").Wait(); }
+                catch (AggregateException) { } // a request that meets the restart may be cut off
+            }
             Assert.NotEqual(starts, Starts());
         }
 
