@@ -131,8 +131,9 @@ namespace Aurigma.GraphicsMill.Codecs
                 ? Gdi.Imaging.PixelFormat.Format32bppArgb
                 : Gdi.Imaging.PixelFormat.Format24bppRgb;
             var bounds = new Gdi.Rectangle(0, 0, bitmap.Width, bitmap.Height);
-            var pixels = bitmap.Image.Clone(bounds, format);
-            if (!keepAlpha && bitmap.PixelFormat.HasAlpha)
+            var flatten = !keepAlpha && bitmap.PixelFormat.HasAlpha;
+            var pixels = flatten ? new Gdi.Bitmap(bitmap.Width, bitmap.Height, format) : bitmap.Image.Clone(bounds, format);
+            if (flatten)
             {
                 // A format without alpha: transparent areas are flattened onto white, not left black.
                 using (var graphics = Gdi.Graphics.FromImage(pixels))
