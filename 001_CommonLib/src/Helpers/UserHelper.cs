@@ -36,9 +36,10 @@ namespace CommonLib.Helpers
                 {
                     try
                     {
-                        config = JsonConvert.DeserializeObject<FileManagesUserConfig>(configText);
-                        config.AllowEditing = config.AllowEditing.Select(FileManagesUserConfig.NormalizePath).ToList();
-                        config.IsInited = true;
+                        var userConfig = JsonConvert.DeserializeObject<FileManagesUserConfig>(configText);
+                        userConfig.AllowEditing = userConfig.AllowEditing.Select(FileManagesUserConfig.NormalizePath).ToList();
+                        userConfig.IsInited = true;
+                        config = userConfig;
                     }
                     catch (Exception)
                     {
