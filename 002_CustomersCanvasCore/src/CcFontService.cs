@@ -54,7 +54,7 @@ namespace CustomersCanvas.Core
             if (requestedFonts != null)
             {
                 //add fonts from font list, ignore local and system settings
-                productRequestedFonts = productRequestedFonts.Concat(requestedFonts).Distinct(StringComparer.OrdinalIgnoreCase);
+                productRequestedFonts = requestedFonts.Concat(productRequestedFonts).Distinct(StringComparer.OrdinalIgnoreCase);
             }
             else
             {
@@ -173,7 +173,7 @@ namespace CustomersCanvas.Core
         private IEnumerable<String> GetProductFontFamilies(Product product)
         {
             var productFontsPs = ProductHandler.GetProductFonts(product).Where(f => !String.IsNullOrEmpty(f));
-            var productFonts = productFontsPs.Select(fontPs => AllFontsByPsName[fontPs].Family);
+            var productFonts = productFontsPs.Select(fontPs => AllFontsByPsName.ContainsKey(fontPs) ? AllFontsByPsName[fontPs].Family : fontPs);
             return productFonts.Distinct(StringComparer.OrdinalIgnoreCase);
         }
 
