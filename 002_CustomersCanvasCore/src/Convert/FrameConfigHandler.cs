@@ -624,7 +624,7 @@ namespace CustomersCanvas.Core.Convert
 
         static List<string> ParseStringListValue(string value)
         {
-            return value.Split(',').ToList();
+            return value?.Split(',').ToList();
         }
 
         public static PsdParser.BooleanAndAuto ParseBoolAndAutoEnum(string value)
@@ -656,7 +656,7 @@ namespace CustomersCanvas.Core.Convert
                     if (!string.IsNullOrEmpty(token))
                     {
                         var keyValue = token.Split(':');
-                        switch (keyValue[0].ToLower())
+                        switch (keyValue.Length > 1 ? keyValue[0].ToLower() : string.Empty)
                         {
                             case "img":
                                 theme.Img = keyValue[1];
@@ -703,7 +703,7 @@ namespace CustomersCanvas.Core.Convert
 
         string[] JoinStyles(string styles, string[] toJoin)
         {
-            var updated = styles.Split(new[] {','}, StringSplitOptions.RemoveEmptyEntries);
+            var updated = (styles ?? string.Empty).Split(new[] {','}, StringSplitOptions.RemoveEmptyEntries);
 
             if (toJoin == null)
             {
