@@ -122,6 +122,7 @@ namespace CustomersCanvas.Core.Convert.Idml
                     if (frameConfig.Region == true && parentContainer == printArea.MainContainer)
                     {
                         RectangleF region = GetSourcePathAndAngle(item).Item1.GetBounds();
+                        region.Offset(offset.X, offset.Y);
                         parentContainer.Region = region;
                     }
                     else
@@ -719,7 +720,7 @@ namespace CustomersCanvas.Core.Convert.Idml
                 }
 
                 var insetSpacing = (idmlItem as StraightTextItem)?.InsetSpacing;
-                if (insetSpacing != null && insetSpacing[0] > 0 && insetSpacing[1] > 0 && insetSpacing[2] > 0 && insetSpacing[3] > 0)
+                if (insetSpacing != null && (insetSpacing[0] > 0 || insetSpacing[1] > 0 || insetSpacing[2] > 0 || insetSpacing[3] > 0))
                 {
                     var pathBounds = path.GetBounds();
                     var srcPoints = new[] {
