@@ -44,7 +44,7 @@ namespace CustomersCanvas.Core.Convert
 
             if (configuration.ParagraphTextEnabled)
             {
-                return frameConfig.ForceRichText ?? false ? BooleanAndAuto.False : BooleanAndAuto.Auto;
+                return frameConfig.ForceRichText ?? false ? BooleanAndAuto.True : BooleanAndAuto.Auto;
             }
 
             return BooleanAndAuto.False;
