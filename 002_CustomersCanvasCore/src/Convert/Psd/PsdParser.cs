@@ -110,7 +110,7 @@ namespace CustomersCanvas.Core.Convert.Psd
                     {
                         var frames = groupFrame.Frames.Where(f => !(f is PsdGroupFrame)).ToArray();
                         if (!frames.Any())
-                            break;
+                            continue;
 
                         Type[] valueItemTypes = { typeof(BaseTextItem), typeof(ImageItem) };
                         frameConfig.MviFirstItemIndex = Math.Max(0, frameConfig.MviFirstItemIndex);
@@ -137,7 +137,7 @@ namespace CustomersCanvas.Core.Convert.Psd
                         if (multiValueItem == null)
                         {
                             Configuration.Logger.Warning($"MVI: Default item for {groupFrame.Name} not found");
-                            break;
+                            continue;
                         }
                         
                         PsdFrame bottomFrame = frames.Last();
@@ -303,6 +303,8 @@ namespace CustomersCanvas.Core.Convert.Psd
             {
                 IPsdFrameConfig frameConfig = _frameConfigHandler.GetConfig(psdChannelFrame, templateConfig);
                 var item = CreateItem(psdChannelFrame, psdReader, frameConfig, true);
+                if (item == null)
+                    continue;
                 frameConfig.ApplyTo(item);
                 container.Items.Add(item);
             }
