@@ -135,14 +135,15 @@ namespace CustomersCanvas.Core.Convert
         /// <summary>
         /// Folding lines and spines compare element by element in order, and SequenceEqual throws
         /// if either list is null. Safety lines and crop marks are not compared. BgFoldingMode
-        /// matches only when both refer to the same instance or both are null.
+        /// matches when both are null or their parameter bytes agree.
         /// </summary>
         protected bool Equals(BaseTemplate other)
         {
             var areNamesEqual = Name == other.Name;
             var areFoldingLinesEqual = FoldingLines.SequenceEqual(other.FoldingLines);
             var areSpinesEqual = Spines.SequenceEqual(other.Spines);
-            var areBackgroundFoldingModeParams = ReferenceEquals(BgFoldingMode, other.BgFoldingMode);
+            var areBackgroundFoldingModeParams = ReferenceEquals(BgFoldingMode, other.BgFoldingMode)
+                || (BgFoldingMode != null && other.BgFoldingMode != null && BgFoldingMode.GetBytes().SequenceEqual(other.BgFoldingMode.GetBytes()));
             return areNamesEqual && areSpinesEqual && areFoldingLinesEqual && areBackgroundFoldingModeParams;
         }
 
