@@ -108,8 +108,11 @@ namespace CustomersCanvas.Core.FontSubstitutionService
                     if(substPostScriptName == null)
                         missedFullNames.Add(string.Format("{0} {1}", fontFamily, fontStyle));
 
-                    spanStyleDict.Remove("font-family");
-                    spanStyleDict.Remove("font-style");
+                    if (substPostScriptName != null || _configuration.FontSubstitutionEnabled)
+                    {
+                        spanStyleDict.Remove("font-family");
+                        spanStyleDict.Remove("font-style");
+                    }
                 }
 
                 if(_configuration.FontSubstitutionEnabled)
