@@ -729,7 +729,10 @@ namespace CustomersCanvas.Core
             placeholder.Transform.Translate(deltaWidth / 2, deltaHeight / 2);
 
             var image = placeholder.Content as ImageItem;
-            this.ApplySize(image);
+            if (image != null)
+            {
+                this.ApplySize(image);
+            }
 
             if (placeholder.TopFrames != null)
             {
@@ -793,7 +796,10 @@ namespace CustomersCanvas.Core
 
             placeholder.Transform.Translate(deltaX, deltaY);
             var image = placeholder.Content as ImageItem;
-            ApplyLocation(image);
+            if (image != null)
+            {
+                ApplyLocation(image);
+            }
 
             if (placeholder.TopFrames != null)
             {
