@@ -90,7 +90,7 @@ namespace CustomersCanvas.Core.ItemHandlers
                 SetLastUpdated();
               }
             }
-            catch (WebException ex)
+            catch (Exception ex)
             {
               _logger.Error($"Unable to download image by url: {_url}");
 
@@ -251,7 +251,11 @@ namespace CustomersCanvas.Core.ItemHandlers
       {
         _logger.Info($"CleanupDownloadTasks starting (tasks count: {_downloadTasks.Count})");
 
-        var itemsToRemove = _downloadTasks.Where(x => x.Value.IsFinishedAndInactive).Select(x => x.Key).ToList();
+        List<string> itemsToRemove;
+        lock (_lockObject)
+        {
+          itemsToRemove = _downloadTasks.Where(x => x.Value.IsFinishedAndInactive).Select(x => x.Key).ToList();
+        }
         foreach (var item in itemsToRemove)
         {
           if (TryDeleteImageDownloadState(item))
