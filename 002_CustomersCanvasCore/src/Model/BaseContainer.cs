@@ -75,9 +75,8 @@ namespace CustomersCanvas.Core.Model
 			unchecked
 			{
 				var hashCode = base.GetHashCode();
-				hashCode = (hashCode*397) ^ (ParentComponent != null ? ParentComponent.GetHashCode() : 0);
 				hashCode = (hashCode*397) ^ Region.GetHashCode();
-				hashCode = (hashCode*397) ^ (Items != null ? Items.GetHashCode() : 0);
+				hashCode = (hashCode*397) ^ (Items != null ? Items.Count : 0);
 				hashCode = (hashCode*397) ^ Locked.GetHashCode();
 				return hashCode;
 			}

@@ -133,8 +133,6 @@ namespace CustomersCanvas.Core.Model
             {
                 var hashCode = base.GetHashCode();
                 hashCode = (hashCode * 397) ^ Bounds.GetHashCode();
-                // Surface's hash does not use its print areas, so this does not recurse back here.
-                hashCode = (hashCode * 397) ^ (ParentSurface != null ? ParentSurface.GetHashCode() : 0);
                 return hashCode;
             }
         }
