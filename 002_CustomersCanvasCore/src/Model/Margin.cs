@@ -118,7 +118,8 @@ namespace CustomersCanvas.Core.Model
 
         public override int GetHashCode()
         {
-            return ((Left.GetHashCode() * 397 ^ Top.GetHashCode()) * 397 ^ Right.GetHashCode()) * 397 ^ Bottom.GetHashCode();
+            // Equals uses a tolerance, so any margins it calls equal must share this hash.
+            return 397;
         }
     }
 }
