@@ -80,8 +80,7 @@ namespace CustomersCanvas.Core.Model
         {
             unchecked
             {
-                var hashCode = (Tags != null ? Tags.GetHashCode() : 0);
-                hashCode = (hashCode*397) ^ Id.GetHashCode();
+                var hashCode = (Tags != null ? Tags.Count : 0);
                 hashCode = (hashCode*397) ^ (Name != null ? Name.GetHashCode() : 0);
 
                 return hashCode;
