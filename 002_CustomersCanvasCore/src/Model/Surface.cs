@@ -253,7 +253,7 @@ namespace CustomersCanvas.Core.Model
                 hashCode = (hashCode * 397) ^ Width.GetHashCode();
                 hashCode = (hashCode * 397) ^ Height.GetHashCode();
                 hashCode = (hashCode * 397) ^ Mockup.GetHashCode();
-                hashCode = (hashCode * 397) ^ PreviewMockups.GetHashCode();
+                hashCode = (hashCode * 397) ^ PreviewMockups.Aggregate(0, (h, m) => (h * 397) ^ (m != null ? m.GetHashCode() : 0));
                 return hashCode;
             }
         }
