@@ -29,7 +29,7 @@ namespace CustomersCanvas.Core.ProductModel
             float? length = null, float? horizontalLength = null, float? verticalLength = null)
         {
             Name = name;
-            Margin = margin;
+            Margin = margin ?? _defaultMargin;
             Color = color;
             WidthPx = widthPx;
             // A uniform margin wins over the per-axis values. If only one axis is given, the other
