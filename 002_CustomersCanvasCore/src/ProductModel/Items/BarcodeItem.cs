@@ -195,7 +195,7 @@ namespace CustomersCanvas.Core.ProductModel.Items
             {
                 var hashCode = base.GetHashCode();
                 hashCode = (hashCode * 397) ^ (int)BarcodeSubType;
-                hashCode = (hashCode * 397) ^ (int)BarcodeFormat;
+                hashCode = (hashCode * 397) ^ (BarcodeContent != null ? BarcodeContent.GetHashCode() : 0);
                 return hashCode;
             }
         }
