@@ -81,9 +81,11 @@ namespace CustomersCanvas.Core.ProductModel.Items
 
         public BarcodePermissions Clone()
         {
-            // MemberwiseClone also copies the PropertyChanged delegate field, so the clone starts
-            // with the same subscribers as this instance.
-            return (BarcodePermissions)MemberwiseClone();
+            // MemberwiseClone also copies the PropertyChanged delegate field, so the clone's
+            // subscribers are cleared and it starts with none.
+            var clone = (BarcodePermissions)MemberwiseClone();
+            clone.PropertyChanged = null;
+            return clone;
         }
 
         protected void OnPropertyChanged(string name)
