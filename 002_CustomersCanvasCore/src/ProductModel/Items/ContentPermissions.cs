@@ -111,7 +111,7 @@ namespace CustomersCanvas.Core.ProductModel.Items
 
         protected void OnPermissionsChanged(object sender = null, EventArgs e = null)
         {
-            OnPropertyChanged(nameof(sender));
+            OnPropertyChanged(ReferenceEquals(sender, _imagePermissions) ? nameof(ImagePermissions) : nameof(BarcodePermissions));
         }
     }
 }
