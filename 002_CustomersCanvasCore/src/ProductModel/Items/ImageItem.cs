@@ -312,7 +312,7 @@ namespace CustomersCanvas.Core.ProductModel.Items
                     case SourceType.File:
                         // The stream is disposed as soon as the parameters are read, so the file
                         // is not held open.
-                        using (var stream = new FileStream(FileSource.FullName, FileMode.Open))
+                        using (var stream = new FileStream(FileSource.FullName, FileMode.Open, FileAccess.Read))
                         {
                             var info = new SourceImageParams(stream, PageIndex);
                             Width = info.Width;
@@ -740,11 +740,11 @@ namespace CustomersCanvas.Core.ProductModel.Items
                     resizeFactor = Math.Max(factorX, factorY);
                     break;
                 case PlaceholderItem.ResizeMode.Original:
-                    // Reads DPI from the file cache by StorageId rather than the source's own
-                    // DpiX/DpiY, so it relies on a storage-id source.
-                    var sourceImageParams = Configuration.FileCache.GetSourceImageParams(Source.StorageId);
-                    rectangle.Width = Common.ConvertPixelsToPoints(sourceImageParams.DpiX, Source.Width.Value);
-                    rectangle.Height = Common.ConvertPixelsToPoints(sourceImageParams.DpiY, Source.Height.Value);
+                    // A storage-id source can be built without its DPI, so that is read from the
+                    // file cache for its page; file and bitmap sources carry their own.
+                    var sourceImageParams = Source.Type == ImageSource.SourceType.StorageId ? Configuration.FileCache.GetSourceImageParams(Source.StorageId, Source.PageIndex) : null;
+                    rectangle.Width = Common.ConvertPixelsToPoints(sourceImageParams?.DpiX ?? Source.DpiX, Source.Width.Value);
+                    rectangle.Height = Common.ConvertPixelsToPoints(sourceImageParams?.DpiY ?? Source.DpiY, Source.Height.Value);
                     return rectangle;
             }
 
