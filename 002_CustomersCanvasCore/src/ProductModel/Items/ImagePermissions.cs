@@ -79,12 +79,14 @@ namespace CustomersCanvas.Core.ProductModel.Items
         }
 
         /// <summary>
-        /// MemberwiseClone also copies the PropertyChanged delegate, so handlers attached to this
-        /// instance receive the clone's changes as well.
+        /// The clone starts with no PropertyChanged handlers, so handlers attached to this
+        /// instance do not receive the clone's changes.
         /// </summary>
         public ImagePermissions Clone()
         {
-            return (ImagePermissions) MemberwiseClone();
+            var clone = (ImagePermissions) MemberwiseClone();
+            clone.PropertyChanged = null;
+            return clone;
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
