@@ -199,6 +199,7 @@ namespace CustomersCanvas.Core.ProductModel.Items
                 // A value-equal transform is ignored and the existing instance kept.
                 if (Transform.AreEqualValues(_transform, value))
                     return;
+                _transform.TransformChanged -= Transform_TransformChanged;
                 _transform = value;
                 _transform.TransformChanged += Transform_TransformChanged;
             }
