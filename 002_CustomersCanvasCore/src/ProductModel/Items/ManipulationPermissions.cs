@@ -167,7 +167,10 @@ namespace CustomersCanvas.Core.ProductModel.Items
             // MemberwiseClone also copies the PropertyChanged subscribers to the clone.
             var clone = (ManipulationPermissions)MemberwiseClone();
             if (ResizeGrips != null)
-                clone.ResizeGrips = (ResizeGripsPermissions)ResizeGrips.Clone();
+            {
+                clone._resizeGrips = (ResizeGripsPermissions)ResizeGrips.Clone();
+                clone._resizeGrips.PropertyChanged += clone.ResizeGrips_PropertyChanged;
+            }
             return clone;
         }
 
