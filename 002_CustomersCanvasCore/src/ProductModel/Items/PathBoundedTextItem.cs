@@ -88,6 +88,7 @@ namespace CustomersCanvas.Core.ProductModel.Items
             HorizontalScale = boundedText.HorizontalScale;
 
             // PathBoundedTextItem properties
+            BoundingPaths = new Path[0];
             IsVertical = boundedText.IsVertical;
             WrappingMargin = boundedText.WrappingMargin;
             WrappingRectangles = boundedText.WrappingRectangles;
