@@ -64,9 +64,12 @@ namespace CustomersCanvas.Core.ProductModel.Items
                 }
             }
 
-            for (int i = 0; i < this.SourcePoints.Count; i++)
+            for (int i = 0; i < this.SourcePoints.Count && i < other.SourcePoints.Count; i++)
             {
-                Aurigma.GraphicsMill.AjaxControls.VectorObjects.Math.Utils.EqualsOfPointF(this.SourcePoints[i], other.SourcePoints[i], 0.0001);
+                if (!Aurigma.GraphicsMill.AjaxControls.VectorObjects.Math.Utils.EqualsOfPointF(this.SourcePoints[i], other.SourcePoints[i], 0.0001))
+                {
+                    return false;
+                }
             }
 
             return true;
@@ -93,7 +96,7 @@ namespace CustomersCanvas.Core.ProductModel.Items
         }
 
         /// <summary>
-        /// Combines the base hash, the points, the colour and the width with the multiply-by-397
+        /// Combines the base hash, the point count, the colour and the width with the multiply-by-397
         /// and xor pattern. Unchecked lets the arithmetic wrap around instead of throwing on
         /// overflow.
         /// </summary>
@@ -102,7 +105,7 @@ namespace CustomersCanvas.Core.ProductModel.Items
             unchecked
             {
                 var hashCode = base.GetHashCode();
-                hashCode = (hashCode * 397) ^ ((_points != null) ? _points.GetHashCode() : 0);
+                hashCode = (hashCode * 397) ^ ((_points != null) ? _points.Count : 0);
                 hashCode = (hashCode * 397) ^ this.Color.GetHashCode();
                 hashCode = (hashCode * 397) ^ this.Width.GetHashCode();
                 return hashCode;
