@@ -71,12 +71,13 @@ namespace CustomersCanvas.Core.ProductModel.Items
         }
 
         /// <summary>
-        /// A shallow copy also copies the PropertyChanged delegate, so the clone notifies the same
-        /// subscribers as the source.
+        /// A shallow copy; the clone starts with no PropertyChanged subscribers of its own.
         /// </summary>
         public FrontendPermissions Clone()
         {
-            return (FrontendPermissions) MemberwiseClone();
+            var clone = (FrontendPermissions) MemberwiseClone();
+            clone.PropertyChanged = null;
+            return clone;
         }
 
         public event PropertyChangedEventHandler PropertyChanged;

@@ -164,8 +164,9 @@ namespace CustomersCanvas.Core.ProductModel.Items
 
         public object Clone()
         {
-            // MemberwiseClone also copies the PropertyChanged subscribers to the clone.
+            // MemberwiseClone also copies the PropertyChanged subscribers; the clone starts with none.
             var clone = (ManipulationPermissions)MemberwiseClone();
+            clone.PropertyChanged = null;
             if (ResizeGrips != null)
             {
                 clone._resizeGrips = (ResizeGripsPermissions)ResizeGrips.Clone();

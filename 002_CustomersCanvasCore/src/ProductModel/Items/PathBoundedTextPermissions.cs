@@ -75,12 +75,14 @@ namespace CustomersCanvas.Core.ProductModel.Items
         #endregion Equality Members
 
         /// <summary>
-        /// MemberwiseClone also copies the event's backing delegate, so the clone raises
-        /// PropertyChanged to the same subscribers as the original.
+        /// MemberwiseClone also copies the event's backing delegate, so the clone's subscribers
+        /// are cleared and it starts with none.
         /// </summary>
         public PathBoundedTextPermissions Clone()
         {
-            return (PathBoundedTextPermissions)this.MemberwiseClone();
+            var clone = (PathBoundedTextPermissions)this.MemberwiseClone();
+            clone.PropertyChanged = null;
+            return clone;
         }
 
         #region Change notification

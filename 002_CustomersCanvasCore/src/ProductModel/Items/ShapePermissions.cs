@@ -81,12 +81,14 @@ namespace CustomersCanvas.Core.ProductModel.Items
         }
 
         /// <summary>
-        /// A shallow copy also copies the PropertyChanged delegate, so the clone notifies the same
-        /// subscribers as the source.
+        /// A shallow copy of the flags; the clone starts with no PropertyChanged
+        /// subscribers of its own.
         /// </summary>
         public ShapePermissions Clone()
         {
-            return (ShapePermissions) MemberwiseClone();
+            var clone = (ShapePermissions) MemberwiseClone();
+            clone.PropertyChanged = null;
+            return clone;
         }
 
         protected void OnPropertyChanged(string name)

@@ -185,12 +185,13 @@ namespace CustomersCanvas.Core.ProductModel.Items
 		}
 
 		/// <summary>
-		/// This is a shallow copy. The clone shares the current PropertyChanged subscribers,
-		/// because the event's delegate field is copied too.
+		/// This is a shallow copy. The clone starts with no PropertyChanged subscribers of its own.
 		/// </summary>
 		public TextPermissions Clone()
 		{
-			return (TextPermissions)MemberwiseClone();
+			var clone = (TextPermissions)MemberwiseClone();
+			clone.PropertyChanged = null;
+			return clone;
 		}
 
 		public event PropertyChangedEventHandler PropertyChanged;

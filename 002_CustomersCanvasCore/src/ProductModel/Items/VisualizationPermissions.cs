@@ -72,12 +72,13 @@ namespace CustomersCanvas.Core.ProductModel.Items
 		}
 
 		/// <summary>
-		/// The clone keeps the original's PropertyChanged subscribers, because the delegate field
-		/// is copied as well.
+		/// The clone starts with no PropertyChanged subscribers of its own.
 		/// </summary>
 		public VisualizationPermissions Clone()
 		{
-			return (VisualizationPermissions)MemberwiseClone();
+			var clone = (VisualizationPermissions)MemberwiseClone();
+			clone.PropertyChanged = null;
+			return clone;
 		}
 
 		public event PropertyChangedEventHandler PropertyChanged;
