@@ -52,17 +52,17 @@ namespace CustomersCanvas.Core.ProductModel.Items
             var smartObjectDpiEqual = SmartObjectDpi.Equals(other.SmartObjectDpi);
             var smartObjectRectangleEqual = SmartObjectRectangle.Equals(other.SmartObjectRectangle);
             var smartObjectWidthEqual = SmartObjectSize.Equals(other.SmartObjectSize);
-            // SmartObjectStorageId and VectorMask must be non-null on this item, and VectorMask on
-            // the other one, or the comparison throws.
-            var smartObjectStorageIdEqual = SmartObjectStorageId.Equals(other.SmartObjectStorageId);
+            // A null SmartObjectStorageId or VectorMask equals only another null.
+            var smartObjectStorageIdEqual = string.Equals(SmartObjectStorageId, other.SmartObjectStorageId);
             var warpControlPointsEqual = (WarpControlPoints == null && other.WarpControlPoints == null) ||
                                      (WarpControlPoints != null && other.WarpControlPoints != null && WarpControlPoints.SequenceEqual(other.WarpControlPoints));
             var projectiveTransformEqual = ((ProjectiveTransform == null && other.ProjectiveTransform == null) ||
                                     (ProjectiveTransform != null && other.ProjectiveTransform != null && ProjectiveTransform.Elements.SequenceEqual(other.ProjectiveTransform.Elements)));
             // Lengths are checked first so the loop never indexes past the end of
             // other.VectorMask.
-            bool clipPathEqual = VectorMask.Length == other.VectorMask.Length;
-            if (clipPathEqual)
+            bool clipPathEqual = VectorMask == other.VectorMask ||
+                                 (VectorMask != null && other.VectorMask != null && VectorMask.Length == other.VectorMask.Length);
+            if (clipPathEqual && VectorMask != null)
             {
                 for (int i = 0; i < VectorMask.Length; i++)
                 {
