@@ -55,7 +55,8 @@ namespace CustomersCanvas.Core.ProductModel
         {
             unchecked
             {
-                return (Horizontal.GetHashCode() * 397) ^ (Vertical.GetHashCode());
+                // Equals allows a tolerance, so equal sizes may differ in value; all instances share one hash code.
+                return 0;
             }
         }
     }
