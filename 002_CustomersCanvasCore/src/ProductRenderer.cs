@@ -244,7 +244,10 @@ namespace CustomersCanvas.Core
                     var surfaceCopy = new Surface(surface.Width, surface.Height);
                     surfaceCopy.Mockup.DownContainers.AddRange(mockup.DownContainers.Where(c => !c.NoPrint));
 
-                    renderedImage = CreateCanvas(surfaceCopy).RenderWorkspace(dpi, colorSpace, isThumbnail ? ThumbnailBackgroundColor : GetProofImageBackgroundColor(proofConfig.FileFormat.Value), false, transformParams: rwtp);
+                    using (var surfaceCanvas = CreateCanvas(surfaceCopy))
+                    {
+                        renderedImage = surfaceCanvas.RenderWorkspace(dpi, colorSpace, isThumbnail ? ThumbnailBackgroundColor : GetProofImageBackgroundColor(proofConfig.FileFormat.Value), false, transformParams: rwtp);
+                    }
 
                     using (var g = renderedImage.GetAdvancedGraphics())
                     {
@@ -330,6 +333,7 @@ namespace CustomersCanvas.Core
                             dpi = mockupContainer.Items.OfType<SmartItem>().First().SourceDpi;
                         }
 
+                        using (canvas)
                         using (var targetRendering = canvas.RenderWorkspace(dpi, colorSpace, null, false, transformParams: rwtp))
                         {
                             g.DrawImage(targetRendering, 0, 0, 1);
@@ -626,6 +630,7 @@ namespace CustomersCanvas.Core
                 var canvas = CreateCanvas(itemsSurface);
                 var transparentColor = (bitmap == null) ? GetProofImageBackgroundColor(proofRendering.FileFormat.Value) : RgbColor.Transparent;
                 var bm = canvas.RenderWorkspace(dpi, ProofImageColorSpace, transparentColor);
+                canvas.Dispose();
                 if (bitmap != null)
                 {
                     using (var g = bitmap.GetAdvancedGraphics())
@@ -711,7 +716,11 @@ namespace CustomersCanvas.Core
                 FlipMode = proofRendering.FlipMode ?? FlipType.None,
                 RotateMode = proofRendering.RotateMode ?? RotationType.None,
             };
-            var mainRendering = mainCanvas.RenderWorkspace(dpi, ProofImageColorSpace, null, false, transformParams: rwtp);
+            Bitmap mainRendering;
+            using (mainCanvas)
+            {
+                mainRendering = mainCanvas.RenderWorkspace(dpi, ProofImageColorSpace, null, false, transformParams: rwtp);
+            }
 
             foreach (var container in mainContainers)
             {
@@ -769,10 +778,11 @@ namespace CustomersCanvas.Core
         private static Bitmap GetSurfaceBitmap(Surface surface, RenderingConfig.SurfaceRendering surfaceRendering, float dpi)
         {
             ICanvas[] spotColorCanvases = null;
+            ICanvas surfaceCanvas = null;
+            var allContainers = surface.PrintAreas.Select(p => p.Containers.ToArray()).ToArray();
 
             try
             {
-                ICanvas surfaceCanvas;
                 using (new PrintAreaWorkaround22976(surface.PrintAreas))
                 {
                     // Render
@@ -834,6 +844,12 @@ namespace CustomersCanvas.Core
             }
             finally
             {
+                surfaceCanvas?.Dispose();
+                for (var i = 0; i < allContainers.Length; i++)
+                {
+                    surface.PrintAreas[i].Containers.Clear();
+                    surface.PrintAreas[i].Containers.AddRange(allContainers[i]);
+                }
                 if (spotColorCanvases != null)
                 {
                     foreach (var canvas in spotColorCanvases)
@@ -981,7 +997,10 @@ namespace CustomersCanvas.Core
 
                         if (!containerIndex.HasValue || containerIndex == -1)// or render only specific container
                         {
-                            CreateCanvas(p, hiResRendering.Dpi.Value, hiResRendering.ColorSpace.Value)?.RenderWorkspace(writer, hiResRendering.Dpi.Value, hiResRendering.ColorSpace.Value, hiResRendering.BackgroundColor, false, transformParams: rwtp, clipPaths: outputPdf ? clipPaths.ToArray() : null);
+                            using (var printAreaCanvas = CreateCanvas(p, hiResRendering.Dpi.Value, hiResRendering.ColorSpace.Value))
+                            {
+                                printAreaCanvas?.RenderWorkspace(writer, hiResRendering.Dpi.Value, hiResRendering.ColorSpace.Value, hiResRendering.BackgroundColor, false, transformParams: rwtp, clipPaths: outputPdf ? clipPaths.ToArray() : null);
+                            }
                         }
 
                         _logger.DebugExt(string.Format("[{0}] Finish rendering printarea index: {1}", tempFileName, index));
@@ -1005,8 +1024,10 @@ namespace CustomersCanvas.Core
 
                             foreach (var channelContainer in channelContainers)
                             {
-                                var canvas = CreateCanvas(channelContainer, hiResRendering.Dpi.Value, hiResRendering.ColorSpace.Value, false);
-                                canvas.RenderWorkspace(writer, hiResRendering.Dpi.Value, hiResRendering.ColorSpace.Value, hiResRendering.BackgroundColor, false, transformParams: rwtp);
+                                using (var canvas = CreateCanvas(channelContainer, hiResRendering.Dpi.Value, hiResRendering.ColorSpace.Value, false))
+                                {
+                                    canvas.RenderWorkspace(writer, hiResRendering.Dpi.Value, hiResRendering.ColorSpace.Value, hiResRendering.BackgroundColor, false, transformParams: rwtp);
+                                }
                             }
                         }
                     }
@@ -1117,19 +1138,28 @@ namespace CustomersCanvas.Core
 
         private static ICanvas CreateCanvas(PrintAreaContainer container, float dpi, ColorSpace? targetColorSpace, bool isPreview = false)
         {
-            var printArea = container.ParentComponent as PrintArea;
+            var parent = container.ParentComponent;
+            var printArea = parent as PrintArea;
             var components = new VectorObjects.Collection<PrintAreaContainer> { container };
             var printAreaCopy = new PrintArea(printArea?.Bounds, components);
 
-            if (!isPreview)
+            try
             {
-                return CreateCanvas(printAreaCopy, dpi, targetColorSpace, renderedContainer: container);
-            }
+                if (!isPreview)
+                {
+                    return CreateCanvas(printAreaCopy, dpi, targetColorSpace, renderedContainer: container);
+                }
 
-            var surfaceCopy = new Surface {PrintAreas = {printAreaCopy}};
-            surfaceCopy.Width = printArea?.ParentSurface.Width ?? printAreaCopy.Bounds.Width;
-            surfaceCopy.Height = printArea?.ParentSurface.Height ?? printAreaCopy.Bounds.Height;
-            return CreateCanvas(surfaceCopy, dpi, renderedContainer: container);
+                var surfaceCopy = new Surface {PrintAreas = {printAreaCopy}};
+                surfaceCopy.Width = printArea?.ParentSurface.Width ?? printAreaCopy.Bounds.Width;
+                surfaceCopy.Height = printArea?.ParentSurface.Height ?? printAreaCopy.Bounds.Height;
+                return CreateCanvas(surfaceCopy, dpi, renderedContainer: container);
+            }
+            finally
+            {
+                // The copy took the container over; give it back to its print area.
+                container.ParentComponent = parent;
+            }
         }
 
         private static ICanvas CreateCanvas(PrintArea printArea, float dpi, ColorSpace? targetColorSpace, bool safetyLinesEnabled = false, PrintAreaContainer renderedContainer = null, bool isPreview = false)
@@ -1146,6 +1176,7 @@ namespace CustomersCanvas.Core
                 TargetDpi = dpi
             };
 
+            var allContainers = printArea.Containers.ToArray();
             if (renderedContainer == null)
             {
                 foreach (var container in printArea.Containers.Where(c => c.RenderingType != RenderingType.Regular).ToArray())
@@ -1164,6 +1195,12 @@ namespace CustomersCanvas.Core
             // Fix somewhat ugly position fix.
 
             var layers = printArea.Containers.Select(c => c.CorrespondingMetaContainer).Select(m => m.CorrespondingLayer).ToArray();
+
+            if (renderedContainer == null)
+            {
+                printArea.Containers.Clear();
+                printArea.Containers.AddRange(allContainers);
+            }
 
             result.WorkspaceWidth = printArea.Bounds.Width;
             result.WorkspaceHeight = printArea.Bounds.Height;
