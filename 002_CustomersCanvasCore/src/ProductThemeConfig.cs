@@ -18,7 +18,7 @@ namespace CustomersCanvas.Core
             foreach (var kv in this)
             {
                 hash = hash * 397 ^ kv.Key.GetHashCode();
-                hash = hash * 397 ^ kv.Value.GetHashCode();
+                hash = hash * 397 ^ (kv.Value != null ? kv.Value.GetHashCode() : 0);
             }
 
             return hash;
