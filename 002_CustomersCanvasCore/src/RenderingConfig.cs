@@ -39,11 +39,11 @@ namespace CustomersCanvas.Core
 
             /// <summary>
             /// These initializers also apply when the object is deserialized, so an omitted Dpi or
-            /// quality becomes 300 or 90, while the other fields stay null.
+            /// quality stays null, like the other fields.
             /// </summary>
-            public float? Dpi = 300;
+            public float? Dpi = null;
 
-            public int? JpegCompressionQuality = 90;
+            public int? JpegCompressionQuality = null;
 
             public Color BackgroundColor = null;
 
@@ -68,6 +68,14 @@ namespace CustomersCanvas.Core
                        this.JpegCompressionQuality == s.JpegCompressionQuality &&
                        this.InStringPlaceholderHintsEnabled == s.InStringPlaceholderHintsEnabled &&
                        object.Equals(this.PdfMetadata, s.PdfMetadata);
+            }
+
+            public override bool Equals(object obj)
+            {
+                if (ReferenceEquals(null, obj)) return false;
+                if (ReferenceEquals(this, obj)) return true;
+                if (obj.GetType() != this.GetType()) return false;
+                return Equals((HiResOutputRendering) obj);
             }
 
             /// <summary>
