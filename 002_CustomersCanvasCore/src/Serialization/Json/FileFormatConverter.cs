@@ -29,7 +29,7 @@ namespace CustomersCanvas.Core.Serialization.Json
             // case.
             return Enum.TryParse(format, true, out fileFormat) && fileFormat != FileFormat.Unknown
                 ? fileFormat
-                : (FileFormat)existingValue;
+                : existingValue ?? (objectType == typeof(FileFormat) ? FileFormat.Unknown : (FileFormat?)null);
         }
 
         public override bool CanConvert(Type objectType)
