@@ -20,6 +20,9 @@ namespace CustomersCanvas.Core.Serialization.Json
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
+            if (reader.TokenType == JsonToken.Null)
+                return new Path();
+
             var pathStr = serializer.Deserialize(reader).ToString();
             return Path.FromSvgString(pathStr);
         }
