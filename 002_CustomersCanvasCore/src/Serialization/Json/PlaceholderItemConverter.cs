@@ -85,9 +85,11 @@ namespace CustomersCanvas.Core.Serialization.Json
                     {
                         Logger.Error("$type not found");
                     }
-
-                    var contentItemType = Type.GetType($"{typeof(Item).Namespace}.{contentTypeToken.Value<string>()}");
-                    content = contentItemJObject.ToObject(contentItemType, serializer) as ContentItem;
+                    else
+                    {
+                        var contentItemType = Type.GetType($"{typeof(Item).Namespace}.{contentTypeToken.Value<string>()}");
+                        content = contentItemJObject.ToObject(contentItemType, serializer) as ContentItem;
+                    }
                 }
 
                 var topFrameJObject = placeholderJObject[_topFramesPropertyName] as JArray;
@@ -105,6 +107,7 @@ namespace CustomersCanvas.Core.Serialization.Json
                             if (!frameJObject.TryGetValue(_typePropertyName, out frameType))
                             {
                                 Logger.Error("$type not found");
+                                continue;
                             }
 
                             var frameItemType = Type.GetType($"{typeof(Item).Namespace}.{frameType.Value<string>()}");
@@ -128,6 +131,7 @@ namespace CustomersCanvas.Core.Serialization.Json
                             if (!frameJObject.TryGetValue(_typePropertyName, out frameType))
                             {
                                 Logger.Error("$type not found");
+                                continue;
                             }
 
                             var frameItemType = Type.GetType($"{typeof(Item).Namespace}.{frameType.Value<string>()}");
