@@ -48,6 +48,10 @@ namespace CustomersCanvas.Core.Services
         {
             string idString = $"{content ?? "empty"}{barcodeFormat}{stubText}{stubPostScriptName}{size}";
             var idBytes = new List<byte>();
+            if (content == "empty")
+            {
+                idBytes.Add(0xFF);
+            }
             idBytes.AddRange(Encoding.UTF8.GetBytes(idString));
             idBytes.AddRange(BitConverter.GetBytes(dpi));
             string id = $"{idBytes.ToArray().CalculateMD5()}.png";
