@@ -595,9 +595,10 @@ namespace CustomersCanvas.Core
 				}
 			}
 			
-			if (imagePath.StartsWith("http") && this._remoteImageLoader != null)
+			Uri imageUri;
+			if (imagePath.StartsWith("http") && this._remoteImageLoader != null && Uri.TryCreate(imagePath, UriKind.Absolute, out imageUri))
             {
-                var cacheName = this._remoteImageLoader.GetImageUrlCacheName(new Uri(imagePath));
+                var cacheName = this._remoteImageLoader.GetImageUrlCacheName(imageUri);
 
                 if (cacheName != null)
                 {

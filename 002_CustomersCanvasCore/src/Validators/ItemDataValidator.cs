@@ -470,9 +470,10 @@ namespace CustomersCanvas.Core.Validators
             }
 
             var imageExistsInFileCache = false;
-            if (image.StartsWith("http") && _remoteImageLoader != null)
+            Uri imageUri;
+            if (image.StartsWith("http") && _remoteImageLoader != null && Uri.TryCreate(image, UriKind.Absolute, out imageUri))
             {
-                var storageId = _remoteImageLoader.GetImageUrlCacheName(new Uri(image));
+                var storageId = _remoteImageLoader.GetImageUrlCacheName(imageUri);
                 if (storageId != null)
                 {
                     imageExistsInFileCache = true;
