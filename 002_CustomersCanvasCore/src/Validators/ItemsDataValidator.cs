@@ -69,7 +69,7 @@ namespace CustomersCanvas.Core.Validators
         {
           foreach (var item in itemsByName[pair.Key])
           {
-            var validator = new ItemDataValidator(pair.Value, _publicGalleryFolderPath, _userGalleryFolderPath, _remoteImageLoader, Configuration.Logger, null);
+            var validator = new ItemDataValidator(pair.Value, _publicGalleryFolderPath, _userGalleryFolderPath, _remoteImageLoader, _logger, null);
             var results = item.Accept(validator);
             allResults.AddRange(results);
           }
