@@ -183,14 +183,14 @@ namespace DevExpress.DashboardWeb {
             bool result = eventArgs.AllowLoading;
             IServiceDataConnectionParametersProvider customStorage = dashboardStorageContainer.CustomerStorage as IServiceDataConnectionParametersProvider;
             if(customStorage != null) {
-                result = customStorage.RaiseCustomAssemblyLoading(dashboardId, dataSourceComponentName, dataSourceName, eventArgs);
+                result = customStorage.RaiseCustomAssemblyLoading(dashboardId, dataSourceName, dataSourceComponentName, eventArgs);
             }
             if(CustomAssemblyLoading != null) {
                 CustomAssemblyLoadingWebEventArgs args = new CustomAssemblyLoadingWebEventArgs(dashboardId, dataSourceName, dataSourceComponentName, eventArgs.ContextName, eventArgs.AssemblyPath, result);
                 CustomAssemblyLoading(this, args);
                 return args.AllowLoading;
             }
-            return eventArgs.AllowLoading;
+            return result;
         }
         object IServiceDataConnectionParametersProvider.RaiseDataLoading(string dashboardId, string dataSourceComponentName, string dataSourceName, IEnumerable<IParameter> parameters) {
             IServiceDataConnectionParametersProvider customParametersProvider = dashboardStorageContainer.CustomerStorage as IServiceDataConnectionParametersProvider;
@@ -233,8 +233,9 @@ namespace DevExpress.DashboardWeb {
                 args.Handled = eventArgs.Handled;
                 args.Cancel = eventArgs.Cancel;
                 args.ConnectionParameters = eventArgs.ConnectionParameters;
+                return args.ConnectionParameters;
             }
-            return args.ConnectionParameters;
+            return returnValue;
         }
         CriteriaOperator IServiceDataConnectionParametersProvider.RaiseCustomFilterExpression(string dashboardId, CustomFilterExpressionEventArgs eventArgs) {
             IServiceDataConnectionParametersProvider customParametersProvider = dashboardStorageContainer.CustomerStorage as IServiceDataConnectionParametersProvider;
