@@ -22,7 +22,7 @@ namespace DevExpress.DashboardWeb {
 		}
 
         protected override IEnumerable<string> GetAvailableDashboardsID() {
-            return Directory.GetFiles().Select((file) => Path.GetFileNameWithoutExtension(file.Name)).ToList();
+            return Directory.GetFiles().Where((file) => string.Equals(file.Extension, ".xml", StringComparison.OrdinalIgnoreCase)).Select((file) => Path.GetFileNameWithoutExtension(file.Name)).ToList();
         }
 
         protected override XDocument LoadDashboard(string dashboardID) {
