@@ -317,7 +317,7 @@ namespace DevExpress.DashboardWeb {
             actionExecutor = new ActionExecutor(dashboardConfigurator);
         }
         void OnVerifyClientTrustLevel(object sender, VerifyClientTrustLevelEventArgs e) {
-            e.ClientTrustLevel = WorkingMode == WorkingMode.ViewerOnly ? ClientTrustLevel.ClientWrite : ClientTrustLevel.ClientRead;
+            e.ClientTrustLevel = WorkingMode == WorkingMode.ViewerOnly ? ClientTrustLevel.ClientRead : ClientTrustLevel.Full;
         }
         protected override string GetClientObjectClassName() {
             return "ASPxClientDashboard";
