@@ -230,9 +230,9 @@ namespace DevExpress.DashboardWeb {
 			get { return gdiCharSet; }
 			set { 
 				gdiCharSet = value;
-				if(PdfExportOptions != null)
+				if(PdfExportOptions != null && value.HasValue)
 					PdfExportOptions.FontInfo.GdiCharSet = value.Value;
-				if(ImageExportOptions != null)
+				if(ImageExportOptions != null && value.HasValue)
 					ImageExportOptions.FontInfo.GdiCharSet = value.Value;
 			}
 		}
