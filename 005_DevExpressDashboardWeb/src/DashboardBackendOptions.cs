@@ -37,7 +37,7 @@ namespace DevExpress.DashboardWeb {
         public void Assign(DashboardBackendOptions backendOptions) {
             if(backendOptions != null) {
                 Uri = backendOptions.Uri;
-                RequestHttpHeaders = backendOptions.RequestHttpHeaders;
+                RequestHttpHeaders = backendOptions.RequestHttpHeaders != null ? new Dictionary<string, string>(backendOptions.RequestHttpHeaders, backendOptions.RequestHttpHeaders.Comparer) : null;
             }
         }
     }
