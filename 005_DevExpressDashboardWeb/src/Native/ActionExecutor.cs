@@ -41,8 +41,11 @@ namespace DevExpress.DashboardWeb.Native {
 		/// </summary>
 		public void PerformExport(string exportData) {
 			ExportResponseInfo res = factory.CreateDataServiceAdapter().GetExportData(exportData);
-			HttpUtils.WriteFileToResponse(null, res.Stream, res.FileName, true, res.FileFormat, res.ContentType, false);
-			res.Stream.Dispose();
+			try {
+				HttpUtils.WriteFileToResponse(null, res.Stream, res.FileName, true, res.FileFormat, res.ContentType, false);
+			} finally {
+				res.Stream.Dispose();
+			}
 		}
 
 		public string Execute(string actionPath, string method, NameValueCollection queryValues, Func<string> getRequestBody) {
