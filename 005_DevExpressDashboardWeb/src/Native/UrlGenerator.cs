@@ -24,10 +24,10 @@ namespace DevExpress.DashboardWeb.Native {
         public static string Generate(string actionName, string customHandlerUri, IDictionary<string, object> routeValues) {
             StringBuilder actionUrl = new StringBuilder();
             actionUrl.Append("?");
-            actionUrl.Append(string.Format("action={0}", actionName));
+            actionUrl.Append(string.Format("action={0}", HttpUtility.UrlEncode(actionName)));
             if(routeValues != null) {
                 foreach(KeyValuePair<string, object> item in routeValues)
-                    actionUrl.Append(string.Format("&{0}={1}", item.Key, item.Value));
+                    actionUrl.Append(string.Format("&{0}={1}", HttpUtility.UrlEncode(item.Key), HttpUtility.UrlEncode(Convert.ToString(item.Value))));
             }
             var relativeUrl = actionUrl.ToString();
             if(string.IsNullOrEmpty(customHandlerUri)) {
