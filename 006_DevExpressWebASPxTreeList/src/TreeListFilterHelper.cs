@@ -97,7 +97,7 @@ namespace DevExpress.Web.ASPxTreeList {
 			// If conversion fails, the value is returned unconverted, so bad filter text never
 			// throws from here.
 			try {
-				return col.ConvertValue(value);
+				return ConvertColumnValue(col, value);
 			} catch {
 				return value;
 			}
