@@ -476,6 +476,8 @@ namespace DevExpress.Web.ASPxTreeList {
 				ToolbarUpdate = textSource.ToolbarUpdate;
 				ToolbarCancel = textSource.ToolbarCancel;
 				ToolbarExportTo = textSource.ToolbarExportTo;
+				CustomizationWindowCaption = textSource.CustomizationWindowCaption;
+				CustomizationWindowFooterText = textSource.CustomizationWindowFooterText;
 				ConfirmOnLosingBatchChanges = textSource.ConfirmOnLosingBatchChanges;
 			}
 		}
