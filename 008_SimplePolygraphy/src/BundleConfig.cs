@@ -138,9 +138,12 @@ namespace SimplePolygraphy
             var bundleName = GetThemeBundleName(name, theme);
             // Themes are compared ignoring case, so "mdlight" and "MDLight" share one
             // registration.
-            if (!_initializedThemes.Contains(theme, StringComparer.InvariantCultureIgnoreCase))
+            lock (_initializedThemes)
             {
-                InitThemeBundles(theme);
+                if (!_initializedThemes.Contains(theme, StringComparer.InvariantCultureIgnoreCase))
+                {
+                    InitThemeBundles(theme);
+                }
             }
 
             return bundleName;
