@@ -53,7 +53,7 @@ namespace SimplePolygraphy.Code.Authorization
             {
                 if (value != null)
                 {
-                    this["methods"] = string.Join(",", value);
+                    this["methods"] = value;
                 }
             }
 		}
