@@ -30,6 +30,11 @@ namespace SimplePolygraphy.Code.BaseEditor.UiConfiguration
                     ConstructorHandling = ConstructorHandling.AllowNonPublicDefaultConstructor
                 });
 
+            if (config == null)
+            {
+                return null;
+            }
+
             if (config.Watermark == null)
             {
                 LogManager.GetCurrentClassLogger().Warn(
