@@ -25,6 +25,7 @@ namespace SimplePolygraphy.Code.Controllers
         {
             try
             {
+                if (data == null) data = new FontsMethodData();
                 return CssResponse(CKEditorFontsService.GetFonts(data.requestedFontsByPsName, data.advancedMode));
             }
             catch (FontNotFoundException e)
