@@ -68,7 +68,7 @@ namespace SimplePolygraphy.Code.Controllers
             try
             {
                 var response = new GenerateHiResResponse();
-                if (request.ProductDefinitions == null)
+                if (request?.ProductDefinitions == null)
                 {
                     return ControllerHelper.ErrorMessageToResponse("ProductDefinitions is required.", HttpStatusCode.BadRequest);
                 }
@@ -130,7 +130,7 @@ namespace SimplePolygraphy.Code.Controllers
             }
             catch (Exception ex)
             {
-                return WebApiExceptionHandler.WebApiExceptionToJsonResponse(ex, request.ClientData, "Exception in GenerateHiRes", HttpStatusCode.InternalServerError);
+                return WebApiExceptionHandler.WebApiExceptionToJsonResponse(ex, request?.ClientData, "Exception in GenerateHiRes", HttpStatusCode.InternalServerError);
             }
         }
     }

@@ -68,7 +68,7 @@ namespace SimplePolygraphy.Code.Controllers
             {
                 var previewUrls = new List<IEnumerable<IEnumerable<string>>>();
 
-                if (request.ProductDefinitions == null)
+                if (request?.ProductDefinitions == null)
                     return ControllerHelper.ErrorMessageToResponse("ProductDefinitions is required.", HttpStatusCode.BadRequest);
 
                 var cc = HttpContext.Current;
@@ -109,7 +109,7 @@ namespace SimplePolygraphy.Code.Controllers
             }
             catch (Exception ex)
             {
-                return WebApiExceptionHandler.WebApiExceptionToJsonResponse(ex, request.ClientData, "Exception in GeneratePreview", HttpStatusCode.InternalServerError);
+                return WebApiExceptionHandler.WebApiExceptionToJsonResponse(ex, request?.ClientData, "Exception in GeneratePreview", HttpStatusCode.InternalServerError);
             }
         }
 
