@@ -197,7 +197,7 @@ namespace SimplePolygraphy.Code.Controllers
                 }
 
                 BasePrintAreaDefinition printArea;
-                if (st.DesignFilename != null)
+                if (!string.IsNullOrWhiteSpace(st.DesignFilename))
                 {
                     printArea = new PrintAreaTemplate
                     {
