@@ -476,6 +476,11 @@ namespace SimplePolygraphy.Code.Controllers
                 }
                 var newFilePath = Path.Combine(imageFolder, GetNewPath(itemStorageId, name, path));
 
+                if (!IsWithinFolder(imageFolder, newFilePath))
+                {
+                    return ControllerHelper.ErrorMessageToResponse("Invalid file path", HttpStatusCode.BadRequest);
+                }
+
                 if (!string.IsNullOrEmpty(path))
                 {
                     CreatePathIfNotExists(imageFolder, path);
@@ -774,7 +779,7 @@ namespace SimplePolygraphy.Code.Controllers
         private static string GetNewPath(string oldPath, string name, string path)
         {
             var oldFileName = Path.GetFileName(oldPath);
-            var oldPathWithoutFileName = oldPath.Remove(0, oldFileName.Length);
+            var oldPathWithoutFileName = oldPath.Remove(oldPath.Length - oldFileName.Length);
 
             if (oldPathWithoutFileName.Length > 0)
             {
