@@ -46,7 +46,7 @@ namespace SimplePolygraphy.Code.Controllers
             var fileName = Path.GetFileName(filePath);
             return !File.Exists(filePath)
                 ? ControllerHelper.ErrorMessageToResponse($"Design {id} not found", HttpStatusCode.NotFound)
-                : ControllerHelper.StreamToResponse(new FileStream(filePath, FileMode.Open),
+                : ControllerHelper.StreamToResponse(new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read),
                     MimeMapping.GetMimeMapping(fileName), fileName);
         }
 
@@ -64,7 +64,7 @@ namespace SimplePolygraphy.Code.Controllers
             var fileName = Path.GetFileName(filePath);
             return !File.Exists(filePath)
                 ? ControllerHelper.ErrorMessageToResponse($"Mockup {id} not found", HttpStatusCode.NotFound)
-                : ControllerHelper.StreamToResponse(new FileStream(filePath, FileMode.Open),
+                : ControllerHelper.StreamToResponse(new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read),
                     MimeMapping.GetMimeMapping(fileName), fileName);
         }
 
@@ -149,7 +149,7 @@ namespace SimplePolygraphy.Code.Controllers
             if (path == null && name == null)
                 return ControllerHelper.ErrorMessageToResponse("You should fill name or path", HttpStatusCode.BadRequest);
 
-            if (path != null && !new Regex("^(\\w|./)(\\w*/?)*$").IsMatch(path))
+            if (path != null && !new Regex("^(\\w|./)[\\w/]*$").IsMatch(path))
                 return ControllerHelper.ErrorMessageToResponse("Invalid path", HttpStatusCode.BadRequest);
             if (name != null && !new Regex("^\\w*$").IsMatch(name))
                 return ControllerHelper.ErrorMessageToResponse("Invalid name", HttpStatusCode.BadRequest);
@@ -169,7 +169,7 @@ namespace SimplePolygraphy.Code.Controllers
             if (path == null && name == null)
                 return ControllerHelper.ErrorMessageToResponse("You should fill name or path", HttpStatusCode.BadRequest);
 
-            if (path != null && !new Regex("^(\\w|./)(\\w*/?)*$").IsMatch(path))
+            if (path != null && !new Regex("^(\\w|./)[\\w/]*$").IsMatch(path))
                 return ControllerHelper.ErrorMessageToResponse("Invalid path", HttpStatusCode.BadRequest);
             if (name != null && !new Regex("^\\w*$").IsMatch(name))
                 return ControllerHelper.ErrorMessageToResponse("Invalid name", HttpStatusCode.BadRequest);
@@ -359,6 +359,8 @@ namespace SimplePolygraphy.Code.Controllers
             string path, string name, bool overwrite, bool copy)
         {
             var newFolder = path == null ? instance : Path.Combine(instance, path);
+            if (!IsInsideFolder(instance, newFolder, true))
+                return ControllerHelper.ErrorMessageToResponse("Invalid path", HttpStatusCode.BadRequest);
             if (!Directory.Exists(newFolder))
                 Directory.CreateDirectory(newFolder);
 
@@ -371,7 +373,8 @@ namespace SimplePolygraphy.Code.Controllers
                 newFile = Path.Combine(newFolder, newFileName);
             }
             
-            if (newFile.Equals(sourceFile))
+            if (string.Equals(Path.GetFullPath(newFile), Path.GetFullPath(sourceFile),
+                    Path.DirectorySeparatorChar == '\\' ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal))
                 return ControllerHelper.ErrorMessageToResponse("You can not overwrite the source file.",
                     HttpStatusCode.BadRequest);
 
