@@ -147,7 +147,8 @@ namespace SimplePolygraphy.Code.Controllers
                         destinationFilePath = Path.Combine(destinationFolder.FullName, sourceFile.Name);
                         if (File.Exists(destinationFilePath))
                         {
-                            continue;  // Two state files with the same name shouldn't be. 
+                            // Two state files with the same name shouldn't be; the source's one is kept under a unique name.
+                            destinationFilePath = SimplePolygraphy.Controllers.ImagePickerController.GetUniqueFilePath(destinationFolder.FullName, sourceFile.Name);
                         }
                     }
                     sourceFile.MoveTo(destinationFilePath);
