@@ -195,7 +195,7 @@ namespace SimplePolygraphy.Code.Controllers
             if (content == null)
                 return ControllerHelper.ErrorMessageToResponse("content is empty", HttpStatusCode.BadRequest);
 
-            var fileName = Path.GetFileName(content.Headers.ContentDisposition.FileName.Replace("\"", ""));
+            var fileName = Path.GetFileName(content.Headers.ContentDisposition?.FileName?.Replace("\"", ""));
             if (string.IsNullOrWhiteSpace(fileName))
                 return ControllerHelper.ErrorMessageToResponse("content is empty", HttpStatusCode.BadRequest);
 

@@ -122,7 +122,7 @@ namespace SimplePolygraphy.Code.Controllers
                 return new HttpResponseMessage(System.Net.HttpStatusCode.BadRequest) { ReasonPhrase = "content is empty" };
             }
 
-            var fileName = file.Headers.ContentDisposition.FileName.Replace("\"", "");
+            var fileName = file.Headers.ContentDisposition != null && file.Headers.ContentDisposition.FileName != null ? file.Headers.ContentDisposition.FileName.Replace("\"", "") : null;
             if (string.IsNullOrWhiteSpace(fileName))
             {
                 return new HttpResponseMessage(System.Net.HttpStatusCode.BadRequest) { ReasonPhrase = "content is empty" };
@@ -155,7 +155,7 @@ namespace SimplePolygraphy.Code.Controllers
         public void UpdateUserImages(System.IO.Stream stream, string fileName)
         {
             var extension = Path.GetExtension(fileName);
-            if (extension == ".zip")
+            if (string.Equals(extension, ".zip", StringComparison.OrdinalIgnoreCase))
             {
                 var updatingData = new Dictionary<UserStatePair, List<KeyValuePair<string, ZipArchiveEntry>>>();
                 using (var inputZip = new ZipArchive(stream, ZipArchiveMode.Read))
