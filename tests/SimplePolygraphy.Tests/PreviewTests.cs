@@ -105,7 +105,7 @@ namespace SimplePolygraphy.Tests
             Assert.Equal(new Size(60, 40), ImageSize(_site, (string) urls[0][0][0]));
 
             var unknown = Post(_site, "api/Preview/GeneratePreview", new { productDefinitions = new[] { "no-such-state" }, clientData = new { order = 7 } });
-            Assert.Equal(HttpStatusCode.InternalServerError, unknown.StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, unknown.StatusCode);
             Assert.Equal("The specified state file cannot be found.", (string) Newtonsoft.Json.Linq.JArray.Parse(unknown.Content.ReadAsStringAsync().Result)[0]["message"]);
             Assert.Equal("{\"order\":7}", unknown.Headers.GetValues("X-ClientData").Single());
 

@@ -30,8 +30,7 @@ namespace SimplePolygraphy.Code.Controllers
             Exception exception, object clientData, string generalExceptionLogMessage,
             HttpStatusCode statusCode = HttpStatusCode.InternalServerError)
         {
-            // Uses the wrapped response's reason phrase, but the status is always 500, whatever
-            // statusCode or the wrapped status is.
+            // Uses the wrapped response's reason phrase and status.
             if (exception is ControllerHelper.CcHttpResponseException)
             {
                 var response = ((ControllerHelper.CcHttpResponseException) exception).Response;
@@ -44,7 +43,7 @@ namespace SimplePolygraphy.Code.Controllers
                     }
                 };
 
-                var httpResponse = ControllerHelper.ToJsonResponse(errors, HttpStatusCode.InternalServerError);
+                var httpResponse = ControllerHelper.ToJsonResponse(errors, response.StatusCode);
                 if (clientData != null)
                 {
                     // Client data goes back in a header, serialised with the Graphics Mill
