@@ -140,7 +140,10 @@ namespace SimplePolygraphy.Code.ImagePicker
 
             private byte[] CreateByteHashCode(string data)
             {
-                return SHA256.Create().ComputeHash(Encoding.UTF8.GetBytes(data ?? ""));
+                using (var sha = SHA256.Create())
+                {
+                    return sha.ComputeHash(Encoding.UTF8.GetBytes(data ?? ""));
+                }
             }
 
             /// <summary>
@@ -379,7 +382,7 @@ namespace SimplePolygraphy.Code.ImagePicker
                     var delDdirPathCategory = new Category(delDdirPath);
                     _categories.Remove(delDdirPathCategory);
                     // Descendants of a deleted folder go too. The root is spared by its alias.
-                    var subDirs = _categories.Where(i => i.ParentDirPath.StartsWith(delDdirPath) && !i.ParentDirAlias.Equals(SpConfiguration.Instance.RootCategoryName)).ToList();
+                    var subDirs = _categories.Where(i => i.ParentDirPath.StartsWith(delDdirPath + Path.DirectorySeparatorChar) && !i.ParentDirAlias.Equals(SpConfiguration.Instance.RootCategoryName)).ToList();
                     if (subDirs.Any())
                     {
                         _categories = _categories.Except(subDirs).ToList();
@@ -409,13 +412,13 @@ namespace SimplePolygraphy.Code.ImagePicker
                     {
                         // Rewrites the renamed folder and its descendants in place. The path
                         // setter resets each hash.
-                        itemsForRemove = _categories.Where(i => i.ParentDirPath.StartsWith(renamedFrom) && !i.ParentDirAlias.Equals(SpConfiguration.Instance.RootCategoryName));
-                    }
+                        itemsForRemove = _categories.Where(i => (i.ParentDirPath == renamedFrom || i.ParentDirPath.StartsWith(renamedFrom + Path.DirectorySeparatorChar)) && !i.ParentDirAlias.Equals(SpConfiguration.Instance.RootCategoryName)).ToList();
 
-                    foreach (var cat in itemsForRemove)
-                    {
-                        cat.ParentDirPath = cat.ParentDirPath.ReplaceFirst(renamedFrom, newPath);
-                        cat.ParentDirAlias = ConvertDirPathToAlias(cat.ParentDirPath);
+                        foreach (var cat in itemsForRemove)
+                        {
+                            cat.ParentDirPath = cat.ParentDirPath.ReplaceFirst(renamedFrom, newPath);
+                            cat.ParentDirAlias = ConvertDirPathToAlias(cat.ParentDirPath);
+                        }
                     }
                 }
                 else
