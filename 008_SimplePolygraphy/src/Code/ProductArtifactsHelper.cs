@@ -42,6 +42,7 @@ namespace SimplePolygraphy.Code
                     }
                     else
                     {
+                        printAreaIndex = -1;
                         yield return new ProductArtifact { surfaceIndex = surfaceIndex, printAreaIndex = printAreaIndex };
                         if (renderConfig.GetHiResOutputRendering(surface, surface.PrintAreas[0]).FileFormat != FileFormat.Tiff)
                         {
