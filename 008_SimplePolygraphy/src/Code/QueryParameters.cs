@@ -345,9 +345,9 @@ namespace SimplePolygraphy.Code
                 }
                 catch (Exception e)
                 {
-                    if (e is ArgumentException || e is InvalidOperationException)
+                    if (e is ArgumentException || e is InvalidOperationException || e is JsonException)
                     {
-                        throw new ArgumentException("Incorrect userInfo value");
+                        throw new ArgumentException("Incorrect userInfo value", e);
                     }
                 }
             }
