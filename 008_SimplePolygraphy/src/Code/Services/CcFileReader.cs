@@ -21,12 +21,12 @@ namespace SimplePolygraphy.Code.Services
         {
             if (!File.Exists(filePath))
             {
-                throw new CcArgumentException(String.Format("File {0} does not exist.", "filePath"), "filePath");
+                throw new CcArgumentException(String.Format("File {0} does not exist.", Path.GetFileName(filePath)), "filePath");
             }
 
             if (cropArea.IsEmpty && Utils.EqualsOfFloatNumbers(angle, 0, 0.0001))
             {
-                return new CcFile(Path.GetFileName(filePath), new FileStream(filePath, FileMode.Open), MimeMapping.GetMimeMapping(filePath));
+                return new CcFile(Path.GetFileName(filePath), new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read), MimeMapping.GetMimeMapping(filePath));
             }
 
             return Transform(filePath, cropArea, fileSize, angle);
