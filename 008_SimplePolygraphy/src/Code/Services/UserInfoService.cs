@@ -163,7 +163,7 @@ namespace SimplePolygraphy.Code.Services
         
         public Dictionary<string, object> UpdateUserInfo(EditorInit.UpdateUserInfoData data)
         {
-            return UpdateUserInfoCore(data).ConfigureAwait(false).GetAwaiter().GetResult();
+            return UpdateUserInfoCore(data, true).ConfigureAwait(false).GetAwaiter().GetResult();
         }
 
         public Task<Dictionary<string, object>> UpdateUserInfoAsync(EditorInit.UpdateUserInfoData data)
@@ -171,10 +171,10 @@ namespace SimplePolygraphy.Code.Services
             return UpdateUserInfoCore(data);
         }
 
-        private async Task<Dictionary<string, object>> UpdateUserInfoCore(EditorInit.UpdateUserInfoData data)
+        private async Task<Dictionary<string, object>> UpdateUserInfoCore(EditorInit.UpdateUserInfoData data, bool sync = false)
         {
             var state = _stateSerializer.Deserialize<State>(data.SerializedState);
-            return await UpdateUserInfoCore(data.UserInfo, data.UserId, state.Product, state.RenderingConfig);
+            return await UpdateUserInfoCore(data.UserInfo, data.UserId, state.Product, state.RenderingConfig, sync);
         }
 
         public Task<Dictionary<string,object>> UpdateUserInfoAsync(Dictionary<string, object> userInfo, string userId, float? dpi = null, SizeF? printAreaSize = null)
@@ -189,7 +189,7 @@ namespace SimplePolygraphy.Code.Services
 
         public Dictionary<string, object> UpdateUserInfo(Dictionary<string, object> userInfo, string userId, Product product, RenderingConfig renderingConfig)
         {
-            return UpdateUserInfoCore(userInfo, userId, product, renderingConfig).ConfigureAwait(false).GetAwaiter().GetResult();
+            return UpdateUserInfoCore(userInfo, userId, product, renderingConfig, true).ConfigureAwait(false).GetAwaiter().GetResult();
         }
 
         public Task<Dictionary<string, object>> UpdateUserInfoAsync(Dictionary<string, object> userInfo, string userId, Product product, RenderingConfig renderingConfig)
@@ -197,7 +197,7 @@ namespace SimplePolygraphy.Code.Services
             return UpdateUserInfoCore(userInfo, userId, product, renderingConfig);
         }
 
-        private async Task<Dictionary<string, object>> UpdateUserInfoCore(Dictionary<string, object> userInfo, string userId, Product product, RenderingConfig renderingConfig)
+        private async Task<Dictionary<string, object>> UpdateUserInfoCore(Dictionary<string, object> userInfo, string userId, Product product, RenderingConfig renderingConfig, bool sync = false)
         {
             if (userInfo == null)
             {
@@ -216,7 +216,7 @@ namespace SimplePolygraphy.Code.Services
                         var surface = product.GetSurface(pair.Key);
                         if (surfaceUserInfo != null && surface != null)
                         {
-                            updatedSurfacesUserInfo[pair.Key] = await UpdateSurfaceUserInfoAsync(surfaceUserInfo, userId, surface, renderingConfig);
+                            updatedSurfacesUserInfo[pair.Key] = await UpdateSurfaceUserInfoAsync(surfaceUserInfo, userId, surface, renderingConfig, sync);
                         }
                     }
                 }
@@ -224,7 +224,7 @@ namespace SimplePolygraphy.Code.Services
                 userInfo.Remove(SurfacesUserInfoKey);
             }
 
-            var result = await UpdateSurfaceUserInfoAsync(userInfo, userId, product.Surfaces.First(), renderingConfig);
+            var result = await UpdateSurfaceUserInfoAsync(userInfo, userId, product.Surfaces.First(), renderingConfig, sync);
             if (updatedSurfacesUserInfo.Count > 0)
             {
                 result[SurfacesUserInfoKey] = updatedSurfacesUserInfo;
@@ -233,12 +233,12 @@ namespace SimplePolygraphy.Code.Services
             return result;
         }
 
-        private async Task<Dictionary<string, object>> UpdateSurfaceUserInfoAsync(Dictionary<string, object> userInfo, string userId, Surface surface, RenderingConfig renderingConfig)
+        private async Task<Dictionary<string, object>> UpdateSurfaceUserInfoAsync(Dictionary<string, object> userInfo, string userId, Surface surface, RenderingConfig renderingConfig, bool sync)
         {
             float? dpi = surface.PrintAreas.Any() ? renderingConfig.GetHiResOutputRendering(surface.PrintAreas.First()).Dpi : 300;
             var printAreaSize = new SizeF(surface.Width, surface.Height);
 
-            return await UpdateUserInfoCore(userInfo, userId, dpi, printAreaSize);
+            return await UpdateUserInfoCore(userInfo, userId, dpi, printAreaSize, sync);
         }
 
         public async Task<ValidationResult[]> ValidateUserInfoAsync(EditorInit.UpdateUserInfoData data)
