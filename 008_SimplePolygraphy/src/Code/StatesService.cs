@@ -199,7 +199,6 @@ namespace SimplePolygraphy.Code
             {
                 folderLock.ExitReadLock();
                 stateLock.ExitReadLock();
-                _stateLocks.TryRemove(GetStateLockKey(userId, stateId), out stateLock);
             }
         }
 
@@ -222,7 +221,6 @@ namespace SimplePolygraphy.Code
             finally 
             {
                 stateLock.ExitReadLock();
-                _stateLocks.TryRemove(GetStateLockKey(userId, stateId), out stateLock);
             }
             return null;
         }
@@ -323,7 +321,6 @@ namespace SimplePolygraphy.Code
                     RemoveStateBackup(fileBackupId);
                 folderLock.ExitWriteLock();
                 stateLock.ExitWriteLock();
-                _stateLocks.TryRemove(GetStateLockKey(userId, stateId), out stateLock);
             }
         }
 
@@ -496,7 +493,7 @@ namespace SimplePolygraphy.Code
 
         private Stream CreateStateStream(string userId, string stateId, bool optimized)
         {
-            return File.OpenWrite(GetStatePath(userId, stateId, optimized ? OptimizedStateExtension : StateExtension));
+            return File.Create(GetStatePath(userId, stateId, optimized ? OptimizedStateExtension : StateExtension));
         }
 
         public static string GetStatePath(string userId, string stateId, bool optimized = false)
@@ -578,10 +575,14 @@ namespace SimplePolygraphy.Code
         {
             StateInfo _;
             _stateInfoCache.TryRemove(GetStateInfoCacheId(userId, stateId), out _);
+            _saveStateTaskQueue.CancelAndWait(GetTaskId(userId, stateId));
+            var tempStateExists = _tempStateStorage.StateExists(userId, stateId);
+            if (tempStateExists)
+                _tempStateStorage.RemoveState(userId, stateId);
             bool optimized;
             var state = FindStatePath(userId, stateId, out optimized);
             if (state == null)
-                return false;
+                return tempStateExists;
 
             FileInfo stateFile = new FileInfo(state);
 
