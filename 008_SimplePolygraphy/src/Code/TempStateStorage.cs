@@ -120,6 +120,16 @@ namespace SimplePolygraphy.Code
             return idsList.ToArray();
         }
 
+        private bool IsTempStateProtected(string file)
+        {
+            lock (_newTempStateFilesLock)
+            {
+                var newTempStateFiles = _newTempStateFiles;
+                return newTempStateFiles == null ||
+                       newTempStateFiles.Contains(file, StringComparer.InvariantCultureIgnoreCase);
+            }
+        }
+
         private void LogNewTempStateFile(string file)
         {
             lock (_newTempStateFilesLock)
@@ -196,6 +206,10 @@ namespace SimplePolygraphy.Code
             try
             {
                 var filePath = UserDataTempStatePathResolver.GetTempStatePath(userId, stateId);
+                if (System.IO.File.Exists(filePath) && IsTempStateProtected(filePath))
+                {
+                    SetProtectionOnTempState(filePath, false);
+                }
                 LogNewTempStateFile(filePath);
                 var content = JsonConvert.SerializeObject(ids);
                 System.IO.File.WriteAllText(filePath, content);
