@@ -158,7 +158,7 @@ namespace SimplePolygraphy.Code {
 					Text = "AutoScaled: Lorem ipsum",
 					Font = { PostScriptName = "ArialMT", Size = 24 },
 					Locked = isLocked,
-					VisualizationPermissions = visualization,
+					VisualizationPermissions = visualization.Clone(),
 					ItemPermissions = itemp.Clone(),
 					FrontendPermissions = frontend.Clone(),
 					TextPermissions = textp.Clone()
