@@ -25,7 +25,7 @@ namespace SimplePolygraphy.Code
   {
     public static string CombineWithExecutionAssemblyPath(string addititionalPath)
     {
-      return new DirectoryInfo(Path.Combine(new Uri(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().CodeBase)).AbsolutePath, addititionalPath)).FullName;
+      return new DirectoryInfo(Path.Combine(new Uri(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().CodeBase)).LocalPath, addititionalPath)).FullName;
     }
 
     private static string CombineWithWebAppPath(string addititionalPath)
