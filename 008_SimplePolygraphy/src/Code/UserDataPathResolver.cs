@@ -75,7 +75,12 @@ namespace SimplePolygraphy.Code
 
         protected static string CleanFolderName(string folderName)
         {
-            return Path.GetInvalidPathChars().Aggregate(folderName, (current, c) => current.Replace(c.ToString(), "_"));
+            var cleanName = Path.GetInvalidPathChars().Aggregate(folderName, (current, c) => current.Replace(c.ToString(), "_"));
+            // A name that would lead out of the user data folder, or to it, keeps no separators or dot-only segments.
+            if (!Path.IsPathRooted(cleanName) && cleanName.Split('/', '\\').All(segment => segment.Trim('.').Length > 0))
+                return cleanName;
+            cleanName = Path.GetInvalidFileNameChars().Aggregate(folderName.Replace('\\', '_'), (current, c) => current.Replace(c.ToString(), "_"));
+            return cleanName.Trim('.').Length == 0 ? cleanName.Replace('.', '_') : cleanName;
         }
     }
 }
