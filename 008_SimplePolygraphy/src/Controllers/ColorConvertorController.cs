@@ -26,6 +26,11 @@ namespace SimplePolygraphy.Controllers
          }
 
          var cmykColor = Common.ParseWebColor(color) as CmykColor;
+
+         if (cmykColor == null)
+         {
+            throw ControllerHelper.CreateHttpResponseException("Parameter cmykColor not correct", HttpStatusCode.BadRequest);
+         }
          var previewColor = ColorManagement.GetPreviewColor(_colorManagement, cmykColor);
 
          return ControllerHelper.ObjectToTextResponse(new
