@@ -19,6 +19,8 @@ namespace SimplePolygraphy.Controllers
 
       public static readonly Dictionary<string, object> _lockDictyionary = new Dictionary<string, object>();
 
+      private static readonly Dictionary<string, int> _lockCounts = new Dictionary<string, int>();
+
       private HttpContextBase _currentHttpContextBase;
       protected virtual HttpContextBase CurrentHttpContext => _currentHttpContextBase ?? (_currentHttpContextBase = new HttpContextWrapper(HttpContext.Current));
 
@@ -45,15 +47,18 @@ namespace SimplePolygraphy.Controllers
             return new HttpResponseMessage(HttpStatusCode.NoContent);
          }
 
+         for (var i = 0; i < CurrentHttpContext.Request.Files.Count; i++)
+         {
+            if (CurrentHttpContext.Request.Files[i].ContentLength <= 0)
+            {
+               return new HttpResponseMessage(HttpStatusCode.NoContent);
+            }
+         }
+
          var sourceImages = new List<string>();
          for (var i = 0; i < CurrentHttpContext.Request.Files.Count; i++)
          {
             var file = CurrentHttpContext.Request.Files[i];
-            if (file.ContentLength <= 0)
-            {
-               return new HttpResponseMessage(HttpStatusCode.NoContent);
-            }
-
             var fileName = Path.GetFileName(file.FileName);
             object lockObject;
             lock (_lockDictyionary)
@@ -63,6 +68,9 @@ namespace SimplePolygraphy.Controllers
                   lockObject = new object();
                   _lockDictyionary.Add(fileName, lockObject);
                }
+               int count;
+               _lockCounts.TryGetValue(fileName, out count);
+               _lockCounts[fileName] = count + 1;
             }
 
             lock (lockObject)
@@ -86,7 +94,11 @@ namespace SimplePolygraphy.Controllers
                {
                   lock (_lockDictyionary)
                   {
-                     _lockDictyionary.Remove(fileName);
+                     if (--_lockCounts[fileName] == 0)
+                     {
+                        _lockCounts.Remove(fileName);
+                        _lockDictyionary.Remove(fileName);
+                     }
                   }
                }
             }
