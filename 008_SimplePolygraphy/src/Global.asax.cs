@@ -311,6 +311,9 @@ namespace SimplePolygraphy
 
             public bool Remove(Type key)
             {
+                if (!_internalDict.Contains(key))
+                    return false;
+
                 _internalDict.Remove(key);
                 return true;
             }
