@@ -89,8 +89,8 @@ namespace SimplePolygraphy
         /// <param name="ex"></param>
         public virtual void Error(string message, Exception ex)
         {
-            // Only the message reaches telemetry here; ex is written to NLog alone.
-            _appInsightsTelemetryClient.TrackException(new ErrorException(message), null, null);
+            // The original exception reaches telemetry here; without one, only the message is sent.
+            _appInsightsTelemetryClient.TrackException(ex ?? new ErrorException(message), null, null);
             GetLogger(new StackTrace(true)).ErrorException(message, ex);
         }
 
