@@ -394,6 +394,12 @@ namespace StorageStatsLib.Api
                         .Replace(match.Value, ConfigurationManager.AppSettings["NewTenantsRootFolder"])
                         .Replace(@"\", @"\\");
                 }
+                else
+                {
+                    customTenantsFolder =
+                        (customTenantsFolder.EndsWith(@"\") ? customTenantsFolder : customTenantsFolder + @"\")
+                        .Replace(@"\", @"\\");
+                }
             }
             else
             {
