@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Newtonsoft.Json;
 
 namespace StorageStatsLib.Converters
@@ -7,7 +8,7 @@ namespace StorageStatsLib.Converters
     {
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
-            return string.IsNullOrEmpty(reader.Value?.ToString()) ? 0d : Convert.ToDouble(reader.Value);
+            return string.IsNullOrEmpty(reader.Value?.ToString()) ? 0d : Convert.ToDouble(reader.Value, CultureInfo.InvariantCulture);
         }
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
