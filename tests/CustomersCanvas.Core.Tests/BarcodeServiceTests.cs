@@ -88,6 +88,16 @@ namespace CustomersCanvas.Core.Tests
             Assert.NotEqual(id, _service.GetBarcodeStorageId(BarcodeFormat.EAN_8, "96385074", 72, 100, "Sample", "DejaVuSans"));
         }
 
+        [Fact]
+        public void TheTextEmptyIsNotTakenForNoContent()
+        {
+            var sample = _service.GetBarcodeStorageId(BarcodeFormat.QR_CODE, null, 72, 100, "Sample", "DejaVuSans");
+            var id = _service.GetBarcodeStorageId(BarcodeFormat.QR_CODE, "empty", 72, 100, "Sample", "DejaVuSans");
+
+            Assert.NotEqual(sample, id);
+            Assert.Equal("empty", Decode(id).Text);
+        }
+
         private static Result Decode(string storageId)
         {
             using (var image = Load(storageId))

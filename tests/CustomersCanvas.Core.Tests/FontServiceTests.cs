@@ -73,6 +73,17 @@ namespace CustomersCanvas.Core.Tests
         }
 
         [Fact]
+        public void AMissingFontOfTheProductDoesNotStopTheFontListByFamily()
+        {
+            var product = Product(new PlainTextItem("Hi", new PointF(10, 10), "NoSuchFont-Regular", 12) { Name = "Title" });
+
+            var byFamily = new CcFontService(new TestConfiguration { LoadFontListAsPostScriptNames = false, SubstitutionFontPostScriptName = "DejaVuSans" }).CreateProductAvailableFonts(product, new[] { "DejaVu Serif" }, "DejaVuSans");
+
+            Assert.Contains("DejaVuSerif", byFamily["DejaVu Serif"].Select(f => f.PostScriptName));
+            Assert.False(byFamily.ContainsKey("NoSuchFont-Regular"));
+        }
+
+        [Fact]
         public void MissingFontsAreSubstitutedAsConfigured()
         {
             var missing = new PlainTextItem("a", new PointF(0, 0), "NoSuchFont-Regular", 12) { Name = "Missing" };
@@ -106,6 +117,19 @@ namespace CustomersCanvas.Core.Tests
             Assert.False(service.AllFontsAvalible(missing));
             Assert.Equal(new[] { "NoSuchFont-Regular" }, service.SubstituteFonts(missing));
             Assert.Equal("NoSuchFont-Regular", missing.Font.PostScriptName);
+        }
+
+        [Fact]
+        public void WithSubstitutionOffAMissingFamilyAndStyleOfARichTextSpanAreKept()
+        {
+            var rich = new PlainTextItem("<p><span style=\"font-family:Gone Family;font-style:Bold;font-size:12\">d</span></p>", new PointF(0, 0), "DejaVuSans", 12) { Name = "Rich", IsRichText = true };
+            var configuration = new TestConfiguration { FontSubstitutionEnabled = false, SubstitutionFontPostScriptName = "DejaVuSans" };
+            var service = new FontSubstitution(new CcFontService(configuration), configuration);
+
+            service.SubstituteFonts(rich);
+
+            Assert.Contains("font-family:Gone Family;", rich.Text);
+            Assert.Contains("font-style:Bold;", rich.Text);
         }
 
         private void CopyFont(string file)

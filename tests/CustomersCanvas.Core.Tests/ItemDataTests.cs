@@ -141,6 +141,33 @@ namespace CustomersCanvas.Core.Tests
         }
 
         [Fact]
+        public void SizeAndLocationMoveAPlaceholderWithoutContent()
+        {
+            var product = MakeProduct();
+            var itemsData = JsonConvert.DeserializeObject<ItemsData>(@"{
+                ""Photo"": { ""location"": { ""x"": 20, ""y"": 110 }, ""size"": { ""width"": 100, ""height"": 50 } }
+            }");
+
+            ProductHandler.ApplyProductData(product, itemsData, _gallery, _gallery, null);
+
+            var photo = Item<PlaceholderItem>(product, "Photo");
+            Assert.Null(photo.Content);
+            Assert.Equal(new RectangleF(20, 110, 100, 50), photo.GetTransformedPath().GetBounds());
+        }
+
+        [Fact]
+        public void AMistypedWebAddressIsReportedAsAMissingImage()
+        {
+            var product = MakeProduct();
+            var itemsData = JsonConvert.DeserializeObject<ItemsData>(@"{ ""Photo"": { ""image"": ""http//example.com/a.png"" } }");
+
+            var error = Assert.Throws<ItemsDataValidationException>(() =>
+                ProductHandler.ApplyProductData(product, itemsData, _gallery, _gallery, new ItemHandlers.RemoteImageLoader()));
+
+            Assert.Equal("http//example.com/a.png", Assert.Single(error.ValidationResults.OfType<ItemDataImageNotFoundValidationResult>()).ImagePath);
+        }
+
+        [Fact]
         public void InStringPlaceholdersAreFilledByName()
         {
             var product = MakeProduct();

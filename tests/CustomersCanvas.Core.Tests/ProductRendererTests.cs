@@ -161,6 +161,24 @@ namespace CustomersCanvas.Core.Tests
             File.Delete(path);
         }
 
+        [Fact]
+        public void HiResOutputKeepsTheDefaultFormatWhenThePartialConfigNamesAnUnknownOne()
+        {
+            var product = MakeProduct();
+            product.Surfaces[0].Name = "Front";
+            var config = RenderingConfig.GetDefault();
+            config.DefaultHiResOuputRendering.FileFormat = FileFormat.Png;
+            config.PerSurfacePartialConfigs["front"] = new RenderingConfig.SurfaceRendering
+            {
+                HiResOutput = { ["printArea_0"] = Newtonsoft.Json.JsonConvert.DeserializeObject<RenderingConfig.HiResOutputRendering>(@"{ ""fileFormat"": ""webp"", ""dpi"": 36 }") }
+            };
+
+            var path = ProductRenderer.RenderHiResOutput(new State { Product = product, RenderingConfig = config }, 0, 0);
+
+            Assert.Equal(".png", Path.GetExtension(path));
+            File.Delete(path);
+        }
+
         /// <summary>Pixel width and height of the one image drawn on the page.</summary>
         private static int[] PageImageSize(PdfSharp.Pdf.PdfPage page)
         {

@@ -45,6 +45,20 @@ namespace CustomersCanvas.Core.Tests
         }
 
         [Fact]
+        public void CurvedTextWithoutAPathRoundTrips()
+        {
+            var serializer = Program.Container.Resolve<StateSerializer>();
+            var state = Make();
+            state.Product.Surfaces[0].PrintAreas[0].Containers[0].Items.Add(new CurvedTextItem("Round", null, "ArialMT", 14) { Name = "Curve" });
+
+            var read = serializer.Deserialize<State>(serializer.Serialize(state));
+
+            var readCurve = (CurvedTextItem) read.Product.Surfaces[0].PrintAreas[0].Containers[0].Items[3];
+            Assert.Equal("Round", readCurve.Text);
+            Assert.True(readCurve.TextPath.IsEmpty);
+        }
+
+        [Fact]
         public void ShapeOfAnOlderVersionIsUpgradedWhenRead()
         {
             var serializer = Program.Container.Resolve<StateSerializer>();

@@ -49,6 +49,19 @@ namespace StorageStats.Tests
         }
 
         [Fact]
+        public void UserConfigOfJsonNullIsIgnored()
+        {
+            var folder = Path.Combine(_tenants.Root, _tenants.NewUser("custom-" + Guid.NewGuid().ToString("N")));
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "config.json"), "null");
+
+            var config = UserHelper.GetUserConfigById("any", folder);
+
+            Assert.False(config.IsInited);
+            Assert.Equal(new[] { "PublicGalleryFolder" }, config.Paths.PublicGallery);
+        }
+
+        [Fact]
         public void LimitedTaskGivesTheResultOrTheDefaultOnTimeout()
         {
             Assert.Equal(42, TaskHelper.LimitedTaskOrDefault(() => 42, 5, -1));
