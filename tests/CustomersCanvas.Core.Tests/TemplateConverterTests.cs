@@ -169,6 +169,16 @@ namespace CustomersCanvas.Core.Tests
         }
 
         [Fact]
+        public void ForceRichTextInTheConfigMakesPointTextRich()
+        {
+            var design = CopyWithConfig("rich", @"{ ""Frames"": { ""Name"": { ""ForceRichText"": true } } }");
+
+            var name = (BaseTextItem) Converter.Convert(design).Surfaces[0].PrintAreas[0].MainContainer.Items.Single(i => i.Name == "Name");
+
+            Assert.True(name.IsRichText);
+        }
+
+        [Fact]
         public void ChannelContainerWithoutTextureOrColourIsRefused()
         {
             var design = CopyWithConfig("bad", @"{ ""Frames"": { ""Decor"": { ""ContainerName"": ""Gold"" } } }");
