@@ -179,6 +179,32 @@ namespace CustomersCanvas.Core.Tests
             File.Delete(path);
         }
 
+        [Fact]
+        public void SpotColorContainerStaysInEveryRenderOfTheSameProduct()
+        {
+            var product = MakeProduct();
+            var spot = new SpotColorContainer { Name = "Gold", PreviewColor = new RgbColor(0, 255, 0) };
+            spot.Items.Add(new RectangleItem { SourceRectangle = new RectangleF(150, 120, 100, 60), FillColor = new RgbColor(0, 0, 0) });
+            product.Surfaces[0].PrintAreas[0].Containers.Add(spot);
+            var config = RenderingConfig.Merge(RenderingConfig.GetDefault(), new RenderingConfig
+            {
+                DefaultProofRendering = new RenderingConfig.ProofImageRendering { FileFormat = FileFormat.Png },
+                DefaultHiResOuputRendering = new RenderingConfig.HiResOutputRendering { FileFormat = FileFormat.Pdf, Dpi = 72 }
+            });
+
+            // Hi-res twice, then the proof, as the editor's finish does: each keeps the spot colour page or its preview colour.
+            foreach (var path in new[] { ProductRenderer.RenderHiResOutput(product, config, 0), ProductRenderer.RenderHiResOutput(product, config, 0) })
+            {
+                using (var pdf = PdfSharp.Pdf.IO.PdfReader.Open(path, PdfSharp.Pdf.IO.PdfDocumentOpenMode.Import))
+                    Assert.Equal(2, pdf.PageCount);
+                File.Delete(path);
+            }
+            var proof = ProductRenderer.RenderProofImage(product, config, 0, 0, new Gdi.Size(400, 300), ResizeMode.MaxSizeMaintainingAspectRatio);
+            using (var image = Read(proof))
+                AssertColor(Gdi.Color.Lime, image.GetPixel(200, 150));
+            File.Delete(proof);
+        }
+
         /// <summary>Pixel width and height of the one image drawn on the page.</summary>
         private static int[] PageImageSize(PdfSharp.Pdf.PdfPage page)
         {
