@@ -180,6 +180,25 @@ namespace CustomersCanvas.Core.Tests
         }
 
         [Fact]
+        public void PartialConfigThatSetsOnlyTheFormatKeepsTheGlobalDpi()
+        {
+            var product = MakeProduct();
+            product.Surfaces[0].Name = "Front";
+            var config = RenderingConfig.Merge(RenderingConfig.GetDefault(), RenderingConfig.Deserialize(
+                "{\"DefaultHiResOuputRendering\": {\"Dpi\": 36}, \"PerSurfacePartialConfigs\": {\"front\": {\"HiResOutput\": {\"printArea_0\": {\"FileFormat\": \"Png\"}}}}}"));
+
+            var path = ProductRenderer.RenderHiResOutput(new State { Product = product, RenderingConfig = config }, 0, 0);
+
+            Assert.Equal(".png", Path.GetExtension(path));
+            using (var image = Read(path))
+            {
+                Assert.Equal(new Gdi.Size(200, 150), image.Size);
+                Assert.Equal(36, image.HorizontalResolution, 1);
+            }
+            File.Delete(path);
+        }
+
+        [Fact]
         public void SpotColorContainerStaysInEveryRenderOfTheSameProduct()
         {
             var product = MakeProduct();
