@@ -55,6 +55,28 @@ namespace Dashboard.Tests {
 			Assert.Throws<DashboardRestrictedModeException>(() => executor.Execute("DashboardAction/d1", "POST", new NameValueCollection(), () => "{}"));
 		}
 
+		class Board : ASPxDashboard {
+			public ActionExecutor Loaded() { OnLoad(System.EventArgs.Empty); return ActionExecutor; }
+		}
+
+		[Fact]
+		public void DesignerControlSavesAndViewerOnlyControlCannot() {
+			string folder = Path.Combine(Path.GetTempPath(), "dashboards-" + System.Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(folder);
+			try {
+				StorageTests.DashboardXml("Sales").Save(Path.Combine(folder, "d1.xml"));
+				ActionExecutor designer = new Board { DashboardStorageFolder = folder }.Loaded();
+				JObject content = JObject.Parse(designer.Execute("DashboardAction/d1", "GET", new NameValueCollection(), () => null));
+				content["Dashboard"]["Title"]["@Text"] = "Sales 2026";
+				designer.Execute("DashboardAction/d1", "POST", new NameValueCollection(), () => content["Dashboard"].ToString());
+				Assert.Equal("Sales 2026", (string)XDocument.Load(Path.Combine(folder, "d1.xml")).Root.Element("Title").Attribute("Text"));
+				ActionExecutor viewer = new Board { DashboardStorageFolder = folder, WorkingMode = WorkingMode.ViewerOnly }.Loaded();
+				Assert.Throws<DashboardRestrictedModeException>(() => viewer.Execute("DashboardAction/d1", "POST", new NameValueCollection(), () => content["Dashboard"].ToString()));
+			} finally {
+				Directory.Delete(folder, true);
+			}
+		}
+
 		[Fact]
 		public void RuntimeConnectionStringsReachTheWizardAndTheDataConnection() {
 			DashboardInMemoryStorage storage;

@@ -3,7 +3,9 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using DevExpress.DashboardCommon;
+using DevExpress.DashboardCommon.Native.DashboardRestfulService;
 using DevExpress.DashboardWeb;
+using DevExpress.DataAccess.EntityFramework;
 using Xunit;
 
 namespace Dashboard.Tests {
@@ -25,6 +27,7 @@ namespace Dashboard.Tests {
 				Assert.Equal("dashboard2", storage.AddDashboard(DashboardXml("Costs"), "Costs"));
 				storage.SaveDashboard("missing", DashboardXml("Ghost"));
 				Assert.False(File.Exists(Path.Combine(folder, "missing.xml")));
+				File.WriteAllText(Path.Combine(folder, "readme.txt"), "Dashboards of the sales team");
 				var infos = storage.GetAvailableDashboardsInfo().OrderBy(i => i.ID).ToList();
 				Assert.Equal(new[] { "dashboard1:Sales 2026", "dashboard2:Costs" }, infos.Select(i => i.ID + ":" + i.Name));
 				Assert.Null(storage.LoadDashboard("missing"));
@@ -62,6 +65,25 @@ namespace Dashboard.Tests {
 			Assert.Equal("Compiled one", info.Name);
 			Assert.Equal("Compiled", (string)asStorage.LoadDashboard(info.ID).Root.Element("Title").Attribute("Text"));
 			Assert.Throws<Exception>(() => asStorage.SaveDashboard(info.ID, DashboardXml("Changed")));
+		}
+
+		public class GuardedDashboard : DevExpress.DashboardCommon.Dashboard {
+			public GuardedDashboard() {
+				LoadFromXDocument(DashboardXml("Guarded"));
+				CustomAssemblyLoading += (s, e) => e.AllowLoading = e.DataSourceName == "Sales data" && e.DataSourceComponentName == "efDataSource1";
+			}
+		}
+
+		[Fact]
+		public void TypeStorageDecidesAssemblyLoadingThroughTheConfigurator() {
+			DashboardTypeStorage storage = new DashboardTypeStorage();
+			storage.RegisterDashboard(typeof(GuardedDashboard), "Guarded");
+			DashboardConfigurator configurator = new DashboardConfigurator();
+			configurator.SetDashboardStorage(storage);
+			IServiceDataConnectionParametersProvider provider = configurator;
+			string id = ((IDashboardStorage)storage).GetAvailableDashboardsInfo().Single().ID;
+			Assert.True(provider.RaiseCustomAssemblyLoading(id, "Sales data", "efDataSource1", new BeforeLoadCustomAssemblyEventArgs { AllowLoading = false }));
+			Assert.False(provider.RaiseCustomAssemblyLoading(id, "Other data", "efDataSource2", new BeforeLoadCustomAssemblyEventArgs { AllowLoading = true }));
 		}
 	}
 }
