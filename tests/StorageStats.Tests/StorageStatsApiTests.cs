@@ -127,6 +127,7 @@ namespace StorageStats.Tests
 
             Assert.Equal(root + @"u1\\" + categories, StorageStatsApiHelper.GetSingleUserQueryString("u1", null));
             Assert.Equal(@"\\share\\u1\\" + categories, StorageStatsApiHelper.GetSingleUserQueryString("u1", @"\\10.1.2.3\share\u1"));
+            Assert.Equal(@"\\\\files\\share\\u1\\" + categories, StorageStatsApiHelper.GetSingleUserQueryString("u1", @"\\files\share\u1"));
             Assert.Equal(root + @"([0-9A-Fa-f]{8}[-][0-9A-Fa-f]{4}[-][0-9A-Fa-f]{4}[-][0-9A-Fa-f]{4}[-][0-9A-Fa-f]{12})",
                 StorageStatsApiHelper.GetAllUsersQueryString());
         }
