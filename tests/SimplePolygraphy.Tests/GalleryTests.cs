@@ -109,9 +109,12 @@ namespace SimplePolygraphy.Tests
             Assert.Equal(HttpStatusCode.OK, Call(HttpMethod.Put, "Files/c.png?path=pics"));
             Assert.Empty(_site.Send(HttpMethod.Get, gallery + "Files", token: token, apiKey: null).Json()["Items"]);
             Assert.Equal(new[] { "c.png" }, _site.Send(HttpMethod.Get, gallery + "Files?path=pics", token: token, apiKey: null).Json()["Items"].Names());
+            // A new name alone keeps the file in its folder.
+            Assert.Equal(HttpStatusCode.OK, Call(HttpMethod.Put, "Files/pics/c.png?name=d.png"));
+            Assert.Equal(new[] { "d.png" }, _site.Send(HttpMethod.Get, gallery + "Files?path=pics", token: token, apiKey: null).Json()["Items"].Names());
 
-            Assert.Equal(HttpStatusCode.OK, Call(HttpMethod.Delete, "Files/pics/c.png"));
-            Assert.Equal(HttpStatusCode.NotFound, Call(HttpMethod.Delete, "Files/pics/c.png"));
+            Assert.Equal(HttpStatusCode.OK, Call(HttpMethod.Delete, "Files/pics/d.png"));
+            Assert.Equal(HttpStatusCode.NotFound, Call(HttpMethod.Delete, "Files/pics/d.png"));
         }
 
         [Fact]
