@@ -45,6 +45,9 @@ namespace SimplePolygraphy.Tests
             Assert.DoesNotContain($"\"{name}\"", list);
             Assert.Equal("root", Read($"{api}/{name}_copy"));
             Assert.Equal("root", Read($"{api}/{name}/moved/{name}"));
+            // A move onto its own place, by a path written otherwise, is refused and keeps the file.
+            Assert.Equal(HttpStatusCode.BadRequest, _site.Send(Patch, $"{api}/{name}/moved/{name}?path=./{name}/moved&overwrite=true").StatusCode);
+            Assert.Equal("root", Read($"{api}/{name}/moved/{name}"));
 
             Assert.Equal(HttpStatusCode.OK, _site.Send(HttpMethod.Put, $"{api}/{name}_copy", Upload(name + ".png", "replaced")).StatusCode);
             Assert.Equal("replaced", Read($"{api}/{name}_copy"));
