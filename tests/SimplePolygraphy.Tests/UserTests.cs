@@ -29,6 +29,8 @@ namespace SimplePolygraphy.Tests
             var source = StateTests.NewId();
             var destination = StateTests.NewId();
             StateTests.Save(_site, source, "s1", "from source");
+            StateTests.Save(_site, source, "s2", "from source");
+            StateTests.Save(_site, destination, "s2", "from destination");
             Directory.CreateDirectory(Images(source));
             Directory.CreateDirectory(Images(destination));
             File.WriteAllText(Path.Combine(Images(source), "photo.png"), "source");
@@ -39,6 +41,9 @@ namespace SimplePolygraphy.Tests
 
             Assert.False(Directory.Exists(Path.Combine(_site.SiteFolder, "UserDataFolder", source)));
             Assert.Equal("\"from source\"", _site.Client.GetStringAsync($"api/users/{destination}/states/s1/tags").Result);
+            // A clashing state name is made unique too: both states stay.
+            Assert.Equal("\"from destination\"", _site.Client.GetStringAsync($"api/users/{destination}/states/s2/tags").Result);
+            Assert.Equal("\"from source\"", _site.Client.GetStringAsync($"api/users/{destination}/states/s2%20(1)/tags").Result);
             // The clashing image name is made unique: both images stay.
             var images = Directory.GetFiles(Images(destination)).Select(File.ReadAllText).OrderBy(t => t);
             Assert.Equal(new[] { "destination", "source" }, images);
