@@ -254,6 +254,19 @@ namespace SimplePolygraphy.Tests
                 Assert.Equal("root:a.png old/deep:c.png", Tree());
                 File.Delete(Path.Combine(root, "old", "deep", "c.png"));
                 Assert.Equal("root:a.png", Tree());
+
+                // A sibling whose name begins with a deleted or renamed folder's name keeps its place.
+                Directory.CreateDirectory(Path.Combine(root, "older"));
+                Assert.Equal("root:a.png", Tree());
+                File.WriteAllText(Path.Combine(root, "older", "d.png"), "");
+                Directory.Delete(Path.Combine(root, "old"), true);
+                Assert.Equal("root:a.png older:d.png", Tree());
+                Directory.CreateDirectory(Path.Combine(root, "old"));
+                Assert.Equal("root:a.png older:d.png", Tree());
+                File.WriteAllText(Path.Combine(root, "old", "e.png"), "");
+                Assert.Equal("root:a.png older:d.png old:e.png", Tree());
+                Directory.Move(Path.Combine(root, "old"), Path.Combine(root, "new"));
+                Assert.Equal("root:a.png older:d.png new:e.png", Tree());
             }
             Directory.Delete(root, true);
         }
