@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Threading;
@@ -77,6 +78,23 @@ namespace SimplePolygraphy.Tests
             Assert.True(File.Exists(kept));
             Assert.True(File.Exists(fresh));
             Assert.Contains("s1", _site.Send(HttpMethod.Get, "api/users/delayed/states").Content.ReadAsStringAsync().Result);
+        }
+
+        [Fact]
+        public void ATempStateSavedAtTheNextStartReplacesALongerStateFileWhole()
+        {
+            var user = Path.Combine(_site.SiteFolder, "UserDataFolder/delayed");
+            Directory.CreateDirectory(Path.Combine(user, "tmpstates"));
+            Directory.CreateDirectory(Path.Combine(user, "states"));
+            var stateFile = Path.Combine(user, "states/s1.st");
+            File.WriteAllText(stateFile, string.Concat(Enumerable.Repeat("old state ", 10000)));
+            File.WriteAllText(Path.Combine(user, "tmpstates/s1.json"), "[\"s1_delayed.json\"]");
+            File.WriteAllText(Path.Combine(_site.SiteFolder, "App_Data/FileCache/s1_delayed.json"), "{\"Product\":{\"surfaces\":[]}}", Encoding.Unicode);
+
+            _site.Restart();
+
+            Assert.True(WaitFor(() => !File.Exists(Path.Combine(user, "tmpstates/s1.json"))));
+            Assert.DoesNotContain("old state", File.ReadAllText(stateFile));
         }
 
         [Fact]

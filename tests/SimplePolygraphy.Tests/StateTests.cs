@@ -164,6 +164,27 @@ namespace SimplePolygraphy.Tests
         }
 
         [Fact]
+        public void AStateWithPrintAreasInSeparateFilesOnlyOnItsFirstSurfaceIsPatched()
+        {
+            var user = NewId();
+            var serializer = Container.Value.Resolve<StateFileSerializer>();
+            Surface NewSurface(string name) => new Surface(400, 300, null, new Collection<PrintArea> { new PrintArea(new RectangleF(0, 0, 400, 300),
+                new Collection<PrintAreaContainer> { new PrintAreaContainer(new BaseItem[0]) { Name = Utils.MainContainerName } }) }) { Name = name };
+            var state = new SpState(new Product(null, "Card", new Collection<Surface> { NewSurface("front"), NewSurface("back") }));
+            state.RenderingConfig.HiResOutputToSeparateFiles = true;
+            state.RenderingConfig.PerSurfacePartialConfigs["back"] = new RenderingConfig.SurfaceRendering { HiResOutputToSeparateFiles = false };
+            var path = StatePath(_site, user, "s1");
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            using (var file = File.Create(path))
+                serializer.Serialize(state, file);
+
+            var patch = Site.JsonBody("{\"tags\":\"two surfaces\"}");
+            Assert.Equal(HttpStatusCode.NoContent, _site.Send(new HttpMethod("PATCH"), $"api/users/{user}/states/s1", patch).StatusCode);
+            WaitForSave(user, "s1");
+            Assert.Equal("\"two surfaces\"", States(user, "/s1/tags"));
+        }
+
+        [Fact]
         public void StateIsDeletedWithTheKeyOnly()
         {
             var user = NewId();
