@@ -159,43 +159,21 @@ namespace CustomersCanvas.Core.Tests
                 Assert.Equal(36, image.HorizontalResolution, 1);
             }
             File.Delete(path);
-        }
 
-        [Fact]
-        public void HiResOutputKeepsTheDefaultFormatWhenThePartialConfigNamesAnUnknownOne()
-        {
-            var product = MakeProduct();
-            product.Surfaces[0].Name = "Front";
-            var config = RenderingConfig.GetDefault();
-            config.DefaultHiResOuputRendering.FileFormat = FileFormat.Png;
-            config.PerSurfacePartialConfigs["front"] = new RenderingConfig.SurfaceRendering
+            // A partial config that sets only the format, or names an unknown one, keeps the global DPI and format.
+            foreach (var format in new[] { "Png", "webp" })
             {
-                HiResOutput = { ["printArea_0"] = Newtonsoft.Json.JsonConvert.DeserializeObject<RenderingConfig.HiResOutputRendering>(@"{ ""fileFormat"": ""webp"", ""dpi"": 36 }") }
-            };
-
-            var path = ProductRenderer.RenderHiResOutput(new State { Product = product, RenderingConfig = config }, 0, 0);
-
-            Assert.Equal(".png", Path.GetExtension(path));
-            File.Delete(path);
-        }
-
-        [Fact]
-        public void PartialConfigThatSetsOnlyTheFormatKeepsTheGlobalDpi()
-        {
-            var product = MakeProduct();
-            product.Surfaces[0].Name = "Front";
-            var config = RenderingConfig.Merge(RenderingConfig.GetDefault(), RenderingConfig.Deserialize(
-                "{\"DefaultHiResOuputRendering\": {\"Dpi\": 36}, \"PerSurfacePartialConfigs\": {\"front\": {\"HiResOutput\": {\"printArea_0\": {\"FileFormat\": \"Png\"}}}}}"));
-
-            var path = ProductRenderer.RenderHiResOutput(new State { Product = product, RenderingConfig = config }, 0, 0);
-
-            Assert.Equal(".png", Path.GetExtension(path));
-            using (var image = Read(path))
-            {
-                Assert.Equal(new Gdi.Size(200, 150), image.Size);
-                Assert.Equal(36, image.HorizontalResolution, 1);
+                config = RenderingConfig.Merge(RenderingConfig.GetDefault(), RenderingConfig.Deserialize(
+                    "{\"DefaultHiResOuputRendering\": {\"FileFormat\": \"Png\", \"Dpi\": 36}, \"PerSurfacePartialConfigs\": {\"front\": {\"HiResOutput\": {\"printArea_0\": {\"FileFormat\": \"" + format + "\"}}}}}"));
+                path = ProductRenderer.RenderHiResOutput(new State { Product = product, RenderingConfig = config }, 0, 0);
+                Assert.Equal(".png", Path.GetExtension(path));
+                using (var image = Read(path))
+                {
+                    Assert.Equal(new Gdi.Size(200, 150), image.Size);
+                    Assert.Equal(36, image.HorizontalResolution, 1);
+                }
+                File.Delete(path);
             }
-            File.Delete(path);
         }
 
         [Fact]

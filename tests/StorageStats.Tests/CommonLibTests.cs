@@ -40,25 +40,15 @@ namespace StorageStats.Tests
         {
             var folder = Path.Combine(_tenants.Root, _tenants.NewUser("custom-" + Guid.NewGuid().ToString("N")));
             Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, "config.json"), "{ not json");
+            foreach (var json in new[] { "{ not json", "null" })
+            {
+                File.WriteAllText(Path.Combine(folder, "config.json"), json);
 
-            var config = UserHelper.GetUserConfigById("any", folder);
+                var config = UserHelper.GetUserConfigById("any", folder);
 
-            Assert.False(config.IsInited);
-            Assert.Equal(new[] { "PublicGalleryFolder" }, config.Paths.PublicGallery);
-        }
-
-        [Fact]
-        public void UserConfigOfJsonNullIsIgnored()
-        {
-            var folder = Path.Combine(_tenants.Root, _tenants.NewUser("custom-" + Guid.NewGuid().ToString("N")));
-            Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, "config.json"), "null");
-
-            var config = UserHelper.GetUserConfigById("any", folder);
-
-            Assert.False(config.IsInited);
-            Assert.Equal(new[] { "PublicGalleryFolder" }, config.Paths.PublicGallery);
+                Assert.False(config.IsInited);
+                Assert.Equal(new[] { "PublicGalleryFolder" }, config.Paths.PublicGallery);
+            }
         }
 
         [Fact]
