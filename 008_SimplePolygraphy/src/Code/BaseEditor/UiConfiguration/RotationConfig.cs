@@ -1,22 +1,24 @@
-using System;
-using Aurigma.GraphicsMill.AjaxControls.VectorObjects;
+using Newtonsoft.Json;
 
 namespace SimplePolygraphy.Code.BaseEditor.UiConfiguration
 {
-    // Not the editor's rotation settings (RotationConfig, in RotationConfig.2.cs): the algorithm and type of a rotation.
-    public class RotationAlgorithmConfig
-    {
-        public RotationAlgorithm Algorithm = RotationAlgorithm.Workspace;
+	public class RotationConfig
+	{
+		[JsonProperty("stepAngle")]
+		public float? StepAngle;
+		[JsonProperty("defaultAngle")]
+		public float? DefaultAngle;
+        [JsonProperty("preferredAngle")]
+        public float? PreferredAngle;
 
-        public RotationType Type = RotationType.Rotate90;
-
-        public static RotationAlgorithmConfig GetDefault()
-        {
-            return new RotationAlgorithmConfig
-            {
-                Algorithm = RotationAlgorithm.Workspace,
-                Type = RotationType.Rotate90
-            };
-        }
-    }
+		public static RotationConfig GetDefault()
+		{
+			return new RotationConfig
+			       {
+				       StepAngle = 5,
+				       DefaultAngle = 0,
+                       PreferredAngle = null,
+			       };
+		}
+	}
 }
