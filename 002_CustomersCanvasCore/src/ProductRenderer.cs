@@ -122,7 +122,7 @@ namespace CustomersCanvas.Core
             var scale = (float)Math.Min(targetSize.Width / surface.Width, targetSize.Height / surface.Height);
             var dpi = (isThumbnail ? ThumbnailDpi : ProofImageDpi) * scale;
 
-            // #20510 Increment the dpi if it would round down the image dimensions
+            // Increment the dpi if it would round down the image dimensions
             if (VectorObjects.Common.ConvertPointsToPixels(dpi, surface.Width) < targetSize.Width ||
                 VectorObjects.Common.ConvertPointsToPixels(dpi, surface.Height) < targetSize.Height)
             {
@@ -315,7 +315,7 @@ namespace CustomersCanvas.Core
                         return false;
                     }
 
-                    // #20236 We do not need to show these lines now
+                    // We do not need to show these lines now
                     return !(proofConfig.SpineAndFoldingLinesEnabled == false && x.Name == Utils.SpineAndFoldingContainerName);
                 });
 
@@ -405,7 +405,7 @@ namespace CustomersCanvas.Core
 
             if (!interpolationMode.HasValue)
             {
-                // #20641 - This (see steps to reproduce) situation is possible:
+                // This situation is possible:
                 // - prooImage.resizeMode = MinSizeMaintainingAspectRatio
                 // - On the client we get proofimage with maxSize = 500x500 (generally desiredSize). By the way, maybe user zoom factor > 100%, so the view mockup size is bigger than 500x500.
                 // - proofImage is rendered (with min size 500x500), then we crop it - so actual proofImage size is left smaller than maxSize.
@@ -783,7 +783,7 @@ namespace CustomersCanvas.Core
 
             try
             {
-                using (new PrintAreaWorkaround22976(surface.PrintAreas))
+                using (new PrintAreaParentRestorer(surface.PrintAreas))
                 {
                     // Render
                     var surfaceCopy = new Surface(surface.Width, surface.Height, null, surface.PrintAreas);
@@ -862,7 +862,7 @@ namespace CustomersCanvas.Core
 
         private static void EnablePrintingForSafetyLinesVObjects(ICanvas canvas, PrintArea printArea, string cropSafetyLineName)
         {
-            //#20526 "NoPrint" option always causes a PDF rendering failure
+            //"NoPrint" option always causes a PDF rendering failure
             if (printArea.CorrespondingMetaPrintArea == null || string.IsNullOrEmpty(cropSafetyLineName))
             {
                 return;
@@ -1079,12 +1079,12 @@ namespace CustomersCanvas.Core
             surface.PreviewMockups.Clear(); // reduce time for thumbnail generation
             foreach (var item in surface.AllItems.OfType<Item>())
             {
-                item.VisualizationPermissions.NoPrint = item.VisualizationPermissions.NoShow; // #19192 Thumbnail of a template should contain only visible items
+                item.VisualizationPermissions.NoPrint = item.VisualizationPermissions.NoShow; // Thumbnail of a template should contain only visible items
             }
 
             if (product.WatermarkConfig?.Visibility != null)
             {
-                product.WatermarkConfig.Visibility.Proof = false; // #19192 proof contains watermarks by-default so we skip them for any thumbnails
+                product.WatermarkConfig.Visibility.Proof = false; // proof contains watermarks by-default so we skip them for any thumbnails
             }
 
             return RenderProofImage(
@@ -1125,7 +1125,7 @@ namespace CustomersCanvas.Core
                 TargetDpi = dpi
             };
 
-            using (new SurfaceWorkaround22976(surface))
+            using (new SurfaceParentRestorer(surface))
             {
                 var product = new Model.Product();
                 product.Surfaces.Add(surface);
@@ -1185,7 +1185,7 @@ namespace CustomersCanvas.Core
                 }
             }
 
-            using (new PrintAreaWorkaround22976(printArea))
+            using (new PrintAreaParentRestorer(printArea))
             {
                 var product = new Model.Product();
                 product.Surfaces.Add(new Surface {PrintAreas = {printArea}});

@@ -244,7 +244,7 @@ namespace SimplePolygraphy.Code.Controllers
                 decideOnPrevNextCount = (page + 1) * pageSize;
             }
 
-            var filesWithPages = GetFilesWithPagesWorkaround4206(files, decideOnPrevNextCount + 1).ToList();
+            var filesWithPages = GetFilesWithPagesLimited(files, decideOnPrevNextCount + 1).ToList();
             var totalPages = (int)Math.Ceiling((double)filesWithPages.Count / pageSize);
 
             var returnFiles = filesWithPages.Skip(hopCount).Take(pageSize).ToArray();
@@ -264,9 +264,9 @@ namespace SimplePolygraphy.Code.Controllers
         }
 
         /// <summary>
-        /// https://github.com/dotnet/corefx/issues/4206.
+        /// Takes at most maxFileCount files (all when it is not positive) before their pages are read.
         /// </summary>
-        private IEnumerable<FileWithPages> GetFilesWithPagesWorkaround4206(IEnumerable<FileInfo> files, int maxFileCount = -1)
+        private IEnumerable<FileWithPages> GetFilesWithPagesLimited(IEnumerable<FileInfo> files, int maxFileCount = -1)
         {
             var limitFiles = maxFileCount > 0 ? files.Take(maxFileCount) : files;
             return GetFilesWithPages(limitFiles);

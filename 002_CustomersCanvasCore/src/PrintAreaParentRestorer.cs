@@ -5,23 +5,23 @@ using CustomersCanvas.Core.Model;
 
 namespace CustomersCanvas.Core
 {
-    public class PrintAreaWorkaround22976 : IDisposable
+    public class PrintAreaParentRestorer : IDisposable
     {
-        private class PrntAreaData
+        private class PrintAreaData
         {
             public PrintArea PrintArea;
             public Surface OrigSurface;
         }
 
-        private readonly IEnumerable<PrntAreaData> _printAreas;
+        private readonly IEnumerable<PrintAreaData> _printAreas;
 
-        public PrintAreaWorkaround22976(PrintArea printArea) : this(new []{printArea})
+        public PrintAreaParentRestorer(PrintArea printArea) : this(new []{printArea})
         {
         }
 
-        public PrintAreaWorkaround22976(IEnumerable<PrintArea> printAreas)
+        public PrintAreaParentRestorer(IEnumerable<PrintArea> printAreas)
         {
-            _printAreas = printAreas.Select(p => new PrntAreaData
+            _printAreas = printAreas.Select(p => new PrintAreaData
             {
                 PrintArea = p,
                 OrigSurface = p.ParentSurface,
