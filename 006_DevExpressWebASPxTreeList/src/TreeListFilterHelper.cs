@@ -51,16 +51,16 @@ namespace DevExpress.Web.ASPxTreeList {
 		protected override void RaiseAutoFilterEditorCreate(ASPxGridEditorCreateEventArgs args) {
 			// The args always come from CreateEditorCreateArgs, so this cast holds only while both
 			// overrides are changed together.
-			TreeList.RaiseAutoFilterEditorCreate((ASPxTreeListEditorCreateEventArgs)(object)args);
+			TreeList.RaiseAutoFilterEditorCreate((ASPxTreeListEditorCreateEventArgs)args);
 		}
 		protected override void RaiseAutoFilterEditorInitialize(ASPxGridEditorEventArgs args) {
-			TreeList.RaiseAutoFilterEditorInitialize((ASPxTreeListEditorEventArgs)(object)args);
+			TreeList.RaiseAutoFilterEditorInitialize((ASPxTreeListEditorEventArgs)args);
 		}
 		protected override void RaiseProcessColumnAutoFilter(GridAutoFilterEventArgs e) {
-			TreeList.RaiseProcessColumnAutoFilter((ASPxTreeListAutoFilterEventArgs)(object)e);
+			TreeList.RaiseProcessColumnAutoFilter((ASPxTreeListAutoFilterEventArgs)e);
 		}
 		protected override void RaiseProcessOnClickRowFilter(GridOnClickRowFilterEventArgs args) {
-			TreeList.RaiseProcessOnClickRowFilter((ASPxTreeListOnClickRowFilterEventArgs)(object)args);
+			TreeList.RaiseProcessOnClickRowFilter((ASPxTreeListOnClickRowFilterEventArgs)args);
 		}
 		protected override EditPropertiesBase CreatePropertiesByDataType(Type type) {
 			return RenderHelper.CreatePropertiesByDataType(type);
