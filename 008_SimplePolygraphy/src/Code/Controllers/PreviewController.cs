@@ -86,8 +86,8 @@ namespace SimplePolygraphy.Code.Controllers
                 {
                     var args = new Dictionary<string, object>
                     {
-                        ["maxWidth"] = request.PreviewOptions?.Width ?? 500,
-                        ["maxHeight"] = request.PreviewOptions?.Height ?? 500
+                        ["maxWidth"] = request.PreviewOptions?.Width ?? ProductRenderer.ProofImageDefaultMaxSize,
+                        ["maxHeight"] = request.PreviewOptions?.Height ?? ProductRenderer.ProofImageDefaultMaxSize
                     };
 
                     if (request.PreviewOptions?.ResizeMode != null)
