@@ -29,7 +29,7 @@ namespace DevExpress.DashboardWeb {
             return newDashboardId;
         }
 
-        Dashboard CreateIntance(XDocument dashboard) {
+        Dashboard CreateInstance(XDocument dashboard) {
             Dashboard d = null;
             try {
                 d = new Dashboard();
@@ -43,7 +43,7 @@ namespace DevExpress.DashboardWeb {
         }
         IEnumerable<DashboardInfo> IDashboardStorage.GetAvailableDashboardsInfo() {
             var availableDashboards = GetAvailableDashboardsID() ?? new string[0];
-            return availableDashboards.Select(id => {string name = null; using(Dashboard d = CreateIntance(LoadDashboard(id))) { if(d != null) name = d.Title.Text; }  return new DashboardInfo { ID = id, Name = name }; });
+            return availableDashboards.Select(id => {string name = null; using(Dashboard d = CreateInstance(LoadDashboard(id))) { if(d != null) name = d.Title.Text; }  return new DashboardInfo { ID = id, Name = name }; });
         }
         XDocument IDashboardStorage.LoadDashboard(string dashboardID) {
             return LoadDashboard(dashboardID);
@@ -52,7 +52,7 @@ namespace DevExpress.DashboardWeb {
             SaveDashboard(dashboardID, dashboard, false);
         }
         string IEditableDashboardStorage.AddDashboard(XDocument dashboard, string dashboardName) {
-            using(Dashboard d = CreateIntance(dashboard)) {
+            using(Dashboard d = CreateInstance(dashboard)) {
                 if(d != null) {
                     d.Title.Text = dashboardName;
                     dashboard = d.SaveToXDocument();

@@ -45,8 +45,8 @@ namespace DevExpress.DashboardWeb {
 			pdf.RangeFilterSizeMode = (RangeFilterExportSizeMode)Enum.Parse(typeof(RangeFilterExportSizeMode), (string)pdfOptionsHash["RangeFilterSizeMode"]);
 
 			float imageScale = (float)Convert.ToDouble(imageOptionsHash["ScaleFactor"]); ;
-			string format2 = imageOptionsHash["Format"].ToString();
-			image.Format = GetDashboardImageFormat(format2);
+			string imageFormat = imageOptionsHash["Format"].ToString();
+			image.Format = GetDashboardImageFormat(imageFormat);
 			image.Resolution = Convert.ToInt32(imageOptionsHash["Resolution"]);
 
 			DashboardReportOptions opts = new DashboardReportOptions() {
@@ -60,7 +60,7 @@ namespace DevExpress.DashboardWeb {
 				},
 				FormatOptions = new FormatOptions() {
 					ImageOptions = new ImageExportOptions() {
-						Format = GetImageFormat(format2),
+						Format = GetImageFormat(imageFormat),
 						Resolution = image.Resolution
 					},
 					PdfOptions = new PdfExportOptions(),
@@ -196,9 +196,9 @@ namespace DevExpress.DashboardWeb {
 				ExportOptions = ParseExportOptions(GetValue<string>(exportInfoHash, "ItemType", null), documentOptionsHash, format),
 				Mode = (DashboardExportMode)Enum.Parse(typeof(DashboardExportMode), GetValue<string>(exportInfoHash, "Mode", String.Empty), true),
 				ViewerState = new ViewerState() {
-					Size = new System.Drawing.Size(GetCellingIntValue(clientSizeHash, "width"), GetCellingIntValue(clientSizeHash, "height")),
+					Size = new System.Drawing.Size(GetCeilingIntValue(clientSizeHash, "width"), GetCeilingIntValue(clientSizeHash, "height")),
 					ItemsState = itemsState,
-					TitleHeight = GetCellingIntValue(clientStateHash, "titleHeight"),
+					TitleHeight = GetCeilingIntValue(clientStateHash, "titleHeight"),
 					ItemPadding = new DashboardItemPadding(5),
                     GroupPadding = new DashboardItemPadding(15)
 				},
@@ -225,11 +225,11 @@ namespace DevExpress.DashboardWeb {
 				Hashtable scrollInfoHash = GetValue<Hashtable>(itemStateItem, "scroll", null);
 				Hashtable virtualSizeHash = (Hashtable)itemStateItem["virtualSize"];
 				ArrayList gridSortInfoList = GetValue<ArrayList>(itemStateItem, "sortInfo", null);
-				System.Drawing.Point viewerItemMargin = new System.Drawing.Point(GetCellingIntValue(itemMarginHash, "left"), GetCellingIntValue(itemMarginHash, "top"));
-				System.Drawing.Size viewerItemSize = new System.Drawing.Size(GetCellingIntValue(itemStateItem, "width"), GetCellingIntValue(itemStateItem, "height"));
-				int viewerItemHeaderHeight = GetCellingIntValue(itemStateItem, "headerHeight");
+				System.Drawing.Point viewerItemMargin = new System.Drawing.Point(GetCeilingIntValue(itemMarginHash, "left"), GetCeilingIntValue(itemMarginHash, "top"));
+				System.Drawing.Size viewerItemSize = new System.Drawing.Size(GetCeilingIntValue(itemStateItem, "width"), GetCeilingIntValue(itemStateItem, "height"));
+				int viewerItemHeaderHeight = GetCeilingIntValue(itemStateItem, "headerHeight");
 				int viewerItemDataBoundHeight = viewerItemSize.Height - viewerItemHeaderHeight;
-				int headerSize = GetCellingIntValue(scrollInfoHash, "size");
+				int headerSize = GetCeilingIntValue(scrollInfoHash, "size");
 				ItemViewerClientState viewerItemState = new ItemViewerClientState() {
 					ViewerArea = new ClientArea() { Left = viewerItemMargin.X, Top = viewerItemMargin.Y + viewerItemHeaderHeight, Width = viewerItemSize.Width, Height = viewerItemDataBoundHeight },
 					CaptionArea = new ClientArea() { Left = viewerItemMargin.X, Top = viewerItemMargin.Y, Width = viewerItemSize.Width, Height = viewerItemHeaderHeight },
@@ -242,10 +242,10 @@ namespace DevExpress.DashboardWeb {
 					}
 				}
 				if (GetValue<bool>(scrollInfoHash, "vertical", false)) {
-					viewerItemState.VScrollingState = CreateScrollingState(GetCellingIntValue(scrollInfoHash, "top"), GetValue<ArrayList>(scrollInfoHash, "topPath", null), GetCellingIntValue(virtualSizeHash, "height", viewerItemDataBoundHeight), headerSize);
+					viewerItemState.VScrollingState = CreateScrollingState(GetCeilingIntValue(scrollInfoHash, "top"), GetValue<ArrayList>(scrollInfoHash, "topPath", null), GetCeilingIntValue(virtualSizeHash, "height", viewerItemDataBoundHeight), headerSize);
 				}
 				if (GetValue<bool>(scrollInfoHash, "horizontal", false)) {
-					viewerItemState.HScrollingState = CreateScrollingState(GetCellingIntValue(scrollInfoHash, "left"), GetValue<ArrayList>(scrollInfoHash, "leftPath", null), GetCellingIntValue(virtualSizeHash, "width", viewerItemSize.Width), headerSize);
+					viewerItemState.HScrollingState = CreateScrollingState(GetCeilingIntValue(scrollInfoHash, "left"), GetValue<ArrayList>(scrollInfoHash, "leftPath", null), GetCeilingIntValue(virtualSizeHash, "width", viewerItemSize.Width), headerSize);
 				}
 				viewerItemState.SpecificState = CreateSpecificState(itemStateItem);
 				itemsState.Add(GetValue<string>(itemStateItem, "name", String.Empty), viewerItemState);
@@ -401,10 +401,10 @@ namespace DevExpress.DashboardWeb {
 		static TValue GetValue<TValue>(Hashtable hashtable, String name, TValue defaultValue) {
 			return hashtable != null ? GetValue<TValue>(hashtable[name], defaultValue) : defaultValue;
 		}
-		static int GetCellingIntValue(Hashtable hashtable, String name) {
-			return GetCellingIntValue(hashtable, name, 0);
+		static int GetCeilingIntValue(Hashtable hashtable, String name) {
+			return GetCeilingIntValue(hashtable, name, 0);
 		}
-		static int GetCellingIntValue(Hashtable hashtable, String name, int defaultValue) {
+		static int GetCeilingIntValue(Hashtable hashtable, String name, int defaultValue) {
 			return hashtable != null ? (int)Math.Ceiling(Convert.ToDouble(hashtable[name])) : defaultValue;
 		}
 	}

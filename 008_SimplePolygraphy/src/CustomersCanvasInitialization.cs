@@ -19,7 +19,7 @@ namespace SimplePolygraphy
         public static void Load()
         {
             var builder = new ContainerBuilder();
-            foreach (var registration in Global.DefaultDependecies.Values)
+            foreach (var registration in Global.DefaultDependencies.Values)
                 registration(builder);
 
             // Resolved from the request scope by ApiKeyAuthorizationFilterAttribute.

@@ -37,7 +37,7 @@ namespace SimplePolygraphy
         static Global()
         {
 
-            DefaultDependecies = new TypeRegistrationOrderedDict
+            DefaultDependencies = new TypeRegistrationOrderedDict
             {
                 {
                     typeof(IEnvironment),
@@ -392,7 +392,7 @@ namespace SimplePolygraphy
 
         }
 
-        public static TypeRegistrationOrderedDict DefaultDependecies;
+        public static TypeRegistrationOrderedDict DefaultDependencies;
 
         protected void Application_Start(object sender, EventArgs e)
         {

@@ -24,7 +24,7 @@ namespace SimplePolygraphy.Tests
         private static readonly Lazy<IContainer> Container = new Lazy<IContainer>(() =>
         {
             var builder = new ContainerBuilder();
-            foreach (var registration in Global.DefaultDependecies.Values)
+            foreach (var registration in Global.DefaultDependencies.Values)
                 registration(builder);
             var container = builder.Build();
             Injector.CurrentFactory = () => container;

@@ -23,15 +23,15 @@ namespace SimplePolygraphy.Code
   // Available from test projects 
   public static partial class TestStates
   {
-    public static string CombineWithExecutionAssemblyPath(string addititionalPath)
+    public static string CombineWithExecutionAssemblyPath(string additionalPath)
     {
-      return new DirectoryInfo(Path.Combine(new Uri(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().CodeBase)).LocalPath, addititionalPath)).FullName;
+      return new DirectoryInfo(Path.Combine(new Uri(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().CodeBase)).LocalPath, additionalPath)).FullName;
     }
 
-    private static string CombineWithWebAppPath(string addititionalPath)
+    private static string CombineWithWebAppPath(string additionalPath)
     {
       var path = System.Web.Hosting.HostingEnvironment.MapPath("~");
-      return path == null ? null : new DirectoryInfo(Path.Combine(path, addititionalPath)).FullName;
+      return path == null ? null : new DirectoryInfo(Path.Combine(path, additionalPath)).FullName;
     }
 
     private static SpState CreateSingleItemProduct(Item item, string name = null)

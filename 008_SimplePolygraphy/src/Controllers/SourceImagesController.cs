@@ -17,7 +17,7 @@ namespace SimplePolygraphy.Controllers
    {
       private readonly string _sourceImagesDirPath;
 
-      public static readonly Dictionary<string, object> _lockDictyionary = new Dictionary<string, object>();
+      public static readonly Dictionary<string, object> _lockDictionary = new Dictionary<string, object>();
 
       private static readonly Dictionary<string, int> _lockCounts = new Dictionary<string, int>();
 
@@ -61,12 +61,12 @@ namespace SimplePolygraphy.Controllers
             var file = CurrentHttpContext.Request.Files[i];
             var fileName = Path.GetFileName(file.FileName);
             object lockObject;
-            lock (_lockDictyionary)
+            lock (_lockDictionary)
             {
-               if (!_lockDictyionary.TryGetValue(fileName, out lockObject))
+               if (!_lockDictionary.TryGetValue(fileName, out lockObject))
                {
                   lockObject = new object();
-                  _lockDictyionary.Add(fileName, lockObject);
+                  _lockDictionary.Add(fileName, lockObject);
                }
                int count;
                _lockCounts.TryGetValue(fileName, out count);
@@ -92,12 +92,12 @@ namespace SimplePolygraphy.Controllers
                }
                finally
                {
-                  lock (_lockDictyionary)
+                  lock (_lockDictionary)
                   {
                      if (--_lockCounts[fileName] == 0)
                      {
                         _lockCounts.Remove(fileName);
-                        _lockDictyionary.Remove(fileName);
+                        _lockDictionary.Remove(fileName);
                      }
                   }
                }

@@ -316,7 +316,7 @@ namespace CustomersCanvas.Core.Convert.Idml
                     {
                         var graphicItem = item.Items.FirstOrDefault() as GraphicItem;
 
-                        if (graphicItem == null || ImageBoundsEqaulToItemBounds(graphicItem, item))
+                        if (graphicItem == null || ImageBoundsEqualToItemBounds(graphicItem, item))
                         {
                             yield return CreateImageItem(item, colorSpace, colorProfile, config);
                         }
@@ -334,7 +334,7 @@ namespace CustomersCanvas.Core.Convert.Idml
             }
         }
 
-        private static bool ImageBoundsEqaulToItemBounds(GraphicItem graphicItem, SpreadItem item)
+        private static bool ImageBoundsEqualToItemBounds(GraphicItem graphicItem, SpreadItem item)
         {
             var original = GetSourcePathAndAngle(item);
             var graphic = GetSourcePathAndAngle(graphicItem);

@@ -318,13 +318,13 @@ namespace CustomersCanvas.Core.Convert.Psd
             IPsdFrameConfig groupFrameConfig = _frameConfigHandler.GetConfig(groupFrame, templateConfig);
 
             var pbFrames = groupFrame.Frames.ToArray();
-            var reverseChildFramess = pbFrames.Where(f =>
+            var reverseChildFrames = pbFrames.Where(f =>
             {
                 var fr = _frameConfigHandler.GetConfig(f, templateConfig).Frame;
                 return fr != true;
             }).Reverse().ToList();
 
-            PsdFrame contentCandidate = reverseChildFramess.FirstOrDefault(f => f.Type == FrameType.RasterLayers
+            PsdFrame contentCandidate = reverseChildFrames.FirstOrDefault(f => f.Type == FrameType.RasterLayers
                                                                                 || (f.Type == FrameType.SmartObject &&
                                                                                     CreateItem(f, psdReader) is
                                                                                         ImageItem));
@@ -348,7 +348,7 @@ namespace CustomersCanvas.Core.Convert.Psd
                 }
             }
 
-            PsdFrame vObjFrame = reverseChildFramess.FirstOrDefault(f => f.Type == FrameType.Vector
+            PsdFrame vObjFrame = reverseChildFrames.FirstOrDefault(f => f.Type == FrameType.Vector
                                                                          || (f.Type == FrameType.SmartObject &&
                                                                                     CreateItem(f, psdReader) is
                                                                                         ShapeItem));

@@ -285,8 +285,8 @@ namespace CustomersCanvas.Core.ProductModel.Items
                         var image = new ImageVObject(Bitmap);
                         return image.SourceFileId;
                     case SourceType.File:
-                        var image2 = new ImageVObject(FileSource);
-                        return image2.SourceFileId;
+                        var fileImage = new ImageVObject(FileSource);
+                        return fileImage.SourceFileId;
                     case SourceType.StorageId:
                         return StorageId;
                 }

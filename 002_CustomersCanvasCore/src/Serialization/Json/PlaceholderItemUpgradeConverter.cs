@@ -38,8 +38,8 @@ namespace CustomersCanvas.Core.Serialization.Json
                 return itemJObject;
 
             itemJObject.Remove("sourceRectangle");
-            var sourceRectange = sourceRectangleToken.ToObject<RectangleF>(serializer);
-            var sourcePathJObject = JToken.FromObject(Path.CreateRectanglePath(sourceRectange), serializer);
+            var sourceRectangle = sourceRectangleToken.ToObject<RectangleF>(serializer);
+            var sourcePathJObject = JToken.FromObject(Path.CreateRectanglePath(sourceRectangle), serializer);
             itemJObject["sourcePath"] = sourcePathJObject;
             return itemJObject;
         }

@@ -124,13 +124,13 @@ namespace SimplePolygraphy.Code.Controllers
                 }
             }
 
-            var response2 = ControllerHelper.ToJsonResponse(errorList, statusCode);
+            var errorResponse = ControllerHelper.ToJsonResponse(errorList, statusCode);
             if (clientData != null)
             {
-                response2.Headers.Add("X-ClientData", Newtonsoft.Json.JsonConvert.SerializeObject(clientData, new Aurigma.GraphicsMill.AjaxControls.VectorObjects.Serialization.JsonSerializer.ColorConverter(null)));
+                errorResponse.Headers.Add("X-ClientData", Newtonsoft.Json.JsonConvert.SerializeObject(clientData, new Aurigma.GraphicsMill.AjaxControls.VectorObjects.Serialization.JsonSerializer.ColorConverter(null)));
             }
 
-            return response2;
+            return errorResponse;
         }
     }
 }
