@@ -20,7 +20,7 @@ namespace DevExpress.DashboardWeb.Native {
 		internal const string JQueryCheckerResourceName = "DevExpress.DashboardWeb.Scripts.jquerychecker.js";
 		internal const string CommonScriptResourceName = "DevExpress.DashboardWeb.Scripts.Common.js";
 		internal const string ClientDataAPIScriptResourceName = "DevExpress.DashboardWeb.Scripts.ClientDataAPI.js";
-		internal const string DashboarDesignerScriptResourceName = "DevExpress.DashboardWeb.Scripts.DashboardDesigner.js";
+		internal const string DashboardDesignerScriptResourceName = "DevExpress.DashboardWeb.Scripts.DashboardDesigner.js";
 		internal const string DashboardViewerScriptResourceName = "DevExpress.DashboardWeb.Scripts.DashboardViewer.js";
 		internal const string DashboardDesignerHtmlName = "DevExpress.DashboardWeb.Html.dx-dashboard.html";
 		internal const string DashboardControlImagesName = "DevExpress.DashboardWeb.Images.dx-dashboard.svg";

@@ -64,9 +64,9 @@ namespace DevExpress.DashboardWeb.Native {
 		/// </summary>
 		public void RestoreDashboardState(DashboardState dashboardState, Hashtable serializedState) {
 			if(serializedState.ContainsKey(jsonParameters)) {
-				Hashtable jsonParamers = (Hashtable)serializedState[jsonParameters];
-				foreach(object key in jsonParamers.Keys) {
-					dashboardState.Parameters.Add(new DashboardParameterState { Name = key.ToString(), Value = jsonParamers[key] });
+				Hashtable parametersTable = (Hashtable)serializedState[jsonParameters];
+				foreach(object key in parametersTable.Keys) {
+					dashboardState.Parameters.Add(new DashboardParameterState { Name = key.ToString(), Value = parametersTable[key] });
 				}
 			}
 			if(serializedState.ContainsKey(jsonItems)) {

@@ -56,13 +56,13 @@ namespace SimplePolygraphy.Code
         {
             switch (GetExtension(fontPath))
             {
-                case CKEditorFontConstants.Extentions.Woff:
+                case CKEditorFontConstants.Extensions.Woff:
                     return "font/woff";
-                case CKEditorFontConstants.Extentions.Woff2:
+                case CKEditorFontConstants.Extensions.Woff2:
                     return "font/woff2";
-                case CKEditorFontConstants.Extentions.Otf:
+                case CKEditorFontConstants.Extensions.Otf:
                     return "font/otf";
-                case CKEditorFontConstants.Extentions.Ttf:
+                case CKEditorFontConstants.Extensions.Ttf:
                     return "font/ttf";
                 default:
                     return "application/octet-stream";
@@ -73,11 +73,11 @@ namespace SimplePolygraphy.Code
         {
             switch (GetExtension(fontPath))
             {
-                case CKEditorFontConstants.Extentions.Woff:
+                case CKEditorFontConstants.Extensions.Woff:
                     return "woff";
-                case CKEditorFontConstants.Extentions.Woff2:
+                case CKEditorFontConstants.Extensions.Woff2:
                     return "woff2";
-                case CKEditorFontConstants.Extentions.Otf:
+                case CKEditorFontConstants.Extensions.Otf:
                     return "opentype";
                 default:
                     return "truetype";

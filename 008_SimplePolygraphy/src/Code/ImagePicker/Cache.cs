@@ -44,7 +44,7 @@ namespace SimplePolygraphy.Code.ImagePicker
 
         public const string MetadataDirectoryName = "thumb";
         private const string _metadataExtension = ".meta";
-        private const string _defaultExtention = "jpg";
+        private const string _defaultExtension = "jpg";
         private const string _timeStamp = "timestamp";
 
         private readonly IRemoteSourceConfigurationService _remoteSourceConfigurationService;

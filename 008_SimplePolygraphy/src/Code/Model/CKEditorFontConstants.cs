@@ -2,7 +2,7 @@ namespace SimplePolygraphy.Code.Model
 {
     public struct CKEditorFontConstants
     {
-        public struct Extentions
+        public struct Extensions
         {
             public const string Woff = "woff";
             public const string Woff2 = "woff2";
