@@ -122,7 +122,7 @@ namespace SimplePolygraphy.Code.Controllers
                 return new HttpResponseMessage(System.Net.HttpStatusCode.BadRequest) { ReasonPhrase = "content is empty" };
             }
 
-            var fileName = file.Headers.ContentDisposition != null && file.Headers.ContentDisposition.FileName != null ? file.Headers.ContentDisposition.FileName.Replace("\"", "") : null;
+            var fileName = file.Headers.ContentDisposition?.FileName?.Replace("\"", "");
             if (string.IsNullOrWhiteSpace(fileName))
             {
                 return new HttpResponseMessage(System.Net.HttpStatusCode.BadRequest) { ReasonPhrase = "content is empty" };
