@@ -27,12 +27,12 @@ namespace DevExpress.Web.ASPxTreeList {
 
         public TreeListDataColumn() {
             this.editFormSettings = new TreeListColumnEditFormSettings(this);
+            this.ColumnAdapter = new TreeListColumnAdapter(this);
             this.settingsHeaderFilter = new TreeListColumnSettingsHeaderFilter(ColumnAdapter);
             this.editCellStyle = new TreeListCellStyle();
             this.editFormCaptionStyle = new TreeListCellStyle();
             this.filterCellStyle = new TreeListFilterCellStyle();
             this.batchEditModifiedCellStyle = new TreeListFilterCellStyle();
-            this.ColumnAdapter = new TreeListColumnAdapter(this);
         }
 
         public TreeListDataColumn(string fieldName)
