@@ -14,8 +14,8 @@ namespace DevExpress.DashboardWeb {
     public class DocumentContentExportOptions : OptionsBase {
         /// <summary>
         /// Default means the title setting is unset. DashboardItemExportOptions.IncludeCaption
-        /// writes into ShowTitle only while it is still Default, and the client JSON then falls
-        /// back to IncludeCaption.
+        /// writes into ShowTitle while it is Default or equals IncludeCaption's previous value, and the
+        /// client JSON falls back to IncludeCaption while ShowTitle is Default.
         /// </summary>
         internal const DefaultBoolean DefaultShowTitle = DefaultBoolean.Default;
 
@@ -144,12 +144,11 @@ namespace DevExpress.DashboardWeb {
         public DefaultBoolean IncludeCaption {
             get { return includeCaption; }
             set {
-                includeCaption = value;
-                // This fills in ShowTitle only while it is still Default. Once it writes True or
-                // False, ShowTitle is no longer Default, so later IncludeCaption changes do not
-                // reach it. Setting IncludeCaption to False and then True leaves ShowTitle False.
-                if (options != null && options.ShowTitle == DefaultBoolean.Default)
+                // ShowTitle follows IncludeCaption while it is Default or equals IncludeCaption's
+                // previous value; a ShowTitle set to another value is left as it is.
+                if (options != null && (options.ShowTitle == DefaultBoolean.Default || options.ShowTitle == includeCaption))
                     options.ShowTitle = value;
+                includeCaption = value;
             }
         }
 
