@@ -46,10 +46,12 @@ namespace SimplePolygraphy.Tests
         {
             PutDesigns(_site);
             File.WriteAllText(Path.Combine(_site.SiteFolder, "Configuration/translations.json"), "{\"en\":{},\"de\":{\"Hello\":\"Hallo\"}}");
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(_site.SiteFolder, "PublicGalleryFolder/EditorTests")).FullName, "logo"), TestFiles.Svg);
 
-            // The iframe API's product definition, with colours, the config from the API, user info and thumbnails;
-            // asked twice, so that the second product comes from the product cache.
-            var request = "{\"userId\":\"ann\",\"userInfo\":{\"name\":\"Ann\"},\"configFromApi\":{\"defaultLanguage\":\"de\"}," +
+            // The iframe API's product definition, with colours, the config from the API, user info (a web image whose URL
+            // names no format) and thumbnails; asked twice, so that the second product comes from the product cache.
+            var request = "{\"userId\":\"ann\",\"userInfo\":{\"name\":\"Ann\",\"logo\":\"" + _site.Client.BaseAddress + "api/Gallery/Public/Files/EditorTests/logo\"}," +
+                "\"configFromApi\":{\"defaultLanguage\":\"de\"}," +
                 "\"maxThumbnailWidth\":40,\"maxThumbnailHeight\":40,\"productDefinition\":{\"defaultSafetyLines\":[{\"name\":\"bleed\",\"margin\":5,\"color\":\"rgb(255,0,0)\"}]," +
                 "\"surfaces\":[{\"printAreas\":[{\"designFile\":\"EditorTests/front\",\"containers\":[{\"name\":\"Gold\",\"previewColor\":\"#ffd700\"}]}]}," +
                 "{\"printAreas\":[{\"designFile\":\"EditorTests/back\"}]}]}}";
@@ -61,6 +63,7 @@ namespace SimplePolygraphy.Tests
             Assert.Equal(255, (int) printArea["safetyLines"].Single()["color"]["r"]);
             Assert.Equal(215, (int) printArea["containers"].Single(c => (string) c["name"] == "Gold")["previewColor"]["g"]);
             Assert.Equal("Ann", (string) inline["state"]["UiConfig"]["UserInfo"]["name"]);
+            Assert.True((bool) inline["state"]["UiConfig"]["UserInfo"]["logo"]["IsVector"]);
             Assert.Equal("Hallo", (string) inline["translations"]["Hello"]);
             Assert.Equal(2, inline["surfaceThumbnailUrls"].Count());
 

@@ -61,7 +61,7 @@ namespace SimplePolygraphy.Code.ImagePicker
                 {
                     string timestampFile = Path.Combine(d, _timeStamp);
                     if (File.Exists(timestampFile)) {
-                        DateTime time = File.GetCreationTime(timestampFile);
+                        DateTime time = File.GetLastWriteTime(timestampFile);
                         if (DateTime.Now.Subtract(time) > new TimeSpan(0, timeout, 0)) {
                             Directory.Delete(d, true);
                         }
@@ -101,7 +101,9 @@ namespace SimplePolygraphy.Code.ImagePicker
                         string storageId = Guid.NewGuid().ToString();
                         FileCache.AddFileWithId(storageId, stream, true);
 
-                        FileFormat fileFormat = ImageReader.RecognizeFormat(stream);
+                        FileFormat fileFormat;
+                        using (Stream cached = FileCache.GetReadStream(storageId, false))
+                            fileFormat = ImageReader.RecognizeFormat(cached);
 
                         if (fileFormat == FileFormat.Unknown) {
                             string extension = Path.GetExtension(url);
